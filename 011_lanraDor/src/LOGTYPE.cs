@@ -1,0 +1,15 @@
+namespace lanraDor
+{
+    public enum LOGTYPE : int
+    {
+        EMERG = 0,
+        ALERT = 1,
+        CRIT = 2,
+        ERR = 3,
+        WARNING = 4,
+        NOTICE = 5,
+        INFO = 6,
+        DEBUG = 7,
+        VERBOSE = 8,
+    }
+}
