@@ -34,7 +34,7 @@ namespace zenmeNo
         {
             scriptItem = new CSharpScriptItem();
             string scriptStr = script;
-            SplitScriptStr(ref scriptItem, ref scriptStr);
+            if (!SplitScriptStr(ref scriptItem, ref scriptStr)) return false;
             return true;
         }
 

@@ -44,6 +44,8 @@ namespace zenmeNo
             CSharpScriptItem item = new CSharpScriptItem();
             item.OpStr = itemSrc.OpStr;
             item.ItemStr = itemSrc.ItemStr;
+            item.IsCalItemValue = itemSrc.IsCalItemValue;
+            item.ItemValue = itemSrc.ItemValue;
             if (itemSrc.SubItems == null)
             {
                 return item;

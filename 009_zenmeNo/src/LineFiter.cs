@@ -1,4 +1,3 @@
-using MathNet.Filtering;
 using MathNet.Numerics;
 using MathNet.Numerics.Statistics;
 using System;

@@ -33,8 +33,8 @@ using SciChart.Charting.Visuals.Annotations;
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Charting.Visuals.RenderableSeries;
 using SciChart.Data.Model;
-using quararelModernUI;
-using quararelModernUI.Presentation;
+using sriModernUI;
+using sriModernUI.Presentation;
 
 namespace cyvaTro
 {

@@ -20,8 +20,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using SciChart.Charting;
 using SciChart.Charting.ChartModifiers;
-using SciChart.Charting.Common.Extensions;
-using SciChart.Charting.Model.ChartData;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Visuals;
 using SciChart.Charting.Visuals.Annotations;
