@@ -1,4 +1,4 @@
-using quararelModernUI;
+using sriModernUI;
 using System;
 using System.Reflection;
 using System.Windows;

@@ -5,7 +5,7 @@ using System.Reflection;
 using System.IO;
 using System.Text;
 using System.Threading;
-using quararelModernUI;
+using sriModernUI;
 
 namespace telnoDex
 {
@@ -69,7 +69,7 @@ namespace telnoDex
         }
         public void OnInitLanguage()
         {
-            mLanguageManager = Presentation.AppearanceManager.Current.GetLanguageManager();
+            mLanguageManager = sriModernUI.Presentation.AppearanceManager.Current.GetLanguageManager();
             mLanguageManager.OnChangeLanguage += new LanguageManager.ChangeLanguageDelegate(this.OnChangeLanguage);
         }
         public Boolean OnChangeLanguage(SYSTEM_LANGUAGE language)

@@ -11,13 +11,13 @@ namespace gallaRo
     {
         private LoginManager mLoginManager;
         //LANGUAGE
-        private quararelModernUI.LanguageManager mLanguageManager;
+        private sriModernUI.LanguageManager mLanguageManager;
 
         /// <summary>
         /// 构造函数
         /// </summary>
         /// <param name="manager"></param>
-        public ChangePasswordControl(LoginManager manager, quararelModernUI.LanguageManager languageManager)
+        public ChangePasswordControl(LoginManager manager, sriModernUI.LanguageManager languageManager)
         {
             InitializeComponent();
 
@@ -55,7 +55,7 @@ namespace gallaRo
         }
 
         //LANGUAGE
-        public bool OnChangeLanguage(quararelModernUI.SYSTEM_LANGUAGE language)
+        public bool OnChangeLanguage(sriModernUI.SYSTEM_LANGUAGE language)
         {
             //修改语言
             System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, new Action(() =>
@@ -90,15 +90,15 @@ namespace gallaRo
             if (mPassword.Password == "")
             {
                 //LANGUAGE
-                quararelModernUI.ModernUIMessageDialog message = new quararelModernUI.ModernUIMessageDialog();
+                sriModernUI.ModernUIMessageDialog message = new sriModernUI.ModernUIMessageDialog();
 
-                if (mLanguageManager.mLanguage == quararelModernUI.SYSTEM_LANGUAGE.CHINESE)
+                if (mLanguageManager.mLanguage == sriModernUI.SYSTEM_LANGUAGE.CHINESE)
                 {
-                    message.ShowDialog("请输入密码！", "错误", MessageBoxButton.OK, MessageBoxImage.Error, quararelModernUI.SYSTEM_LANGUAGE.CHINESE);
+                    message.ShowDialog("请输入密码！", "错误", MessageBoxButton.OK, MessageBoxImage.Error, sriModernUI.SYSTEM_LANGUAGE.CHINESE);
                 }
                 else
                 {
-                    message.ShowDialog("Please enter password!", "ERROR", MessageBoxButton.OK, MessageBoxImage.Error, quararelModernUI.SYSTEM_LANGUAGE.ENGLISH);
+                    message.ShowDialog("Please enter password!", "ERROR", MessageBoxButton.OK, MessageBoxImage.Error, sriModernUI.SYSTEM_LANGUAGE.ENGLISH);
                 }
                 return;
 
@@ -107,15 +107,15 @@ namespace gallaRo
             if (mPasswordNew.Password == "")
             {
                 //LANGUAGE
-                quararelModernUI.ModernUIMessageDialog message = new quararelModernUI.ModernUIMessageDialog();
+                sriModernUI.ModernUIMessageDialog message = new sriModernUI.ModernUIMessageDialog();
 
-                if (mLanguageManager.mLanguage == quararelModernUI.SYSTEM_LANGUAGE.CHINESE)
+                if (mLanguageManager.mLanguage == sriModernUI.SYSTEM_LANGUAGE.CHINESE)
                 {
-                    message.ShowDialog("请输入新密码！", "错误", MessageBoxButton.OK, MessageBoxImage.Error, quararelModernUI.SYSTEM_LANGUAGE.CHINESE);
+                    message.ShowDialog("请输入新密码！", "错误", MessageBoxButton.OK, MessageBoxImage.Error, sriModernUI.SYSTEM_LANGUAGE.CHINESE);
                 }
                 else
                 {
-                    message.ShowDialog("Please enter a new password!", "ERROR", MessageBoxButton.OK, MessageBoxImage.Error, quararelModernUI.SYSTEM_LANGUAGE.ENGLISH);
+                    message.ShowDialog("Please enter a new password!", "ERROR", MessageBoxButton.OK, MessageBoxImage.Error, sriModernUI.SYSTEM_LANGUAGE.ENGLISH);
                 }
                 return;
 
@@ -124,15 +124,15 @@ namespace gallaRo
             if (mPasswordCheck.Password == "")
             {
                 //LANGUAGE
-                quararelModernUI.ModernUIMessageDialog message = new quararelModernUI.ModernUIMessageDialog();
+                sriModernUI.ModernUIMessageDialog message = new sriModernUI.ModernUIMessageDialog();
 
-                if (mLanguageManager.mLanguage == quararelModernUI.SYSTEM_LANGUAGE.CHINESE)
+                if (mLanguageManager.mLanguage == sriModernUI.SYSTEM_LANGUAGE.CHINESE)
                 {
-                    message.ShowDialog("请输入确认密码！", "错误", MessageBoxButton.OK, MessageBoxImage.Error, quararelModernUI.SYSTEM_LANGUAGE.CHINESE);
+                    message.ShowDialog("请输入确认密码！", "错误", MessageBoxButton.OK, MessageBoxImage.Error, sriModernUI.SYSTEM_LANGUAGE.CHINESE);
                 }
                 else
                 {
-                    message.ShowDialog("Please enter a confirmation password!", "ERROR", MessageBoxButton.OK, MessageBoxImage.Error, quararelModernUI.SYSTEM_LANGUAGE.ENGLISH);
+                    message.ShowDialog("Please enter a confirmation password!", "ERROR", MessageBoxButton.OK, MessageBoxImage.Error, sriModernUI.SYSTEM_LANGUAGE.ENGLISH);
                 }
                 return;
 
@@ -141,15 +141,15 @@ namespace gallaRo
             if (mPasswordCheck.Password != mPasswordNew.Password)
             {
                 //LANGUAGE
-                quararelModernUI.ModernUIMessageDialog message = new quararelModernUI.ModernUIMessageDialog();
+                sriModernUI.ModernUIMessageDialog message = new sriModernUI.ModernUIMessageDialog();
 
-                if (mLanguageManager.mLanguage == quararelModernUI.SYSTEM_LANGUAGE.CHINESE)
+                if (mLanguageManager.mLanguage == sriModernUI.SYSTEM_LANGUAGE.CHINESE)
                 {
-                    message.ShowDialog("两次密码不一致，请核实！", "错误", MessageBoxButton.OK, MessageBoxImage.Error, quararelModernUI.SYSTEM_LANGUAGE.CHINESE);
+                    message.ShowDialog("两次密码不一致，请核实！", "错误", MessageBoxButton.OK, MessageBoxImage.Error, sriModernUI.SYSTEM_LANGUAGE.CHINESE);
                 }
                 else
                 {
-                    message.ShowDialog("The two passwords do not match, please verify!", "ERROR", MessageBoxButton.OK, MessageBoxImage.Error, quararelModernUI.SYSTEM_LANGUAGE.ENGLISH);
+                    message.ShowDialog("The two passwords do not match, please verify!", "ERROR", MessageBoxButton.OK, MessageBoxImage.Error, sriModernUI.SYSTEM_LANGUAGE.ENGLISH);
                 }
                 return;
             }
@@ -157,15 +157,15 @@ namespace gallaRo
             if (mLoginManager.OnChangePassword(mPassword.Password, mPasswordNew.Password) == true)
             {
                 //LANGUAGE
-                quararelModernUI.ModernUIMessageDialog message = new quararelModernUI.ModernUIMessageDialog();
+                sriModernUI.ModernUIMessageDialog message = new sriModernUI.ModernUIMessageDialog();
 
-                if (mLanguageManager.mLanguage == quararelModernUI.SYSTEM_LANGUAGE.CHINESE)
+                if (mLanguageManager.mLanguage == sriModernUI.SYSTEM_LANGUAGE.CHINESE)
                 {
-                    message.ShowDialog("更改密码！", "成功", MessageBoxButton.OK, MessageBoxImage.Information, quararelModernUI.SYSTEM_LANGUAGE.CHINESE);
+                    message.ShowDialog("更改密码！", "成功", MessageBoxButton.OK, MessageBoxImage.Information, sriModernUI.SYSTEM_LANGUAGE.CHINESE);
                 }
                 else
                 {
-                    message.ShowDialog("Password changed!", "DONE", MessageBoxButton.OK, MessageBoxImage.Information, quararelModernUI.SYSTEM_LANGUAGE.ENGLISH);
+                    message.ShowDialog("Password changed!", "DONE", MessageBoxButton.OK, MessageBoxImage.Information, sriModernUI.SYSTEM_LANGUAGE.ENGLISH);
                 }
                 return;
 
@@ -173,15 +173,15 @@ namespace gallaRo
             else
             {
                 //LANGUAGE
-                quararelModernUI.ModernUIMessageDialog message = new quararelModernUI.ModernUIMessageDialog();
+                sriModernUI.ModernUIMessageDialog message = new sriModernUI.ModernUIMessageDialog();
 
-                if (mLanguageManager.mLanguage == quararelModernUI.SYSTEM_LANGUAGE.CHINESE)
+                if (mLanguageManager.mLanguage == sriModernUI.SYSTEM_LANGUAGE.CHINESE)
                 {
-                    message.ShowDialog("更改密码失败！", "失败", MessageBoxButton.OK, MessageBoxImage.Error, quararelModernUI.SYSTEM_LANGUAGE.CHINESE);
+                    message.ShowDialog("更改密码失败！", "失败", MessageBoxButton.OK, MessageBoxImage.Error, sriModernUI.SYSTEM_LANGUAGE.CHINESE);
                 }
                 else
                 {
-                    message.ShowDialog("Change password failed!", "ERROR", MessageBoxButton.OK, MessageBoxImage.Error, quararelModernUI.SYSTEM_LANGUAGE.ENGLISH);
+                    message.ShowDialog("Change password failed!", "ERROR", MessageBoxButton.OK, MessageBoxImage.Error, sriModernUI.SYSTEM_LANGUAGE.ENGLISH);
                 }
 
                 return;

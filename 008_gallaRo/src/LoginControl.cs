@@ -13,13 +13,13 @@ namespace gallaRo
         private LoginManager mLoginManager;
 
         //LANGUAGE
-        private quararelModernUI.LanguageManager mLanguageManager;
+        private sriModernUI.LanguageManager mLanguageManager;
 
         /// <summary>
         /// 构造函数
         /// </summary>
         /// <param name="loginManager"></param>
-        public LoginControl(LoginManager loginManager, quararelModernUI.LanguageManager languageManager)
+        public LoginControl(LoginManager loginManager, sriModernUI.LanguageManager languageManager)
         {
             InitializeComponent();
 
@@ -40,7 +40,7 @@ namespace gallaRo
 
 
         //LANGUAGE
-        public bool OnChangeLanguage(quararelModernUI.SYSTEM_LANGUAGE language)
+        public bool OnChangeLanguage(sriModernUI.SYSTEM_LANGUAGE language)
         {
             //修改语言
             System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, new Action(() =>
@@ -75,30 +75,30 @@ namespace gallaRo
             if (mLoginManager.OnLogin(mAccount.Text, mPassword.Password) == true)
             {
                 //LANGUAGE
-                quararelModernUI.ModernUIMessageDialog message = new quararelModernUI.ModernUIMessageDialog();
+                sriModernUI.ModernUIMessageDialog message = new sriModernUI.ModernUIMessageDialog();
 
-                if (mLanguageManager.mLanguage == quararelModernUI.SYSTEM_LANGUAGE.CHINESE)
+                if (mLanguageManager.mLanguage == sriModernUI.SYSTEM_LANGUAGE.CHINESE)
                 {
-                    message.ShowDialog("账号【" + mAccount.Text + "】已经成功登录！", "成功", MessageBoxButton.OK, MessageBoxImage.Information, quararelModernUI.SYSTEM_LANGUAGE.CHINESE);
+                    message.ShowDialog("账号【" + mAccount.Text + "】已经成功登录！", "成功", MessageBoxButton.OK, MessageBoxImage.Information, sriModernUI.SYSTEM_LANGUAGE.CHINESE);
                 }
                 else
                 {
-                    message.ShowDialog("Accoun [" + mAccount.Text + "] logged in!", "Done", MessageBoxButton.OK, MessageBoxImage.Information, quararelModernUI.SYSTEM_LANGUAGE.ENGLISH);
+                    message.ShowDialog("Accoun [" + mAccount.Text + "] logged in!", "Done", MessageBoxButton.OK, MessageBoxImage.Information, sriModernUI.SYSTEM_LANGUAGE.ENGLISH);
                 }
                 return;
             }
             else
             {
                 //LANGUAGE
-                quararelModernUI.ModernUIMessageDialog message = new quararelModernUI.ModernUIMessageDialog();
+                sriModernUI.ModernUIMessageDialog message = new sriModernUI.ModernUIMessageDialog();
 
-                if (mLanguageManager.mLanguage == quararelModernUI.SYSTEM_LANGUAGE.CHINESE)
+                if (mLanguageManager.mLanguage == sriModernUI.SYSTEM_LANGUAGE.CHINESE)
                 {
-                    message.ShowDialog("登录失败！", "失败", MessageBoxButton.OK, MessageBoxImage.Error, quararelModernUI.SYSTEM_LANGUAGE.CHINESE);
+                    message.ShowDialog("登录失败！", "失败", MessageBoxButton.OK, MessageBoxImage.Error, sriModernUI.SYSTEM_LANGUAGE.CHINESE);
                 }
                 else
                 {
-                    message.ShowDialog("Login failed!", "ERROR", MessageBoxButton.OK, MessageBoxImage.Error, quararelModernUI.SYSTEM_LANGUAGE.ENGLISH);
+                    message.ShowDialog("Login failed!", "ERROR", MessageBoxButton.OK, MessageBoxImage.Error, sriModernUI.SYSTEM_LANGUAGE.ENGLISH);
                 }
 
                 return;

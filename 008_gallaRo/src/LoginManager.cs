@@ -1,7 +1,7 @@
-using quararelModernUI;
+using sriModernUI;
 using System.Windows;
 using System.Windows.Controls;
-using quararelConfiger;
+using sriConfiger;
 
 namespace gallaRo
 {
@@ -66,7 +66,7 @@ namespace gallaRo
         {
             mLoginType = loginType;
 
-            mLanguageManager = quararelModernUI.Presentation.AppearanceManager.Current.GetLanguageManager();
+            mLanguageManager = sriModernUI.Presentation.AppearanceManager.Current.GetLanguageManager();
 
             if (mLanguageManager.mLanguage == SYSTEM_LANGUAGE.CHINESE)
             {

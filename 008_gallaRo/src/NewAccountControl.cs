@@ -11,13 +11,13 @@ namespace gallaRo
     {
         private LoginManager mLoginManager;
         //LANGUAGE
-        private quararelModernUI.LanguageManager mLanguageManager;
+        private sriModernUI.LanguageManager mLanguageManager;
 
         /// <summary>
         /// 构造函数
         /// </summary>
         /// <param name="manager"></param>
-        public NewAccountControl(LoginManager manager, quararelModernUI.LanguageManager languageManager)
+        public NewAccountControl(LoginManager manager, sriModernUI.LanguageManager languageManager)
         {
             InitializeComponent();
 
@@ -48,7 +48,7 @@ namespace gallaRo
         }
 
         //LANGUAGE
-        public bool OnChangeLanguage(quararelModernUI.SYSTEM_LANGUAGE language)
+        public bool OnChangeLanguage(sriModernUI.SYSTEM_LANGUAGE language)
         {
             //修改语言
             System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, new Action(() =>
@@ -60,10 +60,10 @@ namespace gallaRo
         }
 
         //LANGUAGE
-        public bool OnSetLanguage(quararelModernUI.SYSTEM_LANGUAGE language)
+        public bool OnSetLanguage(sriModernUI.SYSTEM_LANGUAGE language)
         {
             mRank.Items.Clear();
-            if (language == quararelModernUI.SYSTEM_LANGUAGE.CHINESE)
+            if (language == sriModernUI.SYSTEM_LANGUAGE.CHINESE)
             {
                 mRank.Items.Add("操作员");
                 mRank.Items.Add("管理员");
@@ -98,15 +98,15 @@ namespace gallaRo
             if (mAccount.Text == "")
             {
                 //LANGUAGE
-                quararelModernUI.ModernUIMessageDialog message = new quararelModernUI.ModernUIMessageDialog();
+                sriModernUI.ModernUIMessageDialog message = new sriModernUI.ModernUIMessageDialog();
 
-                if (mLanguageManager.mLanguage == quararelModernUI.SYSTEM_LANGUAGE.CHINESE)
+                if (mLanguageManager.mLanguage == sriModernUI.SYSTEM_LANGUAGE.CHINESE)
                 {
-                    message.ShowDialog("请输入账号！", "错误", MessageBoxButton.OK, MessageBoxImage.Error, quararelModernUI.SYSTEM_LANGUAGE.CHINESE);
+                    message.ShowDialog("请输入账号！", "错误", MessageBoxButton.OK, MessageBoxImage.Error, sriModernUI.SYSTEM_LANGUAGE.CHINESE);
                 }
                 else
                 {
-                    message.ShowDialog("Please enter your account!", "ERROR", MessageBoxButton.OK, MessageBoxImage.Error, quararelModernUI.SYSTEM_LANGUAGE.ENGLISH);
+                    message.ShowDialog("Please enter your account!", "ERROR", MessageBoxButton.OK, MessageBoxImage.Error, sriModernUI.SYSTEM_LANGUAGE.ENGLISH);
                 }
                 return;
 
@@ -116,15 +116,15 @@ namespace gallaRo
             if (mPassword.Password == "")
             {
                 //LANGUAGE
-                quararelModernUI.ModernUIMessageDialog message = new quararelModernUI.ModernUIMessageDialog();
+                sriModernUI.ModernUIMessageDialog message = new sriModernUI.ModernUIMessageDialog();
 
-                if (mLanguageManager.mLanguage == quararelModernUI.SYSTEM_LANGUAGE.CHINESE)
+                if (mLanguageManager.mLanguage == sriModernUI.SYSTEM_LANGUAGE.CHINESE)
                 {
-                    message.ShowDialog("请输入密码！", "错误", MessageBoxButton.OK, MessageBoxImage.Error, quararelModernUI.SYSTEM_LANGUAGE.CHINESE);
+                    message.ShowDialog("请输入密码！", "错误", MessageBoxButton.OK, MessageBoxImage.Error, sriModernUI.SYSTEM_LANGUAGE.CHINESE);
                 }
                 else
                 {
-                    message.ShowDialog("Please enter password!", "ERROR", MessageBoxButton.OK, MessageBoxImage.Error, quararelModernUI.SYSTEM_LANGUAGE.ENGLISH);
+                    message.ShowDialog("Please enter password!", "ERROR", MessageBoxButton.OK, MessageBoxImage.Error, sriModernUI.SYSTEM_LANGUAGE.ENGLISH);
                 }
                 return;
 
@@ -133,15 +133,15 @@ namespace gallaRo
             if (mPasswordCheck.Password == "")
             {
                 //LANGUAGE
-                quararelModernUI.ModernUIMessageDialog message = new quararelModernUI.ModernUIMessageDialog();
+                sriModernUI.ModernUIMessageDialog message = new sriModernUI.ModernUIMessageDialog();
 
-                if (mLanguageManager.mLanguage == quararelModernUI.SYSTEM_LANGUAGE.CHINESE)
+                if (mLanguageManager.mLanguage == sriModernUI.SYSTEM_LANGUAGE.CHINESE)
                 {
-                    message.ShowDialog("请输入确认密码！", "错误", MessageBoxButton.OK, MessageBoxImage.Error, quararelModernUI.SYSTEM_LANGUAGE.CHINESE);
+                    message.ShowDialog("请输入确认密码！", "错误", MessageBoxButton.OK, MessageBoxImage.Error, sriModernUI.SYSTEM_LANGUAGE.CHINESE);
                 }
                 else
                 {
-                    message.ShowDialog("Please enter a confirmation password!", "ERROR", MessageBoxButton.OK, MessageBoxImage.Error, quararelModernUI.SYSTEM_LANGUAGE.ENGLISH);
+                    message.ShowDialog("Please enter a confirmation password!", "ERROR", MessageBoxButton.OK, MessageBoxImage.Error, sriModernUI.SYSTEM_LANGUAGE.ENGLISH);
                 }
                 return;
 
@@ -150,15 +150,15 @@ namespace gallaRo
             if (mPasswordCheck.Password != mPassword.Password)
             {
                 //LANGUAGE
-                quararelModernUI.ModernUIMessageDialog message = new quararelModernUI.ModernUIMessageDialog();
+                sriModernUI.ModernUIMessageDialog message = new sriModernUI.ModernUIMessageDialog();
 
-                if (mLanguageManager.mLanguage == quararelModernUI.SYSTEM_LANGUAGE.CHINESE)
+                if (mLanguageManager.mLanguage == sriModernUI.SYSTEM_LANGUAGE.CHINESE)
                 {
-                    message.ShowDialog("两次密码不一致，请核实！", "错误", MessageBoxButton.OK, MessageBoxImage.Error, quararelModernUI.SYSTEM_LANGUAGE.CHINESE);
+                    message.ShowDialog("两次密码不一致，请核实！", "错误", MessageBoxButton.OK, MessageBoxImage.Error, sriModernUI.SYSTEM_LANGUAGE.CHINESE);
                 }
                 else
                 {
-                    message.ShowDialog("The two passwords do not match, please verify!", "ERROR", MessageBoxButton.OK, MessageBoxImage.Error, quararelModernUI.SYSTEM_LANGUAGE.ENGLISH);
+                    message.ShowDialog("The two passwords do not match, please verify!", "ERROR", MessageBoxButton.OK, MessageBoxImage.Error, sriModernUI.SYSTEM_LANGUAGE.ENGLISH);
                 }
                 return;
             }
@@ -166,15 +166,15 @@ namespace gallaRo
             if (mLoginManager.OnNewAccount(mAccount.Text, mPassword.Password, mRank.Text) == true)
             {
                 //LANGUAGE
-                quararelModernUI.ModernUIMessageDialog message = new quararelModernUI.ModernUIMessageDialog();
+                sriModernUI.ModernUIMessageDialog message = new sriModernUI.ModernUIMessageDialog();
 
-                if (mLanguageManager.mLanguage == quararelModernUI.SYSTEM_LANGUAGE.CHINESE)
+                if (mLanguageManager.mLanguage == sriModernUI.SYSTEM_LANGUAGE.CHINESE)
                 {
-                    message.ShowDialog("账号【" + mAccount.Text + "】已经创建成功！", "成功", MessageBoxButton.OK, MessageBoxImage.Information, quararelModernUI.SYSTEM_LANGUAGE.CHINESE);
+                    message.ShowDialog("账号【" + mAccount.Text + "】已经创建成功！", "成功", MessageBoxButton.OK, MessageBoxImage.Information, sriModernUI.SYSTEM_LANGUAGE.CHINESE);
                 }
                 else
                 {
-                    message.ShowDialog("Account [" + mAccount.Text + "] created !", "DONE", MessageBoxButton.OK, MessageBoxImage.Information, quararelModernUI.SYSTEM_LANGUAGE.ENGLISH);
+                    message.ShowDialog("Account [" + mAccount.Text + "] created !", "DONE", MessageBoxButton.OK, MessageBoxImage.Information, sriModernUI.SYSTEM_LANGUAGE.ENGLISH);
                 }
                 return;
 
@@ -182,15 +182,15 @@ namespace gallaRo
             else
             {
                 //LANGUAGE
-                quararelModernUI.ModernUIMessageDialog message = new quararelModernUI.ModernUIMessageDialog();
+                sriModernUI.ModernUIMessageDialog message = new sriModernUI.ModernUIMessageDialog();
 
-                if (mLanguageManager.mLanguage == quararelModernUI.SYSTEM_LANGUAGE.CHINESE)
+                if (mLanguageManager.mLanguage == sriModernUI.SYSTEM_LANGUAGE.CHINESE)
                 {
-                    message.ShowDialog("账号【" + mAccount.Text + "】已经创建失败！", "失败", MessageBoxButton.OK, MessageBoxImage.Error, quararelModernUI.SYSTEM_LANGUAGE.CHINESE);
+                    message.ShowDialog("账号【" + mAccount.Text + "】已经创建失败！", "失败", MessageBoxButton.OK, MessageBoxImage.Error, sriModernUI.SYSTEM_LANGUAGE.CHINESE);
                 }
                 else
                 {
-                    message.ShowDialog("Account [" + mAccount.Text + "] creation failed!", "ERROR", MessageBoxButton.OK, MessageBoxImage.Error, quararelModernUI.SYSTEM_LANGUAGE.ENGLISH);
+                    message.ShowDialog("Account [" + mAccount.Text + "] creation failed!", "ERROR", MessageBoxButton.OK, MessageBoxImage.Error, sriModernUI.SYSTEM_LANGUAGE.ENGLISH);
                 }
 
                 return;

@@ -1,4 +1,4 @@
-using quararelConfiger;
+using sriConfiger;
 using System;
 using System.Collections.Generic;
 using System.Linq;

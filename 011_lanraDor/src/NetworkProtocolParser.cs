@@ -1,5 +1,5 @@
 using garnoNix;
-using quararelConfiger;
+using sriConfiger;
 using System;
 using System.Collections.Generic;
 using System.Threading;

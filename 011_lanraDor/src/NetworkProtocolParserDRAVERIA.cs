@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using quararelConfiger;
+using sriConfiger;
 using zenmeNo;
 using Ionic.Crc;
 

@@ -69,7 +69,7 @@ namespace lanraDor
         {
             try
             {
-                if (mNetworkProtocolHead == null)
+                if (mNetworkProtocolHead == null && !GetNetworkProtocolHeadByte())
                 {
                     return 0;
                 }

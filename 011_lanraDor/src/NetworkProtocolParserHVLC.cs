@@ -75,7 +75,7 @@ namespace lanraDor
             {
                 if (data.Length > 60)
                 {
-                    WriteLog(LOGTYPE.INF, "OnClientAnalyzeStreamProtocolData", "dataLenght=" + data.Length.ToString());
+                    WriteLog(LOGTYPE.INFO, "OnClientAnalyzeStreamProtocolData", "dataLenght=" + data.Length.ToString());
                 }
 
                 if (data == null) { return 0; }
@@ -272,7 +272,7 @@ namespace lanraDor
                 if (lenFieldValueInt > mPackageLengthMax)
                 {
                     isLenFieldError = true;
-                    return true;
+                    return false;
                 }
 
                 if (data.Length < (lenFieldValueInt + 4 + headIndex)) { return false; }

@@ -127,7 +127,7 @@ namespace welvoRia
 				Array.Clear(mPacketTransferDatagramReceivedBuffer, 0, mPacketTransferPacketLenMax);
 			}
 			mPacketTransferReceivedATPacketNo = 0;
-			mPacketTransferReceivedATDateTime = DateTime.Now;
+			mPacketTransferReceivedATDateTime = DateTime.MinValue;
 			mPacketTransferSendingPacketNoAT = 0;
 			mPacketTransferSendingPacketNoACK = 0;
 			mPacketTransferSendingPacketNoRealTime = 0;

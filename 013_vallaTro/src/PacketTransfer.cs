@@ -1,6 +1,4 @@
-using zenmeNo;
 using renroNo;
-using quararelThemis;
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
@@ -154,7 +152,7 @@ namespace vallaTro
             mDatagramReceivedIsHadLenL = false;
             mDatagramReceivedPacketLen = 0;
             mPacketTransferReceivedPacketNo = 0;
-            mPacketTransferReceivedDateTime = DateTime.Now;
+            mPacketTransferReceivedDateTime = DateTime.MinValue;
 
             return true;
         }

@@ -1,5 +1,3 @@
-using zenmeNo;
-using quararelThemis;
 using System.Threading;
 
 namespace vallaTro

@@ -1,5 +1,3 @@
-using zenmeNo;
-using quararelThemis;
 
 namespace vallaTro
 {
