@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.IO.Ports;
 using System.Linq;
 using System.Threading;
-using quararelConfiger;
+using sriConfiger;
 
 namespace pelmeNex
 {

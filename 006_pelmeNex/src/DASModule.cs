@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
 
-using quararelModernUI.Presentation;
-using zenmeNo.VirtualInstruments.DataReceiver;
-using quararelConfiger;
+using sriModernUI.Presentation;
+using sriConfiger;
 using System.Threading;
 
 namespace pelmeNex
@@ -95,7 +94,7 @@ namespace pelmeNex
         {
             if (mDASManager.mNetworkManager != null)
             {
-                mDASManager.mNetworkManager.GetErrorInfor();
+                return mDASManager.mNetworkManager.GetErrorInfor();
             }
             return "";
         }

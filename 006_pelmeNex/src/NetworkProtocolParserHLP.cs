@@ -13,7 +13,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-using quararelConfiger;
+using sriConfiger;
 using zenmeNo;
 
 namespace pelmeNex

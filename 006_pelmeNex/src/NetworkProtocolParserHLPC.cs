@@ -1,10 +1,6 @@
-using zenmeNo;
 using System;
 using System.Collections.Generic;
-using System.IO.Ports;
-using System.Security.Cryptography;
 using static pelmeNex.NetworkProtocolParser;
-using System.Diagnostics.Metrics;
 using System.IO;
 
 namespace pelmeNex

@@ -1,5 +1,3 @@
-using garnoNix;
-using sriConfiger;
 using zenmeNo;
 using System;
 using System.Collections.Generic;
@@ -142,6 +140,7 @@ namespace pelmeNex
                 }
                 if (chkSum != data[headIndex + protocolLen - 1])
                 {
+                    ErrorDataReceived?.Invoke(data, 0);
                     return headIndex + Math.Min(10, protocolLen);
                 }
 

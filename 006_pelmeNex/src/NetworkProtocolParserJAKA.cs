@@ -1,4 +1,3 @@
-using sriConfiger;
 using zenmeNo;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using zenmeNo;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -48,7 +48,7 @@ public class NetworkManager
     public event EventHandler<string>? TcpClientServerDisconnected;
 
     // 串口
-    private SerialPort mSerialPort;
+    protected SerialPort mSerialPort;
     private Mutex mSerialPortMutex;
     private string mSerialPortName;
 

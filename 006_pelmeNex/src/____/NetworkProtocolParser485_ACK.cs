@@ -1,4 +1,4 @@
-using quararelConfiger;
+using sriConfiger;
 using zenmeNo;
 using System;
 using System.Collections.Generic;
@@ -124,7 +124,6 @@ namespace pelmeNex.通信协议
                    return index;
                 }
 
-                index = headIndex + 12;
                 return index;
 
             }
