@@ -146,6 +146,7 @@ namespace Wpf.Ui.Demo.Simple.Models
             Id = id;
         }
     }
+#if false // repeat of Models/MotorStatus.cs, which the code uses
     /// <summary>
     /// States held in MotorStatusEnum; the constructor starts every motor at Unknown.
     /// </summary>
@@ -174,5 +175,6 @@ namespace Wpf.Ui.Demo.Simple.Models
         TrigerOkEnabled,
 
     }
+#endif
 
 }

@@ -9,8 +9,8 @@
  */
 using cszmcaux;
 using weldeTia;
-using quararelModernUI;
-using quararelModernUI.Presentation;
+using sriModernUI;
+using sriModernUI.Presentation;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -27,7 +27,6 @@ using Wpf.Ui.Demo.Simple.Models;
 using Wpf.Ui.Demo.Simple.ViewModels;
 using Wpf.Ui.Demo.Simple.Views.Control;
 using Application = System.Windows.Application;
-using DataTable = weldeTia.DataTable;
 using MessageBox = System.Windows.MessageBox;
 using Timer = System.Threading.Timer;
 

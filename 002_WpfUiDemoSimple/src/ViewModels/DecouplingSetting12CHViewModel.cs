@@ -18,8 +18,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Windows.Input;
 using Microsoft.Win32;
-using telnoDex.Module;
-using quararelModernUI;
+using sriModernUI;
 using Wpf.Ui.Demo.Simple.Common;
 using Wpf.Ui.Demo.Simple.Views.Control;
 

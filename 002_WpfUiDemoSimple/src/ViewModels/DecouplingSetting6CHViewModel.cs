@@ -7,7 +7,6 @@
  * dictionary. Loading and importing copy the dictionary back into the grid. SaveData writes both
  * the CSV and the flag, and refuses only a changed flag while real-time upload runs.
  */
-using INIFileParser;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -131,14 +130,14 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             {
                 // The same language check and the same two strings appear in SetEnable and
                 // EnableBtnClick, so a wording change has to be made in all three places.
-                if (MainWindow.G_LANGUAGE == quararelModernUI.SYSTEM_LANGUAGE.CN)
+                if (MainWindow.G_LANGUAGE == sriModernUI.SYSTEM_LANGUAGE.CN)
                     EnableBtnText = "禁用解耦";
                 else
                     EnableBtnText = "Disable Decoupling";
             }
             else
             {
-                if (MainWindow.G_LANGUAGE == quararelModernUI.SYSTEM_LANGUAGE.CN)
+                if (MainWindow.G_LANGUAGE == sriModernUI.SYSTEM_LANGUAGE.CN)
                     EnableBtnText = "使能解耦";
                 else
                     EnableBtnText = "Enable Decoupling";
@@ -302,14 +301,14 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             // refreshed.
             if (mEnableDecouplingSetting6CH)
             {
-                if (MainWindow.G_LANGUAGE == quararelModernUI.SYSTEM_LANGUAGE.CN)
+                if (MainWindow.G_LANGUAGE == sriModernUI.SYSTEM_LANGUAGE.CN)
                     EnableBtnText = "禁用解耦";
                 else
                     EnableBtnText = "Disable Decoupling";
             }
             else
             {
-                if (MainWindow.G_LANGUAGE == quararelModernUI.SYSTEM_LANGUAGE.CN)
+                if (MainWindow.G_LANGUAGE == sriModernUI.SYSTEM_LANGUAGE.CN)
                     EnableBtnText = "使能解耦";
                 else
                     EnableBtnText = "Enable Decoupling";
@@ -1156,14 +1155,14 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
 
             if (mEnableDecouplingSetting6CH)
             {
-                if (MainWindow.G_LANGUAGE == quararelModernUI.SYSTEM_LANGUAGE.CN)
+                if (MainWindow.G_LANGUAGE == sriModernUI.SYSTEM_LANGUAGE.CN)
                     EnableBtnText = "禁用解耦";
                 else
                     EnableBtnText = "Disable Decoupling";
             }
             else
             {
-                if (MainWindow.G_LANGUAGE == quararelModernUI.SYSTEM_LANGUAGE.CN)
+                if (MainWindow.G_LANGUAGE == sriModernUI.SYSTEM_LANGUAGE.CN)
                     EnableBtnText = "使能解耦";
                 else
                     EnableBtnText = "Enable Decoupling";

@@ -22,8 +22,6 @@ using System.Windows.Threading;
 using Wpf.Ui.Demo.Simple.Common;
 using Wpf.Ui.Demo.Simple.DataAccess;
 using Wpf.Ui.Demo.Simple.Models;
-using Wpf.Ui.Demo.Simple.Models.Rd;
-using Wpf.Ui.Demo.Simple.Processes;
 using Wpf.Ui.Demo.Simple.ViewModels;
 using Wpf.Ui.Demo.Simple.Views.Control;
 using Wpf.Ui.Demo.Simple.Views.Pages;

@@ -8,7 +8,6 @@ using System.IO;
 using System.Windows;
 using Wpf.Ui.Demo.Simple.Common;
 using Wpf.Ui.Demo.Simple.Models;
-using Wpf.Ui.Demo.Simple.Services;
 using Wpf.Ui.Demo.Simple.Views.Control;
 
 

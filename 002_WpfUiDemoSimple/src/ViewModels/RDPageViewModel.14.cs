@@ -1,4 +1,3 @@
-using SciChart.Examples.Demo.Common.Tutorial;
 using pelmeNex;
 using telnoDex;
 using sriModernUI;
@@ -23,7 +22,6 @@ using Wpf.Ui.Demo.Simple.Common;
 using Wpf.Ui.Demo.Simple.Models;
 using Wpf.Ui.Demo.Simple.Views.Control;
 using Wpf.Ui.Demo.Simple.Views.Pages;
-using Wpf.Ui.Mvvm.Contracts;
 using MessageBox = System.Windows.MessageBox;
 
 namespace Wpf.Ui.Demo.Simple.ViewModels

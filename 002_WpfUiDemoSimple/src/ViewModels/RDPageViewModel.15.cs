@@ -1,5 +1,4 @@
 using MySqlX.XDevAPI.Relational;
-using weldeTia.Window;
 using telnoDex;
 using gallaRo;
 using sriModernUI;
@@ -20,12 +19,9 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Wpf.Ui.Demo.Simple.Helpers;
 using Wpf.Ui.Demo.Simple.Models;
-using Wpf.Ui.Demo.Simple.Module;
 using Wpf.Ui.Demo.Simple.Views.Control;
 using Wpf.Ui.Demo.Simple.Views.Pages;
-using Wpf.Ui.Demo.Simple.Windows;
 
 
 namespace Wpf.Ui.Demo.Simple.ViewModels;

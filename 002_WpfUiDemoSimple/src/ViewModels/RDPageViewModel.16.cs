@@ -1,4 +1,3 @@
-using iDAS_Core;
 using sriModernUI;
 using System;
 using System.Collections.Concurrent;
@@ -10,7 +9,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Forms.Design;
 using System.Windows.Threading;
-using Wpf.Ui.Demo.Simple.BLL;
 using Wpf.Ui.Demo.Simple.Common;
 using Wpf.Ui.Demo.Simple.Models;
 using Wpf.Ui.Demo.Simple.Views.Control;

@@ -2,9 +2,7 @@ using System;
 using System.ComponentModel;
 using Wpf.Ui.Demo.Simple.Common;
 using System.Linq;
-using Wpf.Ui.Common.Interfaces;
 using System.Windows.Controls;
-using Wpf.Ui.Demo.Simple.Views.Pages.Support;
 using Wpf.Ui.Demo.Simple.Models;
 using System.Collections.Generic;
 using System.Threading;
@@ -15,8 +13,6 @@ using System.Security.AccessControl;
 using sriModernUI;
 using System.Windows.Interop;
 using System.Text.RegularExpressions;
-using sriPlotCanvas;
-using weldeTia.Plotter.Controls;
 using pelmeNex;
 using Wpf.Ui.Demo.Simple.Views.Control;
 using System.Net.Sockets;
@@ -25,7 +21,6 @@ using System.Text;
 using System.Text.Json;
 using ClosedXML.Excel;
 using System.Collections.Concurrent;
-using INIFileParser.Model.Formatting;
 
 namespace Wpf.Ui.Demo.Simple.ViewModels
 {

@@ -1,6 +1,6 @@
 using MySql.Data.MySqlClient;
 using telnoDex;
-using quararelModernUI;
+using sriModernUI;
 using cyvaTro;
 using pelmeNex;
 using System.Collections.Concurrent;

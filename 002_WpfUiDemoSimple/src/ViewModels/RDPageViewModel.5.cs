@@ -1,15 +1,8 @@
 using DocumentFormat.OpenXml.Drawing.Charts;
 using DocumentFormat.OpenXml.VariantTypes;
-using MonitorPlatform.DAQ.SOEM;
-using MonitorPlatform.DAQ;
 using sriModernUI;
-using renroNo.Cache;
 using renroNo;
-using cyvaTro.Plotter2;
 using cyvaTro;
-using sriPlotter;
-using sriSQL;
-using sri_ucPloter;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

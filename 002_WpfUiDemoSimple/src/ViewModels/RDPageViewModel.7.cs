@@ -1,6 +1,3 @@
-using cyvaTro.Render;
-using cyvaTro.Ploter;
-using cyvaTro.Managers;
 using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.IO;
@@ -8,8 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Windows;
 using Wpf.Ui.Demo.Simple.Models;
-using Button = Wpf.Ui.Controls.Button;
-using Dashboard = cyvaTro.Ploter.Dashboard;
 using DataGrid = System.Windows.Controls.DataGrid;
 using Wpf.Ui.Demo.Simple.Views.Pages;
 using Wpf.Ui.Demo.Simple.Common;
@@ -19,17 +14,14 @@ using System.Net.Sockets;
 using Google.Protobuf;
 using System.Net.WebSockets;
 using System.IO.Ports;
-using Wpf.Ui.Demo.Simple.Services;
 using static Wpf.Ui.Demo.Simple.ViewModels.ConfigTestConmunicateViewModel;
 using ClosedXML;
 using System.Windows.Threading;
 using System.Data.SqlTypes;
 using System.Runtime.InteropServices.ComTypes;
-using static Wpf.Ui.Demo.Simple.Views.Pages.ConfigTestPage;
 using Application = System.Windows.Application;
 using static System.Resources.ResXFileRef;
 using Wpf.Ui.Demo.Simple.Views.Control;
-using pelmeNex.Collector;
 
 namespace Wpf.Ui.Demo.Simple.ViewModels
 {

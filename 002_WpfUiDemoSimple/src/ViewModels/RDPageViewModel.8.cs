@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using quararelModernUI;
+using sriModernUI;
 using Wpf.Ui.Demo.Simple.Common;
 using Wpf.Ui.Demo.Simple.Models;
 using Color = System.Windows.Media.Color;

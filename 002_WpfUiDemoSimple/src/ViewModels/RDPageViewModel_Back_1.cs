@@ -1,6 +1,4 @@
-using log;
-using weldeTia.Controls;
-using quararelModernUI;
+using sriModernUI;
 using System;
 using System.Collections.Concurrent;
 using System.ComponentModel;
@@ -15,7 +13,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using Wpf.Ui.Demo.Simple.DAS;
 using Wpf.Ui.Demo.Simple.Common;
 using Wpf.Ui.Demo.Simple.Models;
 using Wpf.Ui.Demo.Simple.Views.Control;
@@ -23,7 +20,6 @@ using Wpf.Ui.Demo.Simple.Views.Pages;
 using Path = System.IO.Path;
 using System.Linq.Expressions;
 using System.Xml.Serialization;
-using static Wpf.Ui.Demo.Simple.Common.UartHelper;
 
 namespace Wpf.Ui.Demo.Simple.ViewModels
 {

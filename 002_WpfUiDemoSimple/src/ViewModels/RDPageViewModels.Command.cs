@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Wpf.Ui.Demo.Simple.Controls;
 using Wpf.Ui.Demo.Simple.Enums;
 using Wpf.Ui.Demo.Simple.Models;
 using Wpf.Ui.Demo.Simple.Views.Control;
@@ -26,7 +25,6 @@ using System.Dynamic;
 using System.Net.Http;
 using System.Windows.Controls.Primitives;
 using weldeTia;
-using Wpf.Ui.Demo.Simple.Services;
 using Wpf.Ui.Demo.Simple.ViewModels;
 
 namespace Wpf.Ui.Demo.Simple.ViewModels

@@ -8,7 +8,6 @@ using System;
 using System.Windows;
 using System.ComponentModel;
 using Wpf.Ui.Demo.Simple.Common;
-using Wpf.Ui.Demo.Simple.Other;
 
 namespace Wpf.Ui.Demo.Simple.ViewModels
 {

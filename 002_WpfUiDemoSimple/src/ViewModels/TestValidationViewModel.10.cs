@@ -17,18 +17,12 @@ using System.Text;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
-using HandyControl.Controls;
-using HandyControl.Data;
-using weldeTia.CustomControl;
 using pelmeNex;
 using telnoDex;
 using sriModernUI;
 using Wpf.Ui.Demo.Simple.Common;
-using Wpf.Ui.Demo.Simple.Hardware_Drive;
-using Wpf.Ui.Demo.Simple.Helpers;
 using Wpf.Ui.Demo.Simple.Models;
 using Wpf.Ui.Demo.Simple.Views.Control;
-using static FreeTestModel.sriDataPublic;
 using MessageBox = System.Windows.MessageBox;
 
 namespace Wpf.Ui.Demo.Simple.ViewModels

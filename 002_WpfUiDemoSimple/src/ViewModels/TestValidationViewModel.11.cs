@@ -13,7 +13,6 @@ using Wpf.Ui.Demo.Simple.Common;
 using System.Collections.Generic;
 using System.Linq;
 using Wpf.Ui.Demo.Simple.Enums;
-using Wpf.Ui.Demo.Simple.Log;
 using pelmeNex;
 using System.Windows.Resources;
 using System.Xml.Serialization;

@@ -14,7 +14,6 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Media.Imaging;
-using Wpf.Ui.Demo.Simple.Cmd;
 using Wpf.Ui.Demo.Simple.DataAccess;
 using Wpf.Ui.Demo.Simple.Models;
 using Wpf.Ui.Demo.Simple.Views.Control;

@@ -17,66 +17,6 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
 {
     public partial class TestValidationViewModel : INotifyPropertyChanged
     {
-        // 当前绑定的D页面ViewModel。
-        private RDPageViewModel mRDPageViewModel;
-
-        // 自动测试线程标志。
-        private bool mAutoTestFlag;
-        // 通信性功能验证线程标志。
-        private bool mCommunicateTestFlag;
-        // Zero功能验证线程标志。
-        private bool mZeroTestFlag;
-        // KeepLoading功能验证线程标志。
-        private bool mKeepLoadingTestFlag;
-
-        // 通信测试完成停止标识
-        private bool mCommunicateStopFlag;
-        // ZERO测试完成停止标识
-        private bool mZeroStopFlag;
-        // KeepLoading测试完成停止标识
-        private bool mKeepLoadingStopFlag;
-        // 自动测试停止标识
-        private bool mAutoStopFlag;
-
-        // 零位测试完成标识。
-        private bool mZeroCompeleteFlag;
-        // 静置测试完成标识。
-        private bool mKeepLoadingCompeleteFlag;
-
-        // 通信性测试配置表。
-        public Dictionary<string, Dictionary<string, CommunicateConfig>> mConmunicateConfigMap;
-
-        // 截图文件名称。
-        private string mCommunicatePictureName;
-
-        // 零飘测试结果。
-        public ObservableCollection<CalcDataModel> mZeroValueList { get; set; }
-        // 静置测试结果。
-        public ObservableCollection<CalcDataModel> mKeepLoadingList { get; set; }
-        // 通信性测试结果。
-        public ObservableCollection<NameValueModel> mCommunicateList { get; set; }
-        // 通信性测试截图。
-        public ObservableCollection<CommunicateScreenshotModel> ImageCollection { get; set; }
-
-        // 从机下拉列表。
-        public ObservableCollection<string> mSlavesDataList { get; set; }
-
-        // 查询选中的测试记录。
-        public TestRecordModel SelectTestRecordModel { get; set; }
-
-        // 零位测试图像资源。
-        public BitmapSource ImageSourceZeroValue { get; set; }
-        // 静置测试图像资源。
-        public BitmapSource ImageSourceKeepLoading { get; set; }
-
-        // 测试中，禁止后续点击事件。
-        public bool IsEnableTextBox { get; set; }
-
-        // 当前选中的通信参数快捷按钮条目。
-        public CommunicateItemViewModel SelectedItem { get; set; }
-        public CommunicateItemViewModel SelectedProtolItem { get; set; }
-        
-        public string SelectSlaveData { get; set; }
 
 
         /// <summary>

@@ -1,7 +1,5 @@
 using ClosedXML.Excel;
 using MySql.Data.MySqlClient;
-using pelmeNex.Sensor;
-using pelmeNex.Util;
 using telnoDex;
 using System;
 using System.Collections.Generic;
@@ -11,7 +9,6 @@ using System.Linq;
 using System.Net.Sockets;
 using Wpf.Ui.Demo.Simple.DataAccess;
 using Wpf.Ui.Demo.Simple.Models;
-using Wpf.Ui.Demo.Simple.Utils;
 using Wpf.Ui.Demo.Simple.Views.Control;
 
 namespace Wpf.Ui.Demo.Simple.ViewModels

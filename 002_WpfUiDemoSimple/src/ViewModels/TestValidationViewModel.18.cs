@@ -11,7 +11,6 @@ using System.Windows.Media.Imaging;
 using System.Threading.Channels;
 using Wpf.Ui.Demo.Simple.Common;
 using Wpf.Ui.Demo.Simple.Models;
-using Wpf.Ui.Demo.Simple.Services;
 using Google.Protobuf.WellKnownTypes;
 using pelmeNex;
 

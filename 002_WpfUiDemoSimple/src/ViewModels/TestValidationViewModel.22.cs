@@ -1,11 +1,7 @@
 using Google.Protobuf;
-using IniParser;
-using IniParser.Model;
 using Microsoft.Win32;
 using MySql.Data.MySqlClient;
 using pelmeNex;
-using pelmeNex.sriProtocol;
-using sri_daq_server.protocol;
 using weldeTia;
 using cyvaTro;
 using System;

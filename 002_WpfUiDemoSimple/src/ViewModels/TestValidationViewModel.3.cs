@@ -21,9 +21,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
     using System.Xml.Serialization;
     using Wpf.Ui.Demo.Simple.Common;
     using Wpf.Ui.Demo.Simple.DataAccess;
-    using Wpf.Ui.Demo.Simple.MessageBox;
     using Wpf.Ui.Demo.Simple.Models;
-    using Wpf.Ui.Demo.Simple.Windows;
 
     public partial class TestValidationViewModel : INotifyPropertyChanged
     {     

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Controls;
 using Wpf.Ui.Controls;
-using sriModernUI.Controls;
 using System.Xml.Serialization;
 using System.ComponentModel;
 using Wpf.Ui.Demo.Simple.Common;

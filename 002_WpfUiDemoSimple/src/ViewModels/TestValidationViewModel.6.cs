@@ -1,8 +1,5 @@
 using Google.Protobuf;
 using weldeTia;
-using weldeTia.Controls.DataMonitorGridControl;
-using weldeTia.Controls.Plotter2D;
-using weldeTia.Nav.Ros;
 using pelmeNex;
 using telnoDex;
 using gallaRo;
@@ -26,7 +23,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Wpf.Ui.Common;
 using Wpf.Ui.Demo.Simple.Common;
 using Wpf.Ui.Demo.Simple.DataAccess;
 using Wpf.Ui.Demo.Simple.Models;

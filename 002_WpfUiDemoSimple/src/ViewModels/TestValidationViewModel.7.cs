@@ -1,10 +1,7 @@
 using Google.Protobuf.WellKnownTypes;
-using iFactory.Ecat;
-using iFactory.Enums;
 using MySqlX.XDevAPI.Common;
 using gallaRo;
 using sriModernUI;
-using RenroNo;
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
@@ -23,14 +20,9 @@ using System.Windows.Documents;
 using System.Windows.Threading;
 using Wpf.Ui.Demo.Simple.Common;
 using Wpf.Ui.Demo.Simple.Models;
-using Wpf.Ui.Demo.Simple.SQLServer;
-using Wpf.Ui.Demo.Simple.UsbCamera;
-using Wpf.Ui.Demo.Simple.Utils;
 using Wpf.Ui.Demo.Simple.Views.Control;
 using Wpf.Ui.Demo.Simple.Views.Pages;
 using static MySql.Data.MySqlClient.MySqlBulkLoader;
-using static iFactory.Ecat.FactoryEcatManager;
-using static Wpf.Ui.Demo.Simple.Common.DataStructConvert;
 
 namespace Wpf.Ui.Demo.Simple.ViewModels
 {

@@ -227,8 +227,6 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
         private BitmapSource _imageSourceTemperature;
         private int _selectedTabIndex;
         private bool _IsEnableTextBox;
-        private ObservableCollection<CommunicateScreenshotModel> _imageCollection;
-        private ObservableCollection<CommunicateScreenshotModel> _imageDiretion;
         private bool _IsEnableDiretion;
         private CommunicateScreenshotModel _SelectImage;
         private CommunicateScreenshotModel _SelectDiretionImage;
@@ -247,7 +245,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
         private bool _KeepLoadingAutoSave;
         private string _ConnectText;
         private int _SelectIncreaseWeightIndex;
-        private int _SelectTemperatureIndex;
+        private int _SelectTemperatureIndex = -1;
         private double _FullScale;
         private double _LoadingError;
         private double _FullScaleError;

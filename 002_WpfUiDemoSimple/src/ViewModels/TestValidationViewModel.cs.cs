@@ -1,11 +1,8 @@
 using ClosedXML.Excel;
-using weldeTia.Control;
-using weldeTia.Helper;
 using telnoDex;
-using quararelModernUI;
+using sriModernUI;
 using renroNo;
 using cyvaTro;
-using cyvaTro.Models;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -21,19 +18,8 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 using Wpf.Ui.Demo.Simple.Common;
 using static Wpf.Ui.Demo.Simple.Common.ZLGCAN;
-using Wpf.Ui.Demo.Simple.Helper;
 using Wpf.Ui.Demo.Simple.Models;
-using Wpf.Ui.Demo.Simple.Services.FxGLIDiretion;
-using Wpf.Ui.Demo.Simple.Services.FxZRFDiretion;
-using Wpf.Ui.Demo.Simple.Services.MxGLIDiretion;
-using Wpf.Ui.Demo.Simple.Services.MxZRFDiretion;
-using Wpf.Ui.Demo.Simple.Services.MyGLIDiretion;
-using Wpf.Ui.Demo.Simple.Services.MyZRFDiretion;
-using Wpf.Ui.Demo.Simple.Services.MzGLIDiretion;
-using Wpf.Ui.Demo.Simple.Services.MzZRFDiretion;
-using Wpf.Ui.Demo.Simple.Wpf.Ui.Demo.Simple.Services;
 using Wpf.Ui.Demo.Simple.Views.Control;
-using Wpf.Ui.Demo.Simple.Views.Control.Control;
 namespace Wpf.Ui.Demo.Simple.ViewModels
 {
     public partial class TestValidationViewModel : INotifyPropertyChanged

@@ -5,7 +5,6 @@
  * receive box is emptied through the view model once it passes 1000 lines. Typing in the file
  * combo box filters its items. Loading the page sets a static flag on MainWindow.
  */
-using brameBex.Globle;
 using brameBex.Managers;
 using weldeTia;
 using System.Collections.Generic;

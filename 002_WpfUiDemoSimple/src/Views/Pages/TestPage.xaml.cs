@@ -15,11 +15,9 @@ using System.ComponentModel;
 using Wpf.Ui.Demo.Simple.Models;
 using Wpf.Ui.Demo.Simple.Common;
 
-using quararelModernUI;
-using quararelModernUI.Presentation;
-using brameBex.Globle;
+using sriModernUI;
+using sriModernUI.Presentation;
 using brameBex.Managers;
-using brameBex.PloterHelpers;
 using cyvaTro;
 
 
