@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace Wpf.Ui.Demo.Simple
+{
+    /// <summary>
+    /// The program: starts with MainWindow (App.xaml).
+    /// </summary>
+    public partial class App : Application
+    {
+    }
+}
