@@ -1,6 +1,5 @@
 // Stand-in for the SciChart charting library (not served): the data side, i.e. ranges, XY data series
 // that really keep their points (capped to FifoCapacity, oldest dropped first) and IComparable.ToDouble.
-using System.Globalization;
 
 namespace SciChart.Data.Model
 {
@@ -23,7 +22,7 @@ namespace SciChart.Core.Extensions
     {
         public static double ToDouble(this IComparable comparable)
         {
-            return Convert.ToDouble(comparable, CultureInfo.InvariantCulture);
+            return Convert.ToDouble(comparable);
         }
     }
 }

@@ -119,9 +119,11 @@ public class BranezaViewModel : INotifyPropertyChanged
     /// </summary>
     public BranezaViewModel()
     {
-        mMotorTemp1 = new MotorInfo(1);
-        mMotorTemp2 = new MotorInfo(2);
-        mMotorTemp3 = new MotorInfo(3);
+        // The working copies are the shown objects, so the targets and speeds that ReadIniFile loads
+        // are still there after connecting.
+        mMotorTemp1 = _motor1;
+        mMotorTemp2 = _motor2;
+        mMotorTemp3 = _motor3;
         IsEnableRealTime = true;
         // Shared helper owned by MainWindow; the SelectedBranezaAdapter and RealTimeBranezaInput
         // setters write through it, so it must be non-null before they are first assigned.
@@ -688,10 +690,9 @@ public class BranezaViewModel : INotifyPropertyChanged
         }
     }
     /// <summary>
-    /// Loads the saved settings, falling back to 5000 for each target and 1000 for each speed. Axis
-    /// 1's speed key has no numeric suffix, unlike those of axes 2 and 3, so changing any key name
-    /// loses the values already saved under it. The two setters used here write their values
-    /// straight back to the file.
+    /// Loads the saved settings, falling back to 5000 for each target and 1000 for each speed. The
+    /// target and speed keys carry the axis number, as MotorInfo writes them. The two setters used
+    /// here write their values straight back to the file.
     /// </summary>
     public void ReadIniFile()
     {
@@ -699,7 +700,7 @@ public class BranezaViewModel : INotifyPropertyChanged
         RealTimeBranezaInput = mIniParserHelper.ReadInt("Config", "RealTimeBranezaInput", 0);
 
         Motor1.Targetlocation = mIniParserHelper.ReadInt("Config", "Targetlocation1", 5000);
-        Motor1.Runningspeed = mIniParserHelper.ReadInt("Config", "Runningspeed", 1000);
+        Motor1.Runningspeed = mIniParserHelper.ReadInt("Config", "Runningspeed1", 1000);
         Motor2.Targetlocation = mIniParserHelper.ReadInt("Config", "Targetlocation2", 5000);
         Motor2.Runningspeed = mIniParserHelper.ReadInt("Config", "Runningspeed2", 1000);
         Motor3.Targetlocation = mIniParserHelper.ReadInt("Config", "Targetlocation3", 5000);

@@ -229,7 +229,7 @@ public partial class RDPageViewModel : INotifyPropertyChanged
                     {
                         if (mIsRealTime)
                         {
-                            int sensorNum = this.mRealDataList.Count;
+                            int sensorNum = mRealDataList.Count;
                             for (int j = 0; j < PointPerPackage; j++)
                             {
                                 #region 计算绘图时间

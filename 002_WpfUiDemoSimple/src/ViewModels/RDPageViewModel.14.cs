@@ -201,22 +201,22 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                         {
                             case "TCP Client":
                                 {
-                                    mDASModule.StopNetworkConnect(COMMTYPE.TCP_CLIENT);
+                                    mDASModule.StopNetworkConnect(COMMTYPE.TCPClient);
                                     break;
                                 }
                             case "TCP Server":
                                 {
-                                    mDASModule.StopNetworkConnect(COMMTYPE.TCP_SERVER);
+                                    mDASModule.StopNetworkConnect(COMMTYPE.TCPServer);
                                     break;
                                 }
                             case "UDP Client":
                                 {
-                                    mDASModule.StopNetworkConnect(COMMTYPE.UDP_CLIENT);
+                                    mDASModule.StopNetworkConnect(COMMTYPE.UDPClient);
                                     break;
                                 }
                             case "UDP Server":
                                 {
-                                    mDASModule.StopNetworkConnect(COMMTYPE.UDP_SERVER);
+                                    mDASModule.StopNetworkConnect(COMMTYPE.UDPServer);
                                     break;
                                 }
                         }
@@ -289,13 +289,13 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                         }
                                         return;
                                     }
-                                    ret = mDASModule.RunNetworkConnect(COMMTYPE.TCP_CLIENT, SelectedIp, TpPort, mIpMap[SelectedAdapter], LpPort);
+                                    ret = mDASModule.RunNetworkConnect(COMMTYPE.TCPClient, SelectedIp, TpPort, mIpMap[SelectedAdapter], LpPort);
 
                                     break;
                                 }
                             case "TCP Server":
                                 {
-                                    ret = mDASModule.RunNetworkConnect(COMMTYPE.TCP_SERVER, "", TpPort, mIpMap[SelectedAdapter], LpPort);
+                                    ret = mDASModule.RunNetworkConnect(COMMTYPE.TCPServer, "", TpPort, mIpMap[SelectedAdapter], LpPort);
                                     break;
                                 }
                             case "UDP Client":
@@ -312,12 +312,12 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                         }
                                         return;
                                     }
-                                    ret = mDASModule.RunNetworkConnect(COMMTYPE.UDP_CLIENT, SelectedIp, TpPort, mIpMap[SelectedAdapter], LpPort);
+                                    ret = mDASModule.RunNetworkConnect(COMMTYPE.UDPClient, SelectedIp, TpPort, mIpMap[SelectedAdapter], LpPort);
                                     break;
                                 }
                             case "UDP Server":
                                 {
-                                    ret = mDASModule.RunNetworkConnect(COMMTYPE.UDP_SERVER, "", TpPort, mIpMap[SelectedAdapter], LpPort);
+                                    ret = mDASModule.RunNetworkConnect(COMMTYPE.UDPServer, "", TpPort, mIpMap[SelectedAdapter], LpPort);
                                     break;
                                 }
                         }

@@ -1,4 +1,3 @@
-using MySqlX.XDevAPI.Relational;
 using telnoDex;
 using gallaRo;
 using sriModernUI;
@@ -250,7 +249,7 @@ public partial class RDPageViewModel : INotifyPropertyChanged
             }
             else
             {
-                SendCanData(false);
+                SendCanData(false, (uint)mPackTime);
             }
         }
         else if (SelectCommunicate == 4)
@@ -261,7 +260,7 @@ public partial class RDPageViewModel : INotifyPropertyChanged
             }
             else
             {
-                SendCanData_FD(false);
+                SendCanData_FD(false, (uint)mPackTime);
             }
         }
         else

@@ -1,4 +1,3 @@
-using MySql.Data.MySqlClient;
 using telnoDex;
 using sriModernUI;
 using cyvaTro;
@@ -125,16 +124,16 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                         switch (SelectTypeNet)
                         {
                             case "TCP Client":
-                                mDASModule.StopNetworkConnect(COMMTYPE.COMMTYPE_TCP_CLIENT);
+                                mDASModule.StopNetworkConnect(COMMTYPE.TCPClient);
                                 break;
                             case "TCP Server":
-                                mDASModule.StopNetworkConnect(COMMTYPE.COMMTYPE_TCP_SERVER);
+                                mDASModule.StopNetworkConnect(COMMTYPE.TCPServer);
                                 break;
                             case "UDP Client":
-                                mDASModule.StopNetworkConnect(COMMTYPE.COMMTYPE_UDP_CLIENT);
+                                mDASModule.StopNetworkConnect(COMMTYPE.UDPClient);
                                 break;
                             case "UDP Server":
-                                mDASModule.StopNetworkConnect(COMMTYPE.COMMTYPE_UDP_SERVER);
+                                mDASModule.StopNetworkConnect(COMMTYPE.UDPServer);
                                 break;
                         }
 
@@ -194,10 +193,10 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
 
                                     return false;
                                 }
-                                bRet = mDASModule.RunNetworkConnect(COMMTYPE.COMMTYPE_TCP_CLIENT, SelectedIp,TpPort, mIpMap[SelectedAdapter], LpPort);
+                                bRet = mDASModule.RunNetworkConnect(COMMTYPE.TCPClient, SelectedIp,TpPort, mIpMap[SelectedAdapter], LpPort);
                                 break;
                             case "TCP Server":
-                                bRet = mDASModule.RunNetworkConnect(COMMTYPE.COMMTYPE_TCP_SERVER, "",TpPort, mIpMap[SelectedAdapter], LpPort);
+                                bRet = mDASModule.RunNetworkConnect(COMMTYPE.TCPServer, "",TpPort, mIpMap[SelectedAdapter], LpPort);
                                 break;
                             case "UDP Client":
                                 if (string.IsNullOrEmpty(SelectedIp))
@@ -213,10 +212,10 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
 
                                     return false;
                                 }
-                                bRet = mDASModule.RunNetworkConnect(COMMTYPE.COMMTYPE_UDP_CLIENT, SelectedIp,TpPort, mIpMap[SelectedAdapter], LpPort);
+                                bRet = mDASModule.RunNetworkConnect(COMMTYPE.UDPClient, SelectedIp,TpPort, mIpMap[SelectedAdapter], LpPort);
                                 break;
                             case "UDP Server":
-                                bRet = mDASModule.RunNetworkConnect(COMMTYPE.COMMTYPE_UDP_SERVER, "",TpPort, mIpMap[SelectedAdapter], LpPort);
+                                bRet = mDASModule.RunNetworkConnect(COMMTYPE.UDPServer, "",TpPort, mIpMap[SelectedAdapter], LpPort);
                                 break;
                         }
 
@@ -329,7 +328,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                         if (File.Exists(okFile)) File.Delete(okFile);
 
                         mSlavesList.Clear();
-                        bool bret = StartQUARAREL_Ethercat(50, 0);
+                        bool bret = StartSRI_Ethercat(50, 0);
                         if (bret == true)
                         {
                             int waitCnt = 0;                            
@@ -495,7 +494,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                 {
                                     ThreadParams tp = new ThreadParams()
                                     {
-                                        devHandle = this.mDevHandle,
+                                        devHandle = mDevHandle,
                                         chnHandle = chnHandle[i],
                                         chnNum = i
                                     };
@@ -508,7 +507,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                 {
                                     ThreadParams tp = new ThreadParams()
                                     {
-                                        devHandle = this.mDevHandle,
+                                        devHandle = mDevHandle,
                                         chnHandle = chnHandle[i],
                                         chnNum = i
                                     };
@@ -546,7 +545,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                 {
                                     ThreadParams tp = new ThreadParams()
                                     {
-                                        devHandle = this.mDevHandle,
+                                        devHandle = mDevHandle,
                                         chnHandle = chnHandle[i],
                                         chnNum = i
                                     };
@@ -559,7 +558,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                 {
                                     ThreadParams tp = new ThreadParams()
                                     {
-                                        devHandle = this.mDevHandle,
+                                        devHandle = mDevHandle,
                                         chnHandle = chnHandle[i],
                                         chnNum = i
                                     };
@@ -663,7 +662,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                             {
                                 ThreadParams tp = new ThreadParams()
                                 {
-                                    devHandle = this.mDevHandle,
+                                    devHandle = mDevHandle,
                                     chnHandle = chnHandle[i],
                                     chnNum = i,
                                     type = 1
@@ -676,7 +675,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                             {
                                 ThreadParams tp = new ThreadParams()
                                 {
-                                    devHandle = this.mDevHandle,
+                                    devHandle = mDevHandle,
                                     chnHandle = chnHandle[i],
                                     chnNum = i,
                                     type = 1

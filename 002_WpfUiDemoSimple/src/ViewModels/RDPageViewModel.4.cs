@@ -49,7 +49,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
 
                 if (ConnectFlag)
                 {                   
-                    if (SelectCommunicate == (int)CommunicateType.USB || SelectCommunicate == (int)CommunicateType.LAN)
+                    if (SelectCommunicate == (int)CommunicateType.SerialPort || SelectCommunicate == (int)CommunicateType.Ethernet)
                     {
                         if (SelectProtocol == "Default")
                         {
@@ -410,7 +410,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                             return true;
                         }
                     }
-                    else if (SelectCommunicate == (int)CommunicateType.WIFI)
+                    else if (SelectCommunicate == (int)CommunicateType.Ethercat)
                     {
                         if (ExportDataDialog.ExportFlag)
                         {
@@ -574,7 +574,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                             return false;
                         }
                     }
-                    else if (SelectCommunicate == (int)CommunicateType.CAN)
+                    else if (SelectCommunicate == (int)CommunicateType.Can)
                     {
                         if (String.IsNullOrEmpty(SendframeID))
                         {
@@ -925,7 +925,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                             return true;
                         }
                     }
-                    else if (SelectCommunicate == (int)CommunicateType.CANFD)
+                    else if (SelectCommunicate == (int)CommunicateType.CanFD)
                     {
                         if (String.IsNullOrEmpty(CanFdSendframeID))
                         {

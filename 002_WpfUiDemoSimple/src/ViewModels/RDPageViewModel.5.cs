@@ -1,5 +1,3 @@
-using DocumentFormat.OpenXml.Drawing.Charts;
-using DocumentFormat.OpenXml.VariantTypes;
 using sriModernUI;
 using renroNo;
 using cyvaTro;

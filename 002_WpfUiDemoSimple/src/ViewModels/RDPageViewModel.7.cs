@@ -11,7 +11,6 @@ using Wpf.Ui.Demo.Simple.Common;
 using System.Reflection.PortableExecutable;
 using sriModernUI;
 using System.Net.Sockets;
-using Google.Protobuf;
 using System.Net.WebSockets;
 using System.IO.Ports;
 using static Wpf.Ui.Demo.Simple.ViewModels.ConfigTestConmunicateViewModel;

@@ -345,7 +345,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                 }
 
             }
-            else if (SelectCommunicate == 4 && SelectCanProtol == "Default")//CAN FD
+            else if (SelectCommunicate == 4 && SelectCanFDProtol == "Default")//CAN FD
             {
                 string str = "";
                 if (IsHexSend)

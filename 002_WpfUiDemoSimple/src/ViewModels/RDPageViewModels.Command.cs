@@ -237,6 +237,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             if (result == true)
             {
                 ExportDataDialog exportDataDialog = new ExportDataDialog(saveFileDialog.FileName, ExportType.RealTime, mLastSelectProtocol, mLastSelectUnit);
+                exportDataDialog.Show();
             }
         }
         private void SaveWaves(object o)
@@ -296,6 +297,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             if (result == true)
             {
                 ExportDataDialog exportDataDialog = new ExportDataDialog(saveFileDialog.FileName, ExportType.WavesValue, mLastSelectProtocol, mLastSelectUnit);
+                exportDataDialog.Show();
             }
         }
         private void AdjZero(object o)
@@ -331,7 +333,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                         }
                         else
                         {
-                            SendCanData(false);
+                            SendCanData(false, (uint)mPackTime);
                         }
 
                     }
@@ -343,7 +345,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                         }
                         else
                         {
-                            SendCanData_FD(false);
+                            SendCanData_FD(false, (uint)mPackTime);
                         }
 
                     }

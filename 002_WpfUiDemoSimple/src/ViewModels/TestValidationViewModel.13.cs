@@ -146,7 +146,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                 {
                     PreSetCommunicateConfig();
                 }
-                resultFlag = mRDPageViewModel.ExecuteTest(5, 200, path + @"\After.txt");
+                resultFlag = mRDPageViewModel.ExecuteTest(5, 200, path + @"\After.txt", false, true, 600);
 
             }));
             if (resultFlag)

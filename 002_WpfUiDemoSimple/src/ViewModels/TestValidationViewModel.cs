@@ -106,11 +106,10 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
         private bool mHasConmunicateConfigFlag=false;
         private Assembly mDllAssembly;
         /// <summary>
-        /// Held only as object alongside an Assembly, so its members can be reached only
-        /// late-bound, through reflection. A wrong member name fails at run time, not at compile
-        /// time.
+        /// Held as dynamic alongside an Assembly, so its members are reached late-bound. A wrong
+        /// member name fails at run time, not at compile time.
         /// </summary>
-        private object mExecuteTestClass;
+        private dynamic mExecuteTestClass;
         private TcpClientControl tcpClientControl;
         /// <summary>
         /// String keys are compared case-sensitively by the default comparer, and Add throws on a

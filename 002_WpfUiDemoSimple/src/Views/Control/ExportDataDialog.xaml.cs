@@ -71,8 +71,8 @@ namespace Wpf.Ui.Demo.Simple.Views.Control
             mExportIndex = ExportList.Count();
             ExportList.Add(mExportIndex);
 
-            // Any export type other than WAVES_VALUE runs the latest-value export.
-            if (exportType == ExportType.WAVES_VALUE)
+            // Any export type other than WavesValue runs the latest-value export.
+            if (exportType == ExportType.WavesValue)
             {
                 // A background thread does not keep the process alive if the application exits
                 // mid-export.

@@ -154,7 +154,7 @@ namespace Wpf.Ui.Demo.Simple.Views.Pages {
                 if (words.Length > 2) {
                     string sn = words[0];
                     string productType = words[1];
-                    mTestValidationViewModel.SetScanData(sn, productType);
+                    mTestValidationViewModel.SetScanData(productType, sn);
                 }
             }
         }
