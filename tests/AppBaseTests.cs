@@ -166,10 +166,7 @@ public class AppBaseTests
     [Fact]
     public void TCPServerSOEM_AcceptsAClientAndHandsOnItsForceFrames()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        int port = RenroNoTests.FreePort(SocketType.Stream, ProtocolType.Tcp);
         var server = new TCPServerSOEM();
         var connected = new BlockingCollection<string>();
         var frames = new BlockingCollection<ForceTorqueDataFloat>();

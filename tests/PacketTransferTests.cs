@@ -12,12 +12,7 @@ public class PacketTransferTests
     // Two NetworkManagers joined over TCP on 127.0.0.1: a server and a client connected to it.
     static (NetworkManager Server, NetworkManager Client) Join()
     {
-        int port;
-        using (var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
-        {
-            socket.Bind(new IPEndPoint(IPAddress.Loopback, 0));
-            port = ((IPEndPoint)socket.LocalEndPoint).Port;
-        }
+        int port = RenroNoTests.FreePort(SocketType.Stream, ProtocolType.Tcp);
         var server = new NetworkManager();
         var client = new NetworkManager();
         var connected = new ManualResetEventSlim();

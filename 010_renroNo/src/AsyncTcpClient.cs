@@ -77,20 +77,7 @@ public class AsyncTcpClient
 
     private async Task ReceiveLoop(TcpClient client)
     {
-        byte[] buffer = new byte[8192];
-        try
-        {
-            NetworkStream stream = client.GetStream();
-            int count;
-            while ((count = await stream.ReadAsync(buffer, 0, buffer.Length)) > 0)
-            {
-                DatagramReceived?.Invoke(this, new TcpClientDatagramReceivedEventArgs<byte[]>(client, buffer[..count]));
-            }
-        }
-        catch
-        {
-            // 连接已关闭
-        }
+        await AsyncTcpServer.ReadUntilClosed(client, data => DatagramReceived?.Invoke(this, new TcpClientDatagramReceivedEventArgs<byte[]>(client, data)));
         client.Close();
         ServerDisconnected?.Invoke(this, new TcpClientServerDisconnectedEventArgs(mRemoteIPAddresses));
     }

@@ -92,6 +92,20 @@ public class AsyncTcpServer
 
     private async Task ReceiveLoop(TcpClient client)
     {
+        await ReadUntilClosed(client, data => DatagramReceived?.Invoke(this, new TcpServerDatagramReceivedEventArgs<byte[]>(client, data)));
+        lock (mClients)
+        {
+            mClients.Remove(client);
+        }
+        ClientDisconnected?.Invoke(this, new TcpServerClientDisconnectedEventArgs(client));
+        client.Close();
+    }
+
+    /// <summary>
+    /// 读取一个连接的数据直到它关闭（服务与客户共用）
+    /// </summary>
+    internal static async Task ReadUntilClosed(TcpClient client, Action<byte[]> received)
+    {
         byte[] buffer = new byte[8192];
         try
         {
@@ -99,18 +113,12 @@ public class AsyncTcpServer
             int count;
             while ((count = await stream.ReadAsync(buffer, 0, buffer.Length)) > 0)
             {
-                DatagramReceived?.Invoke(this, new TcpServerDatagramReceivedEventArgs<byte[]>(client, buffer[..count]));
+                received(buffer[..count]);
             }
         }
         catch
         {
             // 连接已关闭
         }
-        lock (mClients)
-        {
-            mClients.Remove(client);
-        }
-        ClientDisconnected?.Invoke(this, new TcpServerClientDisconnectedEventArgs(client));
-        client.Close();
     }
 }

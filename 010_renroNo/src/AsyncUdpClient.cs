@@ -1,17 +1,14 @@
 using System.Net;
-using System.Net.Sockets;
 
 namespace renroNo;
 
 /// <summary>
-/// 异步UDP客户：向远端发送，在本地端口后台接收数据
+/// 异步UDP客户：向远端发送，在本地端口后台接收数据（收发由绑定本地端口的 AsyncUdpServer 完成）
 /// </summary>
 public class AsyncUdpClient
 {
     private IPEndPoint mRemoteIPEndPoint;
-    private IPEndPoint mLocalIPEndPoint;
-    private UdpClient mUdpClient;
-    private bool mIsRunning;
+    private AsyncUdpServer mUdpServer;
 
     public event EventHandler<UdpClientDatagramReceivedEventArgs<byte[]>> DatagramReceived;
 
@@ -21,7 +18,9 @@ public class AsyncUdpClient
     public AsyncUdpClient(IPAddress remoteIPAddress, int remotePort, string localIP, int localPort)
     {
         mRemoteIPEndPoint = new IPEndPoint(remoteIPAddress, remotePort);
-        mLocalIPEndPoint = new IPEndPoint(string.IsNullOrEmpty(localIP) ? IPAddress.Any : IPAddress.Parse(localIP), localPort);
+        mUdpServer = new AsyncUdpServer(string.IsNullOrEmpty(localIP) ? IPAddress.Any : IPAddress.Parse(localIP), localPort);
+        mUdpServer.DatagramReceived += (sender, e) =>
+            DatagramReceived?.Invoke(this, new UdpClientDatagramReceivedEventArgs<byte[]>(e.IP, e.Datagram));
     }
 
     /// <summary>
@@ -29,14 +28,7 @@ public class AsyncUdpClient
     /// </summary>
     public void Start()
     {
-        if (mIsRunning)
-        {
-            return;
-        }
-        UdpClient udpClient = new UdpClient(mLocalIPEndPoint);
-        mUdpClient = udpClient;
-        mIsRunning = true;
-        Task.Run(() => ReceiveLoop(udpClient));
+        mUdpServer.Start();
     }
 
     /// <summary>
@@ -44,11 +36,7 @@ public class AsyncUdpClient
     /// </summary>
     public void Stop()
     {
-        mIsRunning = false;
-        if (mUdpClient != null)
-        {
-            mUdpClient.Close();
-        }
+        mUdpServer.Stop();
     }
 
     /// <summary>
@@ -56,26 +44,6 @@ public class AsyncUdpClient
     /// </summary>
     public void Send(byte[] datagram)
     {
-        mUdpClient.Send(datagram, datagram.Length, mRemoteIPEndPoint);
-    }
-
-    private async Task ReceiveLoop(UdpClient udpClient)
-    {
-        while (mIsRunning)
-        {
-            try
-            {
-                UdpReceiveResult result = await udpClient.ReceiveAsync();
-                DatagramReceived?.Invoke(this, new UdpClientDatagramReceivedEventArgs<byte[]>(result.RemoteEndPoint, result.Buffer));
-            }
-            catch (ObjectDisposedException)
-            {
-                return;
-            }
-            catch (SocketException)
-            {
-                // 对端端口不可达等，停止前继续接收
-            }
-        }
+        mUdpServer.Send(mRemoteIPEndPoint, datagram);
     }
 }
