@@ -121,21 +121,23 @@ public class RenroNoTests
         Assert.False(nm.OnSend(new byte[] { 5 }));
     }
 
+    // As the Home page runs it: DASModule.RunNetworkConnect(COMMTYPE.UDPServer, "", ...) names no remote end point.
     [Fact]
-    public void UdpServer_ReceivesAndSendsToConfiguredRemoteAndToKnownSender()
+    public void UdpServer_ReceivesAndSendsToTheSendersItHasHeard()
     {
         int port = FreePort(SocketType.Dgram, ProtocolType.Udp);
         using var peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
         peer.Client.ReceiveTimeout = 2000;
-        var nm = new NetworkManager();
+        var nm = new pelmeNex.NetworkManager(null);
         var received = Collect(nm);
-        Assert.True(nm.OnRun($"commType=UDP服务端;localIP=127.0.0.1;localPort={port};remoteIP=127.0.0.1;remotePort={((IPEndPoint)peer.Client.LocalEndPoint).Port}"));
-        Assert.True(nm.OnSend(new byte[] { 1 }));                   // to remoteIP:remotePort
+        Assert.True(nm.OnRunNetworkConnect(pelmeNex.COMMTYPE.UDPServer, "", ((IPEndPoint)peer.Client.LocalEndPoint).Port, "127.0.0.1", port));
+        Assert.False(nm.OnSend(new byte[] { 1 }));                  // no sender heard yet
+        peer.Send(new byte[] { 2, 3 }, 2, new IPEndPoint(IPAddress.Loopback, port));
+        AssertNext(received, "127.0.0.1", new byte[] { 2, 3 });
+        Assert.True(nm.OnSend(new byte[] { 1 }));                   // to every sender heard
         IPEndPoint from = null;
         Assert.Equal(new byte[] { 1 }, peer.Receive(ref from));
         Assert.Equal(port, from.Port);
-        peer.Send(new byte[] { 2, 3 }, 2, from);
-        AssertNext(received, "127.0.0.1", new byte[] { 2, 3 });
         Assert.True(nm.OnSend("127.0.0.1", new byte[] { 4 }));      // back to the last sender of that address
         Assert.Equal(new byte[] { 4 }, peer.Receive(ref from));
         Assert.True(nm.Stop());

@@ -643,6 +643,10 @@ public class NetworkManager
             {
                 return OnUdpSeverSend(mUdpServerRemoteIPEndPoint, datagram);
             }
+            if (mUdpClientList != null && mUdpClientList.Count > 0)
+            {
+                return mUdpClientList.Values.ToList().All(ipEndPoint => OnUdpSeverSend(ipEndPoint, datagram));
+            }
         }
         catch (Exception ex)
         {
@@ -1414,7 +1418,8 @@ public class NetworkManager
             mSerialPort = new SerialPort()
             {
                 PortName = portName,
-                BaudRate = baudRate
+                BaudRate = baudRate,
+                DataBits = dataBit
             };
             //
             if (stopBit == "0")

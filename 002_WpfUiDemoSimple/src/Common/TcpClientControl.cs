@@ -8,7 +8,7 @@ namespace Wpf.Ui.Demo.Simple.Common
     /// </summary>
     public class TcpClientControl
     {
-        private const int RelayCount = 32;
+        private const int RelayCount = 64;
         private readonly object mLock = new object();
         private TcpClient mTcpClient;
         private ushort mTransactionId;
@@ -67,7 +67,7 @@ namespace Wpf.Ui.Demo.Simple.Common
         /// <summary>所有继电器断开。</summary>
         public bool ClearStatus()
         {
-            byte[] pdu = { 0x0F, 0x00, 0x00, 0x00, RelayCount, RelayCount / 8, 0, 0, 0, 0 };
+            byte[] pdu = { 0x0F, 0x00, 0x00, 0x00, RelayCount, RelayCount / 8, 0, 0, 0, 0, 0, 0, 0, 0 };
             return Request(pdu, pdu[..5]);
         }
 

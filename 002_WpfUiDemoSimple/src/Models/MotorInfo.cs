@@ -146,7 +146,7 @@ namespace Wpf.Ui.Demo.Simple.Models
             Id = id;
         }
     }
-#if false // repeat of Models/MotorStatus.cs, which the code uses
+#if false // a second MotorStatus (other members, none used); Models/MotorStatus.cs is the one the code uses
     /// <summary>
     /// States held in MotorStatusEnum; the constructor starts every motor at Unknown.
     /// </summary>
