@@ -6,8 +6,8 @@ public class SriConfigerTests
     public void XmlHelperEditsAndSaves_ParamHelperReadsByPath()
     {
         string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".Config");
-        File.WriteAllText(file, "<Configuration><Communication><Protocols>"
-            + "<Protocol Name=\"Default\" IsEnable=\"1\"><ProtocolParams Type=\"HeadLength\"><Head Length=\"2\" /><Size Length=\"x\" /></ProtocolParams></Protocol>"
+        File.WriteAllText(file, "<Configuration><Communication><Protocols><!-- protocols -->"
+            + "<Protocol Name=\"Default\" IsEnable=\"1\"><ProtocolParams Type=\"HeadLength\"><!-- fields --><Head Length=\"2\" /><Size Length=\"x\" /></ProtocolParams></Protocol>"
             + "<Protocol Name=\"AT\" IsEnable=\"0\" />"
             + "</Protocols></Communication></Configuration>");
 
@@ -30,6 +30,8 @@ public class SriConfigerTests
         Assert.Equal("1", enabled);
         Assert.True(param.GetParamSubName("Communication/Protocols/Default/ProtocolParams", 0, out string field));
         Assert.Equal("Head", field);
+        Assert.True(param.GetParamSubName("Communication/Protocols/Default/ProtocolParams", 1, out field));
+        Assert.Equal("Size", field);
         Assert.True(param.GetParamAsInt("Communication/Protocols/Default/ProtocolParams/Head", "Length", out int len));
         Assert.Equal(2, len);
         Assert.False(param.GetParamAsInt("Communication/Protocols/Default/ProtocolParams/Size", "Length", out _));

@@ -122,13 +122,13 @@ public class ZenmeNoTests
     public void ScriptCalculator_AnalysesTranslatesAndComputes()
     {
         var analyzer = new CSharpScriptAnalyzer();
-        Assert.True(analyzer.OnAnalyse("$x*#2+@Max(#1,$x)-(#10-#4)/#3", out var infix));
+        Assert.True(analyzer.OnAnalyse("$x*#2+@Max(#1,$x)-(#10-#4)/#3+$x%#3-#2^#3", out var infix));
         Assert.True(analyzer.GetPrefixExpression(infix, out var text));
-        Assert.Equal("$x*#2+@Max(#1,$x)-(#10-#4)/#3", text);
+        Assert.Equal("$x*#2+@Max(#1,$x)-(#10-#4)/#3+$x%#3-#2^#3", text);
         Assert.True(new CSharpScriptTranslator().InfixToSuffix(infix, out var suffix));
         SetParam(suffix, "x", 5);
         Assert.True(new CSharpScriptCalculator().SuffixCal(suffix, out var value));
-        Assert.Equal(13, value, 1e-12);                         // 10 + 5 - 2
+        Assert.Equal(7, value, 1e-12);                          // 10 + 5 - 2 + 2 - 8
     }
 
     [Fact]

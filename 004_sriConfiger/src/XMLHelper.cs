@@ -175,13 +175,13 @@ namespace sriConfiger
                 int i = 0;
                 foreach (XmlNode n in node.ChildNodes)
                 {
+                    if (n.Name == "#comment")
+                    {
+                        continue;
+                    }
                     if (i == index)
                     {
                         subName = n.Name;
-                        if (subName == "#comment")
-                        {
-                            continue;
-                        }
                         return true;
                     }
                     i++;
@@ -206,12 +206,12 @@ namespace sriConfiger
                 int i = 0;
                 foreach (XmlNode n in node.ChildNodes)
                 {
+                    if (n.Name == "#comment")
+                    {
+                        continue;
+                    }
                     if (i == index)
                     {
-                        if (n.Name == "#comment")
-                        {
-                            continue;
-                        }
                         XmlElement element = (XmlElement)n;
                         if (element.HasAttribute(paramName))
                         {
@@ -242,12 +242,12 @@ namespace sriConfiger
                 int i = 0;
                 foreach (XmlNode n in node.ChildNodes)
                 {
+                    if (n.Name == "#comment")
+                    {
+                        continue;
+                    }
                     if (i == index)
                     {
-                        if (n.Name == "#comment")
-                        {
-                            continue;
-                        }
                         XmlElement element = (XmlElement)n;
                         if (element.HasAttribute("Name"))
                         {

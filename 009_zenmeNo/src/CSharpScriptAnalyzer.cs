@@ -151,7 +151,7 @@ namespace zenmeNo
             int endLoc = -1;
             for (int i = 1; i < scriptStr.Length; i++)
             {
-                if (scriptStr[i] == '(' || scriptStr[i] == ')' || scriptStr[i] == '+' || scriptStr[i] == '-' || scriptStr[i] == '*' || scriptStr[i] == '/' || scriptStr[i] == '$' || scriptStr[i] == '#' || scriptStr[i] == '@')
+                if (scriptStr[i] == '(' || scriptStr[i] == ')' || scriptStr[i] == '+' || scriptStr[i] == '-' || scriptStr[i] == '*' || scriptStr[i] == '/' || scriptStr[i] == '%' || scriptStr[i] == '^' || scriptStr[i] == '$' || scriptStr[i] == '#' || scriptStr[i] == '@')
                 {
                     endLoc = i;
                     break;
@@ -192,7 +192,7 @@ namespace zenmeNo
             int endLoc = -1;
             for (int i = 1; i < scriptStr.Length; i++)
             {
-                if (scriptStr[i] == '(' || scriptStr[i] == ')' || scriptStr[i] == '+' || scriptStr[i] == '-' || scriptStr[i] == '*' || scriptStr[i] == '/' || scriptStr[i] == '$' || scriptStr[i] == '#' || scriptStr[i] == '@')
+                if (scriptStr[i] == '(' || scriptStr[i] == ')' || scriptStr[i] == '+' || scriptStr[i] == '-' || scriptStr[i] == '*' || scriptStr[i] == '/' || scriptStr[i] == '%' || scriptStr[i] == '^' || scriptStr[i] == '$' || scriptStr[i] == '#' || scriptStr[i] == '@')
                 {
                     endLoc = i;
                     break;
