@@ -90,6 +90,9 @@ public class AppBaseTests
         Assert.All(data.Skip(1).Take(2).Concat(data.Skip(4)), series => Assert.All(series, v => Assert.Equal(0, v, 6)));
         Assert.Equal(0, data[0].Last(), 6);
         Assert.Equal(0, data[3].Last(), 6);
+
+        // A long-stable time of 12 s asks for more points than the ring buffer holds.
+        Assert.True(new DynAdjZero6(200, 900, 900, 12000, 900, ref items).Calc(out _));
     }
 
     [Fact]

@@ -190,6 +190,8 @@ namespace Wpf.Ui.Demo.Simple.Common.AlgorithmCalc
             i16DynAdjZeroLongStablePointNum = (short)((float)ui32DynAdjZeroLongStableTimeMs / 10);
             if (i16DynAdjZeroLongStablePointNum <= 0)
                 i16DynAdjZeroLongStablePointNum = 1;
+            if (i16DynAdjZeroLongStablePointNum >= DYN_ADJ_AVGFINAL_BUFFER_SIZE)
+                i16DynAdjZeroLongStablePointNum = DYN_ADJ_AVGFINAL_BUFFER_SIZE - 1;
             i16DynAdjZeroLongStableHalfPointNum = (short)(i16DynAdjZeroLongStablePointNum / 2);
 
 
