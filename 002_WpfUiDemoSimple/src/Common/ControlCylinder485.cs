@@ -145,7 +145,7 @@ namespace Wpf.Ui.Demo.Simple.Common
 
         public bool SetOutState(byte addr,byte state)
         {
-            mDataList.Clear();
+            lock (mDataList) { mDataList.Clear(); }
 
             byte addr1 = 0x01;
             byte cmd = 0x06;
@@ -186,7 +186,8 @@ namespace Wpf.Ui.Demo.Simple.Common
 
                 if (mDataList.Count >= 8)
                 {
-                    byte[] readBytes = mDataList.ToArray();
+                    byte[] readBytes;
+                    lock (mDataList) { readBytes = mDataList.ToArray(); }
                     if (readBytes[0] != sendBytes[0] ||
                         readBytes[1] != sendBytes[1])
                     {
@@ -223,7 +224,7 @@ namespace Wpf.Ui.Demo.Simple.Common
         public bool ReadInState(byte addr,out bool triggerFlag)
         {
             triggerFlag = false;
-            mDataList.Clear();
+            lock (mDataList) { mDataList.Clear(); }
 
             byte addr1 = 0x01;
             byte cmd = 0x04;
@@ -264,7 +265,8 @@ namespace Wpf.Ui.Demo.Simple.Common
 
                 if (mDataList.Count >= 7)
                 {
-                    byte[] readBytes = mDataList.ToArray();
+                    byte[] readBytes;
+                    lock (mDataList) { readBytes = mDataList.ToArray(); }
                     if(readBytes[0] !=0x01 || 
                         readBytes[1] != 0x04)
                     {
@@ -319,14 +321,18 @@ namespace Wpf.Ui.Demo.Simple.Common
                     byte[] readBuffer = new byte[mSerialPort.BytesToRead];
                     mSerialPort.Read(readBuffer, 0, readBuffer.Length);
 
-                    foreach (byte data in readBuffer)
+                    lock (mDataList)
                     {
-                        mDataList.Add(data);
+                        foreach (byte data in readBuffer)
+                        {
+                            mDataList.Add(data);
+                        }
                     }
                 }
                 catch (Exception)
                 {
                     System.Threading.Thread.Sleep(1);
+                    try { mSerialPort?.Close(); } catch (Exception) { }
                     mSerialPort = null;
                 }
             }
