@@ -565,6 +565,7 @@ namespace Wpf.Ui.Demo.Simple.Common
             }
             catch (Exception ex)
             {
+                throw;
                
             }
         }
@@ -758,6 +759,7 @@ namespace Wpf.Ui.Demo.Simple.Common
                                                 {
                                                     sheet1.Cell(index, 1).Value ="自身误差:" ;
                                                     sheet1.Cell(index, 2).Value = positionInfo[5];
+                                                    sheet1.Cell(index, 4).Value = "满量程误差:";
                                                     sheet1.Cell(index, 5).Value = positionInfo[4] + "%";
                                                     sheet1.Cell(index, 7).Value = "加载误差:";
                                                     sheet1.Cell(index, 8).Value = positionInfo[3] + "%";
@@ -876,6 +878,7 @@ namespace Wpf.Ui.Demo.Simple.Common
             }
             catch (Exception ex)
             {
+                throw;
 
             }
         }
