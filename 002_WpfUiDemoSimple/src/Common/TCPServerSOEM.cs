@@ -9,6 +9,8 @@ namespace Wpf.Ui.Demo.Simple.Common
     {
         private renroNo.AsyncTcpServer mAsyncTcpServer;
         private Dictionary<string, System.Net.Sockets.TcpClient> mTcpClientList;
+        private readonly object mTcpClientListLock = new object();
+        private readonly object mSoemStatusLock = new object();
         public event EventHandler<string> TcpClientConnected;
         public event EventHandler<string> TcpClientDisconnected;
 
@@ -94,15 +96,16 @@ namespace Wpf.Ui.Demo.Simple.Common
                 }
                 String txtIp = strIp[0];
                 this.TcpClientConnected?.Invoke(this, txtIp);
+                lock (mTcpClientListLock)
                 if (this.mTcpClientList != null)
                 {
-                    if (!this.mTcpClientList.ContainsKey(txtIp))
+                    if (!this.mTcpClientList.ContainsKey(ip))
                     {
-                        this.mTcpClientList.Add(txtIp, e.TcpClient);
+                        this.mTcpClientList.Add(ip, e.TcpClient);
                     }
                     else
                     {
-                        this.mTcpClientList[txtIp] = e.TcpClient;
+                        this.mTcpClientList[ip] = e.TcpClient;
                     }
                 }
             }
@@ -131,11 +134,12 @@ namespace Wpf.Ui.Demo.Simple.Common
                 }
                 String txtIp = strIp[0];
                 this.TcpClientDisconnected?.Invoke(this, txtIp);
+                lock (mTcpClientListLock)
                 if (this.mTcpClientList != null)
                 {
-                    if (this.mTcpClientList.ContainsKey(txtIp))
+                    if (this.mTcpClientList.ContainsKey(ip))
                     {
-                        this.mTcpClientList.Remove(txtIp);
+                        this.mTcpClientList.Remove(ip);
                     }
                 }
             }
@@ -223,6 +227,7 @@ namespace Wpf.Ui.Demo.Simple.Common
                         SlaveId = dataStruct.SlaveId,
                         Status = dataStruct.Status
                     };
+                    lock (mSoemStatusLock)
                     switch (structData.Status)
                     {
                         case 0:
@@ -251,7 +256,7 @@ namespace Wpf.Ui.Demo.Simple.Common
                             break;
                     }
 
-                    if (structData.Status == 8 && _isAutoTest == false)
+                    if (structData.Status == 8 && _slaveId == structData.SlaveId && _isAutoTest == false)
                         SOEMDataDataReceived?.Invoke(structData);
 
 
@@ -285,6 +290,7 @@ namespace Wpf.Ui.Demo.Simple.Common
                             SlaveId = dataStruct.SlaveId,
                             Status = dataStruct.Status
                         };
+                        lock (mSoemStatusLock)
                         switch (structData.Status)
                         {
                             case 0:
@@ -339,6 +345,7 @@ namespace Wpf.Ui.Demo.Simple.Common
 
         public void ClearStatus()
         {
+            lock (mSoemStatusLock)
             SoemStatus.Clear();
         }
         public void SetSlaveId(int id)
@@ -356,6 +363,7 @@ namespace Wpf.Ui.Demo.Simple.Common
         
         public string GetSlaveStatus(int id)
         {
+            lock (mSoemStatusLock)
             if (SoemStatus.ContainsKey(id))
             {
                 return SoemStatus[id];
@@ -368,7 +376,12 @@ namespace Wpf.Ui.Demo.Simple.Common
             {
                 if (mAsyncTcpServer == null) return false;
                 if (this.mTcpClientList == null) return false;
-                foreach (System.Net.Sockets.TcpClient iTcpClient in this.mTcpClientList.Values)
+                List<System.Net.Sockets.TcpClient> iTcpClients;
+                lock (mTcpClientListLock)
+                {
+                    iTcpClients = new List<System.Net.Sockets.TcpClient>(this.mTcpClientList.Values);
+                }
+                foreach (System.Net.Sockets.TcpClient iTcpClient in iTcpClients)
                 {
                     mAsyncTcpServer.Send(iTcpClient, datagram);
                 }
