@@ -122,6 +122,8 @@ namespace Wpf.Ui.Demo.Simple.Common
         public Boolean Stop()
         {
             _timer.Stop();
+            _timer.Elapsed -= OnTimerElapsed;
+            _timer.Dispose();
             Thread.Sleep(200);
             runFlag = false;
             Thread.Sleep(50);
@@ -176,7 +178,7 @@ namespace Wpf.Ui.Demo.Simple.Common
                         Thread.Sleep(1);
                         continue;
                     }
-                    byte[] datas = new byte[mSerialPort.BytesToRead];
+                    byte[] datas = new byte[7];
                     if (datas == null)
                     {
                         Thread.Sleep(1);
@@ -187,7 +189,11 @@ namespace Wpf.Ui.Demo.Simple.Common
                         Thread.Sleep(1);
                         continue;
                     }
-                    mSerialPort.Read(datas, 0, 7);
+                    int readCount = 0;
+                    while (readCount < 7)
+                    {
+                        readCount += mSerialPort.Read(datas, readCount, 7 - readCount);
+                    }
 
 
                     this.mDataItemQueue.Enqueue(datas);
