@@ -13,7 +13,7 @@ namespace Wpf.Ui.Demo.Simple.DataAccess
         public static bool Check(string serverName)
         {
             // 强制 2.1 秒总超时
-            var cts = new CancellationTokenSource(2100);
+            using (var cts = new CancellationTokenSource(2100))
 
             try
             {
