@@ -387,7 +387,7 @@ namespace Wpf.Ui.Demo.Simple
                 {
                     // The sequence shows RDMainPage, waits one second, captures the whole window
                     // into gCaptureBitmapSource, then switches to TestValidationPage. If any step
-                    // throws, the flag stays set and the sequence runs again on the next pass.
+                    // throws, the error is written to the console and the flag is cleared.
                     if (SwithCaptureFlag)
                     {
                         System.Windows.Application.Current?.Dispatcher.Invoke(
@@ -417,8 +417,10 @@ namespace Wpf.Ui.Demo.Simple
                     }
 
                 }
-                catch (Exception)
+                catch (Exception error)
                 {
+                    Console.Write(error.Message);
+                    SwithCaptureFlag = false;
                 }
                 if (G_init && mFirstLoad)
                 {
