@@ -4,7 +4,7 @@ namespace Wpf.Ui.Demo.Simple.Models
     {
         public static MotorStatus GetStatus(this ushort statusWord)
         {
-            ushort maskedValue = (ushort)(statusWord & 0x004F);
+            ushort maskedValue = (ushort)(statusWord & 0x006F);
 
             return maskedValue switch
             {
