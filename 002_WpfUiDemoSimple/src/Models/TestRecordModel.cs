@@ -62,8 +62,8 @@ namespace Wpf.Ui.Demo.Simple.Models
         /// <summary>
         /// Copies the private backing members directly, so no PropertyChanged fires and the Notes
         /// setter's TestName rebuild is skipped, which keeps the source's TestName exactly.
-        /// SendConfigStr, ReceiveConfigStr, KeepLoadingDataStr and CommunicateResult are not
-        /// assigned here and stay null in the copy. Every copied member is a value type, a nullable
+        /// SendConfigStr, ReceiveConfigStr, KeepLoadingDataStr and CommunicateResult are
+        /// copied as well. Every copied member is a value type, a nullable
         /// or an immutable string, so later edits to either object do not show in the other.
         /// </summary>
         public TestRecordModel(TestRecordModel source)
@@ -93,6 +93,10 @@ namespace Wpf.Ui.Demo.Simple.Models
             _TemperatureIndexStr = source._TemperatureIndexStr;
             _KeepLoadingSamplingFrequency = source._KeepLoadingSamplingFrequency;
             _KeepLoadingStatisticsTimeLength = source._KeepLoadingStatisticsTimeLength;
+            _SendConfigStr = source._SendConfigStr;
+            _ReceiveConfigStr = source._ReceiveConfigStr;
+            KeepLoadingDataStr = source.KeepLoadingDataStr;
+            CommunicateResult = source.CommunicateResult;
         }
         /// <summary>
         /// Plain property with no notification; the copy constructor carries it over.
@@ -375,7 +379,7 @@ namespace Wpf.Ui.Demo.Simple.Models
         }
         /// <summary>
         /// The configuration strings sent and received are stored as given, with no parsing. The
-        /// copy constructor does not carry them over.
+        /// copy constructor carries them over.
         /// </summary>
         private string _SendConfigStr { get; set; }
         public string SendConfigStr
@@ -462,7 +466,7 @@ namespace Wpf.Ui.Demo.Simple.Models
         }
         /// <summary>
         /// Sustained-load data and the communication result are plain properties with no
-        /// notification, and the copy constructor does not copy them.
+        /// notification, and the copy constructor copies them.
         /// </summary>
         public string KeepLoadingDataStr { get; set; }
         public string CommunicateResult { get; set; }
