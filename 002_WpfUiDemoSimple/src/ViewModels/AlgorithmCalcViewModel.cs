@@ -76,6 +76,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
         private int _LongStableTime; //长稳定时间
         private int _JudgeDrawBackTime; //判断回退时间
         private string _selectedTxtFilePath;
+        private int mBusy; // 1 while a load or export thread is running
 
         #endregion
         #region 构造初始化
@@ -254,6 +255,10 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             // names the missing path.
             if (File.Exists(SelectedTxtFilePath))
             {
+                if (Interlocked.CompareExchange(ref mBusy, 1, 0) != 0)
+                {
+                    return;
+                }
                 // Old plot lines and all three data lists are cleared first, so a new load starts
                 // from empty instead of adding to earlier results. This needs both ploters to have
                 // been created by their Init...Scope methods.
@@ -264,7 +269,20 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                 mCalcData.Clear();
                 // Parsing and the calculation run off the UI thread, and results reach the charts
                 // through the dispatcher.
-                Thread OnLoadDataThread = new Thread(OnLoadDataThreadFunction);
+                Thread OnLoadDataThread = new Thread(() =>
+                {
+                    try
+                    {
+                        OnLoadDataThreadFunction();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    finally
+                    {
+                        Interlocked.Exchange(ref mBusy, 0);
+                    }
+                });
                 OnLoadDataThread.IsBackground = true;
                 OnLoadDataThread.Start();
             }
@@ -304,11 +322,21 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             saveFileDialog.InitialDirectory = cur_dir; // 设置默认目录（可选）
             saveFileDialog.Title = "Save As"; // 设置对话框标题（可选）
             saveFileDialog.FileName = curTime; // 设置默认文件名（可选）
-            if (saveFileDialog.ShowDialog() == true)
+            if (saveFileDialog.ShowDialog() == true && Interlocked.CompareExchange(ref mBusy, 1, 0) == 0)
             {
                 // The chosen path is passed as the thread start argument and cast back to string
                 // in OnExportValueThreadFunction.
-                Thread mWriteThread = new Thread(OnExportValueThreadFunction);
+                Thread mWriteThread = new Thread(p =>
+                {
+                    try
+                    {
+                        OnExportValueThreadFunction(p);
+                    }
+                    finally
+                    {
+                        Interlocked.Exchange(ref mBusy, 0);
+                    }
+                });
                 mWriteThread.IsBackground = true;
                 mWriteThread.Start(saveFileDialog.FileName);
             }
