@@ -126,7 +126,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
         /// <summary>
         /// Clears the current host list and selection, opens the discovery dialog on the selected
         /// adapter's address, and on success shows every host found, selecting the first. The
-        /// joined list is always written to the INI file afterwards.
+        /// joined list is written to the INI file afterwards unless no known adapter is selected.
         /// </summary>
         private void DiscoveriDAS(object o)
         {
@@ -134,9 +134,14 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             TargetHostList.Clear();
             string tempip = "";
             // The lookup needs SelectedAdapter to be a key in mIpMap; LoadNetworkAdapters makes
-            // that hold whenever at least one adapter exists, but an empty or unknown name makes
-            // the indexer throw KeyNotFoundException.
-            var discoveriDASDialog = new Views.Control.DiscoveriDASDialog(mIpMap[SelectedAdapter], 4008);
+            // that hold whenever at least one adapter exists, and an empty or unknown name ends
+            // the run without opening the dialog.
+            string adapterIp;
+            if (SelectedAdapter == null || !mIpMap.TryGetValue(SelectedAdapter, out adapterIp))
+            {
+                return;
+            }
+            var discoveriDASDialog = new Views.Control.DiscoveriDASDialog(adapterIp, 4008);
             if (discoveriDASDialog.ShowDialog().Value)
             {
                 if (discoveriDASDialog.ExistIpList.Count() > 0)
