@@ -12,6 +12,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -1607,7 +1608,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                 }
                                 else
                                 {
-                                    mDataMap["DP" + (i + 1).ToString() + "CH" + (j + 1).ToString()] = Convert.ToDouble(rows[i][j]);
+                                    mDataMap["DP" + (i + 1).ToString() + "CH" + (j + 1).ToString()] = Convert.ToDouble(rows[i][j], CultureInfo.InvariantCulture);
                                 }
                             }
                         }
@@ -1707,7 +1708,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                 {
                     for(int j = 0; j < 12; j++)
                     {
-                        csvContent.Append(mDataMap["DP" + (i+1).ToString() + "CH" + (j+1).ToString()].ToString());
+                        csvContent.Append(mDataMap["DP" + (i+1).ToString() + "CH" + (j+1).ToString()].ToString(CultureInfo.InvariantCulture));
                         // A comma goes between cells only, so each line has 11 commas and no
                         // trailing separator.
                         if (j < 11)
@@ -1722,12 +1723,14 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                 // 将StringBuilder的内容写入文件
                 try
                 {
-                    // Any exception from the write is caught and discarded, so a failed export
-                    // shows no message and leaves no partial state in this object.
+                    // Any exception from the write is caught and reported in a message, and
+                    // leaves no partial state in this object.
                     File.WriteAllText(tFilePath, csvContent.ToString());
                 }
                 catch (Exception)
                 {
+                    MessageBoxDialog tMessageBoxDialog = new MessageBoxDialog("Error", "Export failed, the file could not be written");
+                    tMessageBoxDialog.ShowDialog();
                 }
             }
         }
@@ -1781,13 +1784,13 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             // 使用StringBuilder构建CSV内容
             var csvContent = new StringBuilder();
 
-            // Same six-by-twelve, comma-separated, culture-formatted layout as the export, so a
+            // Same six-by-twelve, comma-separated, invariant-formatted layout as the export, so a
             // saved Config file and an exported file are interchangeable.
             for (int i = 0; i < 6; i++)
             {
                 for (int j = 0; j < 12; j++)
                 {
-                    csvContent.Append(mDataMap["DP" + (i + 1).ToString() + "CH" + (j + 1).ToString()].ToString());
+                    csvContent.Append(mDataMap["DP" + (i + 1).ToString() + "CH" + (j + 1).ToString()].ToString(CultureInfo.InvariantCulture));
                     if (j < 11)
                     {
                         csvContent.Append(",");
@@ -1799,12 +1802,15 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             // 将StringBuilder的内容写入文件
             try
             {
-                // Overwrites the Config CSV in full; a write error is caught and ignored, and the
-                // method continues to the enable check as if it had succeeded.
+                // Overwrites the Config CSV in full; a write error is reported and the save stops
+                // before the enable check, returning false.
                 File.WriteAllText(filePath, csvContent.ToString());
             }
             catch (Exception)
             {
+                MessageBoxDialog tMessageBoxDialog = new MessageBoxDialog("Error", "Save failed, the coefficient file could not be written");
+                tMessageBoxDialog.ShowDialog();
+                return false;
             }
             
             // Only a real change of the enable state is subject to the real-time check; saving
@@ -1878,18 +1884,27 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             List<List<string>> rows = new List<List<string>>();
 
             // Parsing matches InitData: blank lines skipped, cells split on commas and trimmed; a
-            // read error on the chosen file is not caught here.
-            foreach (var tLine in File.ReadLines(filePath))
+            // read error on the chosen file is reported and ends the import.
+            try
             {
-                //如果是空行，跳過
-                if (string.IsNullOrWhiteSpace(tLine))
+                foreach (var tLine in File.ReadLines(filePath))
                 {
-                    continue;
+                    //如果是空行，跳過
+                    if (string.IsNullOrWhiteSpace(tLine))
+                    {
+                        continue;
+                    }
+                    // Removing carriage returns and line feeds leaves each cell free of line-ending
+                    // characters before the split.
+                    var tRowList = tLine.Replace("\r", "").Replace("\n", "").Split(',').Select(v => v.Trim()).ToList();
+                    rows.Add(tRowList);
                 }
-                // Removing carriage returns and line feeds leaves each cell free of line-ending
-                // characters before the split.
-                var tRowList = tLine.Replace("\r", "").Replace("\n", "").Split(',').Select(v => v.Trim()).ToList();
-                rows.Add(tRowList);
+            }
+            catch (IOException)
+            {
+                MessageBoxDialog tMessageBoxDialog = new MessageBoxDialog("Error", "Import failed, the file could not be read");
+                tMessageBoxDialog.ShowDialog();
+                return;
             }
 
 
@@ -1911,9 +1926,15 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                             {
                                 mDataMap["DP" + (i + 1).ToString() + "CH" + (j + 1).ToString()] = 0;
                             }
+                            else if (double.TryParse(rows[i][j], NumberStyles.Float, CultureInfo.InvariantCulture, out double tValue))
+                            {
+                                mDataMap["DP" + (i + 1).ToString() + "CH" + (j + 1).ToString()] = tValue;
+                            }
                             else
                             {
-                                mDataMap["DP" + (i + 1).ToString() + "CH" + (j + 1).ToString()] = Convert.ToDouble(rows[i][j]);
+                                MessageBoxDialog tMessageBoxDialog = new MessageBoxDialog("Error", "Import failed, the file contains a non-numeric value");
+                                tMessageBoxDialog.ShowDialog();
+                                return;
                             }
                         }
                     }
