@@ -10,6 +10,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -212,7 +213,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                     }
                                     else
                                     {
-                                        mDataMap["DA" + (i + 1) + "CH" + (j + 1)] = Convert.ToDouble(data[i][j]);
+                                        mDataMap["DA" + (i + 1) + "CH" + (j + 1)] = Convert.ToDouble(data[i][j], CultureInfo.InvariantCulture);
                                     }
                                 }
                             }
@@ -230,7 +231,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                     }
                                     else
                                     {
-                                        mDataMap["DB" + (i - 6 + 1) + "CH" + (j + 1)] = Convert.ToDouble(data[i][j]);
+                                        mDataMap["DB" + (i - 6 + 1) + "CH" + (j + 1)] = Convert.ToDouble(data[i][j], CultureInfo.InvariantCulture);
                                     }
                                 }
                             }
@@ -248,7 +249,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                     }
                                     else
                                     {
-                                        mDataMap["DC" + (i - 12 + 1) + "CH" + (j + 1)] = Convert.ToDouble(data[i][j]);
+                                        mDataMap["DC" + (i - 12 + 1) + "CH" + (j + 1)] = Convert.ToDouble(data[i][j], CultureInfo.InvariantCulture);
                                     }
                                 }
                             }
@@ -264,7 +265,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                     }
                                     else
                                     {
-                                        mDataMap["DD" + (i - 18 + 1) + "CH" + (j + 1)] = Convert.ToDouble(data[i][j]);
+                                        mDataMap["DD" + (i - 18 + 1) + "CH" + (j + 1)] = Convert.ToDouble(data[i][j], CultureInfo.InvariantCulture);
                                     }
                                 }
                             }
@@ -374,7 +375,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     {
                         for (int j = 0; j < 6; j++)
                         {
-                            stf_csvContent.Append(mDataMap["DA" + (i + 1) + "CH" + (j + 1)].ToString());
+                            stf_csvContent.Append(mDataMap["DA" + (i + 1) + "CH" + (j + 1)].ToString(CultureInfo.InvariantCulture));
                             if (j < 5) { stf_csvContent.Append(","); }
                         }
                         stf_csvContent.AppendLine();
@@ -391,7 +392,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                         {
                             // Subtracting 6 turns file rows 6 to 11 back into keys DB1 to DB6, the
                             // reverse of the parser.
-                            stf_csvContent.Append(mDataMap["DB" + (i - 6 + 1) + "CH" + (j + 1)].ToString());
+                            stf_csvContent.Append(mDataMap["DB" + (i - 6 + 1) + "CH" + (j + 1)].ToString(CultureInfo.InvariantCulture));
                             if (j < 5) { stf_csvContent.Append(","); }
                         }
                         stf_csvContent.AppendLine();
@@ -406,7 +407,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                         for (int j = 0; j < 6; j++)
                         {
                             // Subtracting 12 turns file rows 12 to 17 back into keys DC1 to DC6.
-                            stf_csvContent.Append(mDataMap["DC" + (i - 12 + 1) + "CH" + (j + 1)].ToString());
+                            stf_csvContent.Append(mDataMap["DC" + (i - 12 + 1) + "CH" + (j + 1)].ToString(CultureInfo.InvariantCulture));
                             if (j < 5) { stf_csvContent.Append(","); }
                         }
                         stf_csvContent.AppendLine();
@@ -420,7 +421,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                         for (int j = 0; j < 6; j++)
                         {
                             // Subtracting 18 turns file rows 18 to 23 back into keys DD1 to DD6.
-                            stf_csvContent.Append(mDataMap["DD" + (i - 18 + 1) + "CH" + (j + 1)].ToString());
+                            stf_csvContent.Append(mDataMap["DD" + (i - 18 + 1) + "CH" + (j + 1)].ToString(CultureInfo.InvariantCulture));
                             if (j < 5) { stf_csvContent.Append(","); }
                         }
                         stf_csvContent.AppendLine();
@@ -432,14 +433,16 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                         }
                     }
                 }
-                // Any write failure, such as a locked or read-only target, is swallowed. The user
-                // gets no message and the handler returns normally.
+                // Any write failure, such as a locked or read-only target, is reported to the user
+                // in a dialog, and the handler then returns normally.
                 try
                 {
                     File.WriteAllText(filePath, stf_csvContent.ToString());
                 }
                 catch (Exception)
-                { }
+                {
+                    new MessageBoxDialog("Error", "Export failed, the file could not be written").ShowDialog();
+                }
             }
         }
 
@@ -468,6 +471,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                 // Runs only after the user has confirmed a file, so cancelling keeps the existing
                 // coefficients. The visible grid is not stored first, so any unsaved edits to the
                 // current sensor are replaced by the imported values.
+                Dictionary<string, double> backup = new Dictionary<string, double>(mDataMap);
                 ResetData();
                 List<List<string>> data = new List<List<string>>();
                 // A read error thrown here leaves the handler after ResetData has already zeroed
@@ -484,6 +488,8 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                 }
                 // A file with fewer than 24 non-blank rows leaves every coefficient at zero rather
                 // than at its old value, because the reset has already happened.
+                try
+                {
                 if (data.Count >= 24)
                 {
                     for (int i = 0; i < 24; i++)
@@ -505,7 +511,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                     }
                                     else
                                     {
-                                        mDataMap["DA" + (i + 1) + "CH" + (j + 1)] = Convert.ToDouble(data[i][j]);
+                                        mDataMap["DA" + (i + 1) + "CH" + (j + 1)] = Convert.ToDouble(data[i][j], CultureInfo.InvariantCulture);
                                     }
                                 }
                             }
@@ -520,7 +526,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                     }
                                     else
                                     {
-                                        mDataMap["DB" + (i - 6 + 1) + "CH" + (j + 1)] = Convert.ToDouble(data[i][j]);
+                                        mDataMap["DB" + (i - 6 + 1) + "CH" + (j + 1)] = Convert.ToDouble(data[i][j], CultureInfo.InvariantCulture);
                                     }
                                 }
                             }
@@ -535,7 +541,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                     }
                                     else
                                     {
-                                        mDataMap["DC" + (i - 12 + 1) + "CH" + (j + 1)] = Convert.ToDouble(data[i][j]);
+                                        mDataMap["DC" + (i - 12 + 1) + "CH" + (j + 1)] = Convert.ToDouble(data[i][j], CultureInfo.InvariantCulture);
                                     }
                                 }
                             }
@@ -550,12 +556,19 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                     }
                                     else
                                     {
-                                        mDataMap["DD" + (i - 18 + 1) + "CH" + (j + 1)] = Convert.ToDouble(data[i][j]);
+                                        mDataMap["DD" + (i - 18 + 1) + "CH" + (j + 1)] = Convert.ToDouble(data[i][j], CultureInfo.InvariantCulture);
                                     }
                                 }
                             }
                         }
                     }
+                }
+                }
+                catch (FormatException)
+                {
+                    foreach (var kv in backup) { mDataMap[kv.Key] = kv.Value; }
+                    new MessageBoxDialog("Error", "Import failed, the file contains invalid data").ShowDialog();
+                    return;
                 }
 
                 // Refreshes only the sensor that is selected now. The other three appear when the
@@ -1171,8 +1184,9 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
 
         /// <summary>
         /// Commits the screen. It stores the visible grid, writes all 144 coefficients to the
-        /// Config CSV, then commits the enable flag. It returns false only when the enable state
-        /// changed while real-time upload is running. By then the CSV has already been written, so
+        /// Config CSV, then commits the enable flag. It returns false when the CSV cannot be
+        /// written, or when the enable state changed while real-time upload is running. In the
+        /// latter case the CSV has already been written, so
         /// only the flag change is refused, and the pending flag stays set for the next attempt.
         /// </summary>
         public bool SaveData()
@@ -1195,7 +1209,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     {
                         // Row i of sensor A writes keys "DA" + (i + 1) + "CH1" to "CH6". For
                         // example, i = 0 starts with "DA1CH1".
-                        stf_csvContent.Append(mDataMap["DA" + (i + 1) + "CH" + (j + 1)].ToString());
+                        stf_csvContent.Append(mDataMap["DA" + (i + 1) + "CH" + (j + 1)].ToString(CultureInfo.InvariantCulture));
                         if (j < 5) { stf_csvContent.Append(","); }
                     }
                     stf_csvContent.AppendLine();
@@ -1209,7 +1223,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     for (int j = 0; j < 6; j++)
                     {
                         // Subtracting 6 turns file rows 6 to 11 into keys DB1 to DB6.
-                        stf_csvContent.Append(mDataMap["DB" + (i - 6 + 1) + "CH" + (j + 1)].ToString());
+                        stf_csvContent.Append(mDataMap["DB" + (i - 6 + 1) + "CH" + (j + 1)].ToString(CultureInfo.InvariantCulture));
                         if (j < 5) { stf_csvContent.Append(","); }
                     }
                     stf_csvContent.AppendLine();
@@ -1223,7 +1237,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     for (int j = 0; j < 6; j++)
                     {
                         // Subtracting 12 turns file rows 12 to 17 into keys DC1 to DC6.
-                        stf_csvContent.Append(mDataMap["DC" + (i - 12 + 1) + "CH" + (j + 1)].ToString());
+                        stf_csvContent.Append(mDataMap["DC" + (i - 12 + 1) + "CH" + (j + 1)].ToString(CultureInfo.InvariantCulture));
                         if (j < 5) { stf_csvContent.Append(","); }
                     }
                     stf_csvContent.AppendLine();
@@ -1237,7 +1251,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     for (int j = 0; j < 6; j++)
                     {
                         // Subtracting 18 turns file rows 18 to 23 into keys DD1 to DD6.
-                        stf_csvContent.Append(mDataMap["DD" + (i - 18 + 1) + "CH" + (j + 1)].ToString());
+                        stf_csvContent.Append(mDataMap["DD" + (i - 18 + 1) + "CH" + (j + 1)].ToString(CultureInfo.InvariantCulture));
                         if (j < 5) { stf_csvContent.Append(","); }
                     }
                     stf_csvContent.AppendLine();
@@ -1247,14 +1261,17 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     }
                 }
             }
-            // Write failures are swallowed, so the save still goes on to the enable flag and can
-            // return true even if the CSV was not written.
+            // A write failure is reported and the save stops before the enable flag, returning
+            // false.
             try
             {
                 File.WriteAllText(filePath, stf_csvContent.ToString());
             }
             catch (Exception)
-            { }
+            {
+                new MessageBoxDialog("Error", "Save failed, the coefficient file could not be written").ShowDialog();
+                return false;
+            }
 
             // No change in enable state. For example, committed false and pending false give an
             // update flag of false, the INI is rewritten with false, and the method returns true.
