@@ -53,6 +53,10 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
         /// Holds the x values (each row's leading time field), shared by every channel's series.
         /// </summary>
         private List<double> mxList;
+        /// <summary>
+        /// The parser thread started by the last LoadFile call, if any.
+        /// </summary>
+        private Thread mLoadThread;
 
         /// <summary>
         /// Maps a channel name to a line colour; names missing from it are plotted with the
@@ -329,6 +333,10 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
         /// </summary>
         private void LoadFile(object o)
         {
+            if (mLoadThread != null && mLoadThread.IsAlive)
+            {
+                return;
+            }
             mDataList.Clear();
             mDataPloter.ClearPloter();
             mNameMap.Clear();
@@ -345,12 +353,14 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     Thread thread = new Thread(OnLoadDataThreadFunction);
                     thread.IsBackground = true;
                     thread.Start();
+                    mLoadThread = thread;
                 }
                 else if (SelectedTxtFilePath.ToLower().Contains(".csv") == true)
                 {
                     Thread thread = new Thread(OnLoadCsvDataThreadFunction);
                     thread.IsBackground = true;
                     thread.Start();
+                    mLoadThread = thread;
                 }
             }
             else
@@ -399,15 +409,24 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                             {
                                 // The time field is converted to an integer and becomes the x
                                 // value for every channel in this row.
-                                int time = Convert.ToInt32(arr[0]);
-                                mxList.Add(time);
-                                for (int j = 0; j < arr2.Length; j++)
+                                int time;
+                                double[] values = new double[arr2.Length];
+                                bool valid = int.TryParse(arr[0], out time);
+                                for (int j = 0; valid && j < arr2.Length; j++)
                                 {
-                                    if (mDataMap.ContainsKey(j) == false)
+                                    valid = double.TryParse(arr2[j], out values[j]);
+                                }
+                                if (valid)
+                                {
+                                    mxList.Add(time);
+                                    for (int j = 0; j < arr2.Length; j++)
                                     {
-                                        mDataMap[j] = new List<double>();
+                                        if (mDataMap.ContainsKey(j) == false)
+                                        {
+                                            mDataMap[j] = new List<double>();
+                                        }
+                                        mDataMap[j].Add(values[j]);
                                     }
-                                    mDataMap[j].Add(Convert.ToDouble(arr2[j]));
                                 }
                             }
                         }
@@ -462,6 +481,10 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     for (int i = 1; i < fileContent.Length; i++)
                     {
                         var arr2 = fileContent[i].Trim().Split(',', StringSplitOptions.RemoveEmptyEntries);
+                        if (arr2.Length != mNameMap.Count)
+                        {
+                            continue;
+                        }
                         // The first field must be an integer; it becomes the row's x value.
                         int time = Convert.ToInt32(arr2[0]);
                         mxList.Add(time);
