@@ -154,7 +154,8 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             }
             catch (Exception)
             {
-
+                mSerialPort?.Dispose(); // 显式调用 Dispose 方法
+                mSerialPort = null;   // 断开与对象的联系
             }
         }
 
@@ -232,7 +233,15 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                 mSerialPort.BaudRate = Convert.ToInt32(SelectBaudRate);
                 if (SelectSB == "0")
                 {
-                    mSerialPort.StopBits = StopBits.None;
+                    if (mLanguageManager.mLanguage == SYSTEM_LANGUAGE.CHINESE)
+                    {
+                        new MessageBoxDialog("错误", "不支持的停止位").ShowDialog();
+                    }
+                    else
+                    {
+                        new MessageBoxDialog("Error", "Unsupported stop bits").ShowDialog();
+                    }
+                    return;
                 }
                 else if (SelectSB == "1.5")
                 {
@@ -356,7 +365,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     SelectedCOM = mPortNames[0];
                 }));
             }
-            else if (mPortNames.Count() == 0 && string.IsNullOrEmpty(SelectedCOM))
+            else if (mPortNames.Count() == 0 && !string.IsNullOrEmpty(SelectedCOM))
             {
                 Application.Current?.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
                 {
@@ -654,7 +663,10 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                         }
                         catch (Exception ex)
                         {
-
+                            if (File.Exists(destPath))
+                            {
+                                File.Delete(destPath);
+                            }
                         }
                     }
                 }
