@@ -521,16 +521,9 @@ public partial class RDPageViewModel : INotifyPropertyChanged
                                     //12通道解耦
                                     else if (DecouplingSetting12CHViewModel.G_EnableDecouplingSetting12CH)
                                     {
-                                        try
+                                        for (int i = 0; i < pln; i++)
                                         {
-                                            for (int i = 0; i < pln; i++)
-                                            {
-                                                mDecouplingSetting12CHRealValue["CH" + G_ChannalIndexList[i].ToString()] = Convert.ToDouble(sensorData[i + j * pln]);
-                                            }
-                                        }
-                                        catch (Exception ex)
-                                        {
-                                            Console.Write(ex.Message);
+                                            mDecouplingSetting12CHRealValue["CH" + G_ChannalIndexList[i].ToString()] = Convert.ToDouble(sensorData[i + j * pln]);
                                         }
 
                                         for (int i = 1; i < 19; i++)
@@ -652,8 +645,9 @@ public partial class RDPageViewModel : INotifyPropertyChanged
                                                     }
                                                 }
                                             }
-                                            catch (Exception)
+                                            catch (Exception ex)
                                             {
+                                                Console.Write(ex.Message);
                                             }
                                         }
                                     }
