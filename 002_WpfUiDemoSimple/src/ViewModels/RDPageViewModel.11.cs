@@ -107,8 +107,11 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                 // 触发数据接收事件
                 DataReceived?.Invoke(this, message);
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                Debug.WriteLine(ex);
+                return false;
+            }
             return true;
         }
 
@@ -758,12 +761,16 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     CreateNoWindow = true,
                     WindowStyle = ProcessWindowStyle.Hidden
                 };
-                Process consoleProcess = new Process
+                using Process consoleProcess = new Process
                 {
                     StartInfo = startInfo
                 };
                 consoleProcess.Start();
                 Process[] processes = Process.GetProcessesByName("SRI_Ethercat");
+                foreach (Process p in processes)
+                {
+                    p.Dispose();
+                }
                 if (processes.Length == 0)
                 {
                     return false;
