@@ -900,6 +900,19 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                 mFxFyDataId = ConvertStringToNumber(FxFyframeID);
                                 mFzMxDataId = ConvertStringToNumber(FzMxframeID);
                                 mMyMzDataId = ConvertStringToNumber(MyMzframeID);
+                                if (ExportDataDialog.ExportFlag == true)
+                                {
+                                    if (mLanguageManager.mLanguage == SYSTEM_LANGUAGE.CHINESE)
+                                    {
+                                        new MessageBoxDialog("错误", "请等待导出完成").ShowDialog();
+                                    }
+                                    else
+                                    {
+                                        new MessageBoxDialog("Warning", "Please wait for the export to complete").ShowDialog();
+                                    }
+
+                                    return;
+                                }
                                 mOnlineDataPloter.ClearPloter();
 
                                 foreach (var item in G_SaveData)
@@ -1302,6 +1315,19 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                 mFxFyDataId = ConvertStringToNumber(CanFdFxFyframeID);
                                 mFzMxDataId= ConvertStringToNumber(CanFdFzMxframeID);
                                 mMyMzDataId = ConvertStringToNumber(CanFdMyMzframeID);
+                                if (ExportDataDialog.ExportFlag == true)
+                                {
+                                    if (mLanguageManager.mLanguage == SYSTEM_LANGUAGE.CHINESE)
+                                    {
+                                        new MessageBoxDialog("错误", "请等待导出完成").ShowDialog();
+                                    }
+                                    else
+                                    {
+                                        new MessageBoxDialog("Warning", "Please wait for the export to complete").ShowDialog();
+                                    }
+
+                                    return;
+                                }
                       
                                 mOnlineDataPloter.ClearPloter();
 
