@@ -46,7 +46,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                         ps.ArgumentList.Add(ecatID.ToString());
                         ps.ArgumentList.Add("-r");
                         ps.ArgumentList.Add(readBinFileName);
-                        Process p = new Process
+                        using Process p = new Process
                         {
                             StartInfo = ps
                         };
@@ -106,6 +106,24 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                         ConnectOrStop(null);
                                     });
                                 }
+                            }
+                            else
+                            {
+                                Application.Current?.Dispatcher.Invoke(() =>
+                                {
+                                    EnableReal();
+                                    if (mLanguageManager.mLanguage == SYSTEM_LANGUAGE.Chinese)
+                                    {
+                                        new MessageBoxDialog("错误", "读取失败，请检查通信").ShowDialog();
+                                    }
+                                    else
+                                    {
+                                        new MessageBoxDialog("Error", "Read failed, please check communication").ShowDialog();
+                                    }
+                                    ConnectOrStop(null);
+                                    System.Threading.Thread.Sleep(200);
+                                    ConnectOrStop(null);
+                                });
                             }
                         }
                         else
@@ -200,7 +218,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                         ps.ArgumentList.Add(ecatID.ToString());
                         ps.ArgumentList.Add(firmFilePath);
                         ps.ArgumentList.Add(Path.GetFileNameWithoutExtension(firmFilePath));
-                        Process p = new Process
+                        using Process p = new Process
                         {
                             StartInfo = ps
                         };
