@@ -674,7 +674,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                 {
                                     isRunning = false;
                                     Thread.Sleep(100);
-                                    for (int j = 0; j < i - 1; j++)
+                                    for (int j = 0; j < i; j++)
                                     {
                                         ZLGCAN.ZCAN_ResetCAN(chnHandle[j]);
                                     }
@@ -718,7 +718,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                 {
                                     isRunning = false;
                                     Thread.Sleep(100);
-                                    for (int j = 0; j < i - 1; j++)
+                                    for (int j = 0; j < i; j++)
                                     {
                                         ZLGCAN.ZCAN_ResetCAN(chnHandle[j]);
                                     }
@@ -860,7 +860,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                             {
                                 isRunning = false;
                                 Thread.Sleep(100);
-                                for (int j = 0; j < i - 1; j++)
+                                for (int j = 0; j < i; j++)
                                 {
                                     ZLGCAN.ZCAN_ResetCAN(chnHandle[j]);
                                 }
