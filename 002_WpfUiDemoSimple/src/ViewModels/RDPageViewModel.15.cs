@@ -375,13 +375,14 @@ public partial class RDPageViewModel : INotifyPropertyChanged
 
     public static string HexToString(string hex, Encoding encoding = null)
     {
+        string input = hex;
         try
         {
             if (hex == null) return "";
             if (encoding == null) encoding = Encoding.UTF8; // 默认使用UTF-8编码
 
             hex = hex.Replace(" ", ""); // 去掉空格
-            if (hex.Length % 2 != 0) return ""; // 确保长度为偶数
+            if (hex.Length % 2 != 0) return input; // 确保长度为偶数
 
             byte[] bytes = new byte[hex.Length / 2];
             for (int i = 0; i < bytes.Length; i++)
@@ -392,7 +393,7 @@ public partial class RDPageViewModel : INotifyPropertyChanged
         }
         catch (Exception)
         {
-            return hex;
+            return input;
         }
     }
 
