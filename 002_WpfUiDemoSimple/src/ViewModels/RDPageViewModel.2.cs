@@ -138,6 +138,9 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     config.communicateType = CommunicateType.Can;
                     config.canConfig.Protocol = SelectCanProtol;
                     break;
+                case 4:
+                    config.communicateType = CommunicateType.CanFD;
+                    break;
             }
 
             return config;
