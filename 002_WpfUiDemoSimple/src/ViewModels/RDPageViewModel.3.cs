@@ -224,6 +224,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                             if (mDASModule.OnRunNewworkProtocol(SelectUnit, SelectProtocol, G_ChannalIndexList.Count(), false) == false)
                             {
                                 if (!mIsCommunicateTestFlag) if (mLanguageManager.mLanguage == SYSTEM_LANGUAGE.Chinese) new MessageBoxDialog("错误", "RunNewworkProtocol failure").ShowDialog(); else new MessageBoxDialog("Error", "RunNewworkProtocol failure").ShowDialog();
+                                return false;
                             }
 
                             IsEnableCommunicate = false;
@@ -235,6 +236,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                         else
                         {
                             if (!mIsCommunicateTestFlag) if (mLanguageManager.mLanguage == SYSTEM_LANGUAGE.Chinese) new MessageBoxDialog("错误", "网络连接失败！").ShowDialog(); else new MessageBoxDialog("Error", "Network connection failed!").ShowDialog();
+                            return false;
                         }
 
                     }
