@@ -377,6 +377,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                 MessageBoxDialog mMessageBoxDialog = new MessageBoxDialog("Error", "Temperature sensor connection failed, COM:" + ConfigTestConmunicateViewModel.G_TemperatureCOM);
                                 mMessageBoxDialog.ShowDialog();
                             }
+                            StopMultipleTest();
                             return false;
                         }
                         Thread.Sleep(1);
@@ -396,6 +397,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                         MessageBoxDialog mMessageBoxDialog = new MessageBoxDialog("Error", "Temperature sensor connection failed, COM:" + ConfigTestConmunicateViewModel.G_TemperatureCOM);
                         mMessageBoxDialog.ShowDialog();
                     }
+                    StopMultipleTest();
                     return false;
                 }
 
@@ -514,6 +516,18 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             return Math.Sqrt(sumSquaredDiffs / (data.Count - 1));
         }
 
+        private void AddSlaveErrorInfo(SlaveInfo slaveInfo, string chineseInfo, string englishInfo)
+        {
+            ErrorInfo mErrorInfo = new ErrorInfo();
+            mErrorInfo.Name = slaveInfo.Name;
+            mErrorInfo.projectName = slaveInfo.projectName;
+            mErrorInfo.info = mLanguageManager.mLanguage == SYSTEM_LANGUAGE.CHINESE ? chineseInfo : englishInfo;
+            lock (_lockObj)
+            {
+                mErrorInfoList.Add(mErrorInfo);
+            }
+        }
+
         private void DealSlaveZeroThreadFunction(object info)
         {
             SlaveInfo mSlaveInfo = info as SlaveInfo;
@@ -602,6 +616,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
 
                                     if (mAver[data_each_index].Count > 0)
                                     {
+                                        mAver[data_each_index].Add(buffer[data_each_index]);
                                         sampDataValue = (mAver[data_each_index].Average());
                                         mAver[data_each_index].Clear();
                                     }
@@ -779,8 +794,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             }
             catch (Exception)
             {
-
-
+                AddSlaveErrorInfo(mSlaveInfo, "结果计算失败", "Result calculation failed");
             }
 
             string fileName = resultDir + "\\zero.csv";
@@ -801,8 +815,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             }
             catch (Exception)
             {
-
-
+                AddSlaveErrorInfo(mSlaveInfo, "结果保存失败", "Failed to save results");
             }
 
             mThreadStopFlag[mSlaveInfo.Id] = true;
