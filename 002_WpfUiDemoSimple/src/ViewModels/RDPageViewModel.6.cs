@@ -633,6 +633,14 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             }
             catch (Exception e)
             {
+                ErrorInfo errorInfo = new ErrorInfo();
+                errorInfo.Name = mSlaveInfo.Name;
+                errorInfo.projectName = mSlaveInfo.projectName;
+                errorInfo.info = e.Message;
+                lock (_lockObj)
+                {
+                    mErrorInfoList.Add(errorInfo);
+                }
             }
             mThreadStopFlag[mSlaveInfo.Id] = true;
         }
