@@ -161,7 +161,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                             channelValue1[i].Add(temp_result);
                             if (SelectUnit == "AD Count")
                             {
-                                headerLine += result[i].ToString("F0");
+                                headerLine += temp_result.ToString("F0");
                                 if (i < result.Length - 1)
                                 {
                                     headerLine += ",";
@@ -169,7 +169,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                             }
                             else
                             {
-                                headerLine += result[i].ToString("F6");
+                                headerLine += temp_result.ToString("F6");
                                 if (i < result.Length - 1)
                                 {
                                     headerLine += ",";
@@ -302,6 +302,19 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             }
             catch (Exception e)
             {
+                Application.Current?.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                {
+                    if (mLanguageManager.mLanguage == SYSTEM_LANGUAGE.CH)
+                    {
+                        var dlg = new MessageBoxDialog("错误", "保存失败:" + filePath + "\n" + e.Message);
+                        dlg.ShowDialog();
+                    }
+                    else
+                    {
+                        var dlg = new MessageBoxDialog("Error", "Save failed: " + filePath + "\n" + e.Message);
+                        dlg.ShowDialog();
+                    }
+                }));
             }
 
             mThreadStopFlag[sInfo.Id] = true;
@@ -453,7 +466,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                             channelValue1[i].Add(temp_result);
                             if (SelectUnit == "AD Count")
                             {
-                                headerLine += result[i].ToString("F0");
+                                headerLine += temp_result.ToString("F0");
                                 if (i < result.Length - 1)
                                 {
                                     headerLine += ",";
@@ -461,7 +474,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                             }
                             else
                             {
-                                headerLine += result[i].ToString("F6");
+                                headerLine += temp_result.ToString("F6");
                                 if (i < result.Length - 1)
                                 {
                                     headerLine += ",";
@@ -584,6 +597,19 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             }
             catch (Exception e)
             {
+                Application.Current?.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                {
+                    if (mLanguageManager.mLanguage == SYSTEM_LANGUAGE.CH)
+                    {
+                        var dlg = new MessageBoxDialog("错误", "保存失败:" + filePath + "\n" + e.Message);
+                        dlg.ShowDialog();
+                    }
+                    else
+                    {
+                        var dlg = new MessageBoxDialog("Error", "Save failed: " + filePath + "\n" + e.Message);
+                        dlg.ShowDialog();
+                    }
+                }));
             }
 
             mThreadStopFlag[sInfo.Id] = true;
