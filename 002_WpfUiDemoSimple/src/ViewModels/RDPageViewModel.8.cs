@@ -282,9 +282,16 @@ public partial class RDPageViewModel : INotifyPropertyChanged
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                ErrorInfo errorInfo = new ErrorInfo();
+                errorInfo.Name = localInfo.Name;
+                errorInfo.projectName = localInfo.projectName;
+                errorInfo.info = ex.Message;
+                lock (_lockObj)
+                {
+                    mErrorInfoList.Add(errorInfo);
+                }
             }
             string csvFileName = subDir + @"\" + "Temperature.csv";
             try
@@ -304,9 +311,16 @@ public partial class RDPageViewModel : INotifyPropertyChanged
                     csvWriter.Flush();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                ErrorInfo errorInfo = new ErrorInfo();
+                errorInfo.Name = localInfo.Name;
+                errorInfo.projectName = localInfo.projectName;
+                errorInfo.info = ex.Message;
+                lock (_lockObj)
+                {
+                    mErrorInfoList.Add(errorInfo);
+                }
             }
             mThreadStopFlag[localInfo.Id] = true;
         }
@@ -439,7 +453,7 @@ public partial class RDPageViewModel : INotifyPropertyChanged
                             }
                         }
                         dataWrite.WriteLine(outStr);
-                        int count = G_SaveData[realChannelIndex[realChannelIndex.Count() - 1]].Count();
+                        int count = tempData[realChannelIndex[realChannelIndex.Count() - 1]].Count();
                         if(count>0) 
                         {
                             //直接将TestData写入到文件中
@@ -450,11 +464,11 @@ public partial class RDPageViewModel : INotifyPropertyChanged
                                 {
                                     if (tempLastSelectProtocol == "Default" && tempLastSelectUnit == "AD Count")
                                     {
-                                        outStr += G_SaveData[realChannelIndex[k]][i].ToString("F0");
+                                        outStr += tempData[realChannelIndex[k]][i].ToString("F0");
                                     }
                                     else
                                     {
-                                        outStr += G_SaveData[realChannelIndex[k]][i].ToString("F6");
+                                        outStr += tempData[realChannelIndex[k]][i].ToString("F6");
                                     }
                                         
                                     if (k < validNameNum - 1)
@@ -625,7 +639,7 @@ public partial class RDPageViewModel : INotifyPropertyChanged
             SelectedCOM = mIniParserHelper.ReadString("Config", "SelectedCOM", "");
             SelectOpenFile = mIniParserHelper.ReadString("Config", "SelectOpenFile", "");
             SelectedIp = mIniParserHelper.ReadString("Config", "SelectedIp", "");
-            string[] list = mIniParserHelper.ReadString("Config", "TargetIpList","").Split("/");
+            string[] list = mIniParserHelper.ReadString("Config", "TargetIpList","").Split("/", StringSplitOptions.RemoveEmptyEntries);
             if (list.Length != 0)
             {
                 foreach(string item in list)
@@ -633,7 +647,7 @@ public partial class RDPageViewModel : INotifyPropertyChanged
                     TargetHostList.Add(item);
                 }
             }
-            string[] openFileList = mIniParserHelper.ReadString("Config", "FilePathList", "").Split("/");
+            string[] openFileList = mIniParserHelper.ReadString("Config", "FilePathList", "").Split("/", StringSplitOptions.RemoveEmptyEntries);
             if (openFileList.Length != 0)
             {
                 foreach (string item in openFileList)
