@@ -34,7 +34,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             switch (SelectCanBaudRate)
             {
                 case "5Mbps":
-                    baudRate = 1000000;
+                    baudRate = 5000000;
                     break;
                 case "4Mbps":
                     baudRate = 4000000;
@@ -768,7 +768,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                             WindowStyle = ProcessWindowStyle.Hidden // Hide the window style
                         };
                         psi.Arguments = mnetCardsMap[SelectedNetworkCard] + " " + selectedchnIndex.ToString() + " " + "-w" + " " + "\"" + binFileName + "\"";
-                        Process process = new Process
+                        using Process process = new Process
                         {
                             StartInfo = psi
                         };
@@ -782,6 +782,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                             }
                             // 获取所有名称为 eepromtool 的进程
                             Process[] processes = Process.GetProcessesByName("eepromtool");
+                            foreach (Process p in processes) p.Dispose();
                             // 判断是否存在该进程
                             if (processes.Length == 0)
                             {
@@ -802,7 +803,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                 WindowStyle = ProcessWindowStyle.Hidden // Hide the window style
                             };
                             psi2.Arguments = mnetCardsMap[SelectedNetworkCard] + " " + selectedchnIndex.ToString() + " " + "-r" + " " + "\"" + outFileName + "\"";
-                            Process process2 = new Process
+                            using Process process2 = new Process
                             {
                                 StartInfo = psi2
                             };
@@ -816,6 +817,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                 }
                                 // 获取所有名称为 eepromtool 的进程
                                 Process[] processes2 = Process.GetProcessesByName("eepromtool");
+                                foreach (Process p in processes2) p.Dispose();
                                 // 判断是否存在该进程
                                 if (processes2.Length == 0)
                                 {
