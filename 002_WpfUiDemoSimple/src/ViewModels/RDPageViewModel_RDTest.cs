@@ -176,6 +176,10 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
 
                 // 分配足够的内存空间
                 IntPtr pSend = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(ZLGCAN.ZCAN_Transmit_Data)) * sendCount);
+                UInt32 realSendCount = 0;
+                UInt32 realSendCount1 = 0;
+                try
+                {
                 for (int i = 0; i < sendCount; i++)
                 {
                     // 1. 对每一帧进行初始化和填充
@@ -196,13 +200,16 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     // 2. 将当前帧从托管内存复制到分配的非托管内存中
                     Marshal.StructureToPtr(can_data[i], pSend + i * Marshal.SizeOf(typeof(ZLGCAN.ZCAN_Transmit_Data)), true);
                 }
-                UInt32 realSendCount = ZLGCAN.ZCAN_Transmit(chnHandle[0], pSend, (UInt32)sendCount);
-                UInt32 realSendCount1 = 0;
+                realSendCount = ZLGCAN.ZCAN_Transmit(chnHandle[0], pSend, (UInt32)sendCount);
                 if (realSendCount <= 0)
                 {
                     realSendCount1 = ZLGCAN.ZCAN_Transmit(chnHandle[1], pSend, (UInt32)sendCount);
                 }
-                Marshal.FreeHGlobal(pSend);
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(pSend);
+                }
 
                 if (realSendCount <= 0 && realSendCount1 <= 0)
                 {
@@ -243,6 +250,10 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
 
                 // 分配足够的内存空间
                 IntPtr pSend = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(ZLGCAN.ZCAN_TransmitFD_Data)) * sendCount);
+                UInt32 realSendCount = 0;
+                UInt32 realSendCount1 = 0;
+                try
+                {
                 for (int i = 0; i < sendCount; i++)
                 {
                     // 1. 对每一帧进行初始化和填充
@@ -263,14 +274,16 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     // 2. 将当前帧从托管内存复制到分配的非托管内存中
                     Marshal.StructureToPtr(can_data[i], pSend + i * Marshal.SizeOf(typeof(ZLGCAN.ZCAN_TransmitFD_Data)), true);
                 }
-                UInt32 realSendCount = ZLGCAN.ZCAN_TransmitFD(chnHandle[0], pSend, (UInt32)sendCount);
-                UInt32 realSendCount1 = 0;
+                realSendCount = ZLGCAN.ZCAN_TransmitFD(chnHandle[0], pSend, (UInt32)sendCount);
                 if (realSendCount <= 0)
                 {
                     realSendCount1 = ZLGCAN.ZCAN_TransmitFD(chnHandle[1], pSend, (UInt32)sendCount);
                 }
-                
-                Marshal.FreeHGlobal(pSend);
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(pSend);
+                }
 
                 if (realSendCount <= 0 && realSendCount1 <= 0)
                 {
@@ -510,7 +523,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     buff = "AT+DCPMC" + i.ToString() + "=?\r\n";
                     buff = mSlaveId.ToString() + ":" + buff;
                     byte[] outBuf = System.Text.Encoding.UTF8.GetBytes(buff);
-                    SendCount += outBuf.Length;
+                    Application.Current?.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => SendCount += outBuf.Length));
                     mTCPServerSOEM.OnTcpSeverSend(outBuf);
                     Thread.Sleep(150);
                 }
@@ -627,7 +640,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     {
                         atCommands.Add(cmd);
                     }
-                    else if (atCommandLength > 76 && atCommandLength < 95)
+                    else if (atCommandLength > 76 && atCommandLength < 95 && transposed[i].Count >= 6)
                     {
                         var subStrings = transposed[i];
                         int remainingBytes = atCommandLength - 76;
@@ -699,7 +712,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     string buff = atCommands[i] + "\r\n";
                     buff = mSlaveId.ToString() + ":" + buff;
                     byte[] outBuf = System.Text.Encoding.UTF8.GetBytes(buff);
-                    SendCount += outBuf.Length;
+                    Application.Current?.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => SendCount += outBuf.Length));
                     mTCPServerSOEM.OnTcpSeverSend(outBuf);
                     Thread.Sleep(150);
                 }
@@ -712,7 +725,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     string buff = "AT+DCPMCE\r\n";
                     buff = mSlaveId.ToString() + ":" + buff;
                     byte[] outBuf = System.Text.Encoding.UTF8.GetBytes(buff);
-                    SendCount += outBuf.Length;
+                    Application.Current?.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => SendCount += outBuf.Length));
                     mTCPServerSOEM.OnTcpSeverSend(outBuf);
 
 
