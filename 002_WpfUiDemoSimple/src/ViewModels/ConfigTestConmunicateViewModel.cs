@@ -124,14 +124,12 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
         }
 
         /// <summary>
-        /// Clears the current host list and selection, opens the discovery dialog on the selected
-        /// adapter's address, and on success shows every host found, selecting the first. The
-        /// joined list is written to the INI file afterwards unless no known adapter is selected.
+        /// Opens the discovery dialog on the selected adapter's address and, on success, replaces
+        /// the host list and selection with every host found, selecting the first, and writes the
+        /// joined list to the INI file. A cancelled dialog or an unknown adapter changes nothing.
         /// </summary>
         private void DiscoveriDAS(object o)
         {
-            SelectedIp = "";
-            TargetHostList.Clear();
             string tempip = "";
             // The lookup needs SelectedAdapter to be a key in mIpMap; LoadNetworkAdapters makes
             // that hold whenever at least one adapter exists, and an empty or unknown name ends
@@ -144,6 +142,8 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             var discoveriDASDialog = new Views.Control.DiscoveriDASDialog(adapterIp, 4008);
             if (discoveriDASDialog.ShowDialog().Value)
             {
+                SelectedIp = "";
+                TargetHostList.Clear();
                 if (discoveriDASDialog.ExistIpList.Count() > 0)
                 {
                     for (int i = 0; i < discoveriDASDialog.ExistIpList.Count(); i++)
@@ -160,10 +160,9 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     // Takes the first found host as the selection.
                     SelectedIp = TargetHostList[0];                    
                 }
+                // A dialog that found nothing stores an empty string.
+                mIniParserHelper.WriteString("Config", "TargetIpList", tempip);
             }
-            // Runs even when the dialog was cancelled or found nothing, so the stored list then
-            // becomes an empty string.
-            mIniParserHelper.WriteString("Config", "TargetIpList", tempip);
         }
 
         /// <summary>

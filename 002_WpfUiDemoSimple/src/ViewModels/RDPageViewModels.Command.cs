@@ -31,6 +31,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
 {
     public partial class RDPageViewModel:INotifyPropertyChanged
     {
+        private volatile bool mAutoSaveDraining = false;
         private void StartAuto()
         {
             Thread td = new Thread(OnAutoThreadFunction);
@@ -59,7 +60,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             {
                 System.IO.Directory.CreateDirectory(newFolderPath);
             }
-            while (mIsRealTime)
+            while (mIsRealTime || mAutoSaveDraining || !mAutoSvaeRealtimeDataDataQueue.IsEmpty)
             {
                 try
                 {
@@ -85,7 +86,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                         totalSize += Encoding.UTF8.GetByteCount(str) + Environment.NewLine.Length;
                         writer.Flush(); // 防止锁定
                         int index = 0;
-                        while (mIsRealTime)
+                        while (mIsRealTime || mAutoSaveDraining || !mAutoSvaeRealtimeDataDataQueue.IsEmpty)
                         {
                             if (mAutoSvaeRealtimeDataDataQueue.IsEmpty)
                             {
@@ -156,13 +157,17 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
         }
         private void DiscoveriDAS(object o)
         {
-            SelectedIp = "";
-            TargetHostList.Clear();
             string ipsaveString = "";
+            if (SelectedAdapter == null || !mIpMap.ContainsKey(SelectedAdapter))
+            {
+                return;
+            }
             DiscoveriDASDialog iDASScanDialog = new DiscoveriDASDialog(mIpMap[SelectedAdapter], TpPort);
             bool? result = iDASScanDialog.ShowDialog();
             if (result == true)
             {
+                SelectedIp = "";
+                TargetHostList.Clear();
                 if (iDASScanDialog.ExistIpList.Count() > 0)
                 {
                     for (int i = 0; i < iDASScanDialog.ExistIpList.Count(); i++)
@@ -176,8 +181,8 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     }
                     SelectedIp = TargetHostList[0];
                 }
+                mIniParserHelper.WriteString("Config", "TargetIpList", ipsaveString);
             }
-            mIniParserHelper.WriteString("Config", "TargetIpList", ipsaveString);
         }
         private void SaveValue(object o)
         {
@@ -311,6 +316,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
         {
             if (ConnectFlag == true)
             {
+                mAutoSaveDraining = true;
                 try
                 {
                     if ((SelectCommunicate == (int)NETWORK_TYPE.UDP) || (SelectCommunicate == (int)NETWORK_TYPE.TCP))
@@ -389,6 +395,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     Console.WriteLine(e.Message);
                 }
                 mIsRealTime = false;
+                mAutoSaveDraining = false;
                 EnableReal();
                 EnableChannel();
             }
@@ -888,33 +895,49 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                 }
                 else
                 {
-                    string content = File.ReadAllText(fileName);
-                    if (ParseCsvFile(fileName))
+                    try
                     {
-                        SendText = "AT+DCPM=";
-                        for (int i = 0; i < mFileChannelData.Count(); i++)
+                        string content = File.ReadAllText(fileName);
+                        if (ParseCsvFile(fileName))
                         {
-                            SendText += "(";
-                            for (int j = 0; j < mFileChannelData[i].Values.Count(); j++)
+                            SendText = "AT+DCPM=";
+                            for (int i = 0; i < mFileChannelData.Count(); i++)
                             {
-                                SendText += mFileChannelData[i].Values[j].ToString("F6");
-                                if (j < mFileChannelData[i].Values.Count() - 1)
+                                SendText += "(";
+                                for (int j = 0; j < mFileChannelData[i].Values.Count(); j++)
                                 {
-                                    SendText += ",";
+                                    SendText += mFileChannelData[i].Values[j].ToString("F6");
+                                    if (j < mFileChannelData[i].Values.Count() - 1)
+                                    {
+                                        SendText += ",";
+                                    }
+                                }
+                                SendText += ")";
+                                if (i <= mFileChannelData.Count() - 2)
+                                {
+                                    SendText += ";";
                                 }
                             }
-                            SendText += ")";
-                            if (i <= mFileChannelData.Count() - 2)
-                            {
-                                SendText += ";";
-                            }
+                        }
+                        else
+                        {
+                            SendText = content;
+                        }
+                        SelectOpenFile = mOpenFileList[index];
+                    }
+                    catch (Exception ex)
+                    {
+                        if (mLanguageManager.mLanguage == sriModernUI.SYSTEM_LANGUAGE.CN)
+                        {
+                            MessageBoxDialog testDialog = new MessageBoxDialog("错误", $"打开文件失败: {ex.Message}");
+                            testDialog.ShowDialog();
+                        }
+                        else
+                        {
+                            MessageBoxDialog testDialog = new MessageBoxDialog("Error", $"Openfile file failed: {ex.Message}");
+                            testDialog.ShowDialog();
                         }
                     }
-                    else
-                    {
-                        SendText = content;
-                    }
-                    SelectOpenFile = mOpenFileList[index];
                 }
                 string str = "";
                 for (int i=0; i<mOpenFileList.Count; i++)

@@ -429,12 +429,12 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
         {
             if (!string.IsNullOrEmpty(SelectedAdapter))
             {
-                SelectedIp = "";
-                TargetHostList.Clear();
                 string ipList = "";
                 DiscoveriDASDialog dialog = new DiscoveriDASDialog(mIpMap[SelectedAdapter], TpPort);
                 if (dialog.ShowDialog() == true)
                 {
+                    SelectedIp = "";
+                    TargetHostList.Clear();
                     if (dialog.ExistIpList.Count() > 0)
                     {
                         for (int i = 0; i < dialog.ExistIpList.Count(); i++)
@@ -449,9 +449,8 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                         SelectedIp = TargetHostList[0];
                     }
 
-
+                    mIniParserHelper.WriteString("Config", "TargetIpList", ipList);
                 }
-                mIniParserHelper.WriteString("Config", "TargetIpList", ipList);
             }
 
         }
