@@ -178,8 +178,8 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                 Application.Current?.Dispatcher.Invoke(() =>
                                 {
                                     SelectedTabIndex = 2;
-                                    Thread.Sleep(1000);
                                 }, System.Windows.Threading.DispatcherPriority.ContextIdle);
+                                Thread.Sleep(1000);
                                 string dir1 = System.AppDomain.CurrentDomain.BaseDirectory + "Test\\" + SelectTestRecordModel.Id.ToString() + "\\Communication";
                                 Directory.CreateDirectory(dir1);
                                 string fileName = dir1 + "\\" + mCommunicatePictureName + ".bmp";
@@ -520,7 +520,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                 {
                     try
                     {
-                        Directory.Delete(dir);
+                        Directory.Delete(dir, true);
                     }
                     catch (Exception)
                     {
@@ -649,7 +649,19 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             }
             catch (Exception)
             {
-
+                Application.Current?.Dispatcher.Invoke(() =>
+                {
+                    if (mLanguageManager.mLanguage == SYSTEM_LANGUAGE.CHINESE)
+                    {
+                        MessageBoxDialog messageBox = new MessageBoxDialog("错误", "保存失败");
+                        messageBox.ShowDialog();
+                    }
+                    else
+                    {
+                        MessageBoxDialog messageBox = new MessageBoxDialog("Error", "Save failed");
+                        messageBox.ShowDialog();
+                    }
+                }, System.Windows.Threading.DispatcherPriority.ContextIdle);
             }
         }
         #endregion
@@ -725,6 +737,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     {
                         mRDPageViewModel.TestStop(false);
                         mStartIncreaseWeightBeforeTestFlag = false;
+                        IsEnableTextBox = true;
                         OnSetMenuLanguage();
                     }, System.Windows.Threading.DispatcherPriority.ContextIdle);
                     return;
@@ -737,6 +750,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                 {
                     mRDPageViewModel.TestStop(false);
                     mStartIncreaseWeightBeforeTestFlag = false;
+                    IsEnableTextBox = true;
                     OnSetMenuLanguage();
                 }, System.Windows.Threading.DispatcherPriority.ContextIdle);
                 return;
