@@ -359,6 +359,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     System.Windows.Application.Current?.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
                     {
                         mRDPageViewModel.TestStop(false);
+                        IsEnableTextBox = true;
                         mStartIncreaseWeightAfterTestFlag = false;
                         OnSetMenuLanguage();
                     }));
@@ -371,9 +372,11 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                 System.Windows.Application.Current?.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
                 {
                     mRDPageViewModel.TestStop(false);
+                    IsEnableTextBox = true;
                     mStartIncreaseWeightAfterTestFlag = false;
                     OnSetMenuLanguage();
                 }));
+                return;
             }
             for (int i = 0; i < RDPageViewModel.mRealDataList.Count; i++)
             {
