@@ -799,6 +799,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
 
             try
             {
+                Directory.CreateDirectory(zeroPath);
                 using (StreamWriter writer = new StreamWriter(fileName))
                 {
                     string header = "名称,平均值,标准差,差值,初始值,最终值";
@@ -812,8 +813,9 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     writer.Flush();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ShowSaveResultError(ex);
             }
         }
 
@@ -842,8 +844,9 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     writer.Flush();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ShowSaveResultError(ex);
             }
         }
 
@@ -902,9 +905,27 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     writer.Flush();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ShowSaveResultError(ex);
             }
+        }
+
+        private void ShowSaveResultError(Exception ex)
+        {
+            System.Windows.Application.Current?.Dispatcher.Invoke(DispatcherPriority.Send, new Action(() =>
+            {
+                if (mLanguageManager.mLanguage == SYSTEM_LANGUAGE.LANG_SC)
+                {
+                    MessageBoxDialog mb = new MessageBoxDialog("错误", "结果保存失败: " + ex.Message);
+                    mb.ShowDialog();
+                }
+                else
+                {
+                    MessageBoxDialog mb = new MessageBoxDialog("Error", "Failed to save result: " + ex.Message);
+                    mb.ShowDialog();
+                }
+            }));
         }
 
     }
