@@ -11,6 +11,7 @@ using System.Windows.Threading;
 using Wpf.Ui.Demo.Simple.Common;
 using Wpf.Ui.Demo.Simple.DataAccess;
 using Wpf.Ui.Demo.Simple.Models;
+using Wpf.Ui.Demo.Simple.Views.Control;
 using Wpf.Ui.Demo.Simple.Views.Pages;
 
 namespace Wpf.Ui.Demo.Simple.ViewModels
@@ -53,6 +54,8 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     mAutoTestFlag = false;
                     OnSetMenuLanguage();
                 }));
+
+                return;
             }
 
             MainWindow.SwithCaptureFlag = true;
@@ -173,8 +176,15 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     OnSetMenuLanguage();
                 }));
             }
-            catch
+            catch (Exception ex)
             {
+                Application.Current?.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
+                {
+                    IsEnableTextBox = true;
+                    mKeepLoadingTestFlag = false;
+                    OnSetMenuLanguage();
+                    new MessageBoxDialog(mLanguageManager.mLanguage == sriModernUI.SYSTEM_LANGUAGE.CHINESE ? "错误" : "Error", ex.Message).ShowDialog();
+                }));
             }
         }
 
@@ -455,6 +465,11 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                         }
                     }
                 }
+
+                if (mCommunicateStopFlag)
+                {
+                    break;
+                }
             }
 
             mCommunicateTestFlag = false;
@@ -620,8 +635,15 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     OnSetMenuLanguage();
                 }));
             }
-            catch
+            catch (Exception ex)
             {
+                Application.Current?.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
+                {
+                    IsEnableTextBox = true;
+                    mZeroTestFlag = false;
+                    OnSetMenuLanguage();
+                    new MessageBoxDialog(mLanguageManager.mLanguage == sriModernUI.SYSTEM_LANGUAGE.CHINESE ? "错误" : "Error", ex.Message).ShowDialog();
+                }));
             }
         }
 
