@@ -90,11 +90,11 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                             noise.FirstValue = RDPageViewModel.G_SaveData[RDPageViewModel.mRealDataList[cj].channelIndex][0].ToString("F6");
                             noise.EndValue = RDPageViewModel.G_SaveData[RDPageViewModel.mRealDataList[cj].channelIndex][RDPageViewModel.G_SaveData[RDPageViewModel.mRealDataList[cj].channelIndex].Count - 1].ToString("F6");
                         }
-                        result += (noise.Name + "," + noise.AverageValue + "," + noise.StandardDeviation + "," + noise.PeakToPeak + "," + noise.FirstValue + "," + noise.EndValue);
-                        if (cj < RDPageViewModel.mRealDataList.Count - 1)
+                        if (result.Length > 0)
                         {
                             result += ";";
                         }
+                        result += (noise.Name + "," + noise.AverageValue + "," + noise.StandardDeviation + "," + noise.PeakToPeak + "," + noise.FirstValue + "," + noise.EndValue);
                         System.Windows.Application.Current?.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
                         {
                             mTemperatureDefaultList.Add(noise);
@@ -160,6 +160,13 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             }
             catch (Exception)
             {
+                System.Windows.Application.Current?.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+                {
+                    IsEnableTextBox = true;
+                    mTemperatureTestFlag = false;
+                    mTemperatureDefaultCompeleteFlag = true;
+                    OnSetMenuLanguage();
+                }));
 
             }
 
@@ -679,6 +686,10 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             {
                 System.Windows.Application.Current?.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
                 {
+                    IsEnableTextBox = true;
+                    mNoiseTestFlag = false;
+                    mAutoTestFlag = false;
+                    OnSetMenuLanguage();
                     if (mLanguageManager.mLanguage == sriModernUI.SYSTEM_LANGUAGE.CHINESE)
                     {
                         MessageBoxDialog messageBox = new MessageBoxDialog("错误", ex.Message);
