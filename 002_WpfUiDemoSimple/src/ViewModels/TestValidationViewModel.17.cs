@@ -61,12 +61,19 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             ExcelHelper excelHelper = new ExcelHelper();
 
             string filePath1 = AppDomain.CurrentDomain.BaseDirectory + "Test" + "\\" + SelectTestRecordModel.Id.ToString() + "\\Multiple";
-            if (System.IO.Directory.Exists(filePath1))
-            { 
-                excelHelper.WriteDllExcel(filePath, SelectTestRecordModel);
-                return;
+            try
+            {
+                if (System.IO.Directory.Exists(filePath1))
+                { 
+                    excelHelper.WriteDllExcel(filePath, SelectTestRecordModel);
+                    return;
+                }
+                excelHelper.WriteExcel(filePath, SelectTestRecordModel, "");
             }
-            excelHelper.WriteExcel(filePath, SelectTestRecordModel, "");
+            catch (Exception ex)
+            {
+                ShowSaveResultError(ex);
+            }
         }
 
         private void OnAutoWriteDataThreadFunction()
@@ -85,7 +92,15 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                 File.Delete(excelPath);
             }
             ExcelHelper excelHelper = new ExcelHelper();
-            excelHelper.WriteExcel(excelPath, SelectTestRecordModel, structPath);
+            try
+            {
+                excelHelper.WriteExcel(excelPath, SelectTestRecordModel, structPath);
+            }
+            catch (Exception ex)
+            {
+                ShowSaveResultError(ex);
+                return;
+            }
 
             try
             {
@@ -115,10 +130,25 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             }
             catch (Exception ex)
             {
+                System.Windows.Application.Current?.Dispatcher.Invoke(() =>
+                {
+                    MessageBoxDialog dlg = mLanguageManager.mLanguage is SYSTEM_LANGUAGE.CHINESE
+                        ? new MessageBoxDialog("错误", ex.Message)
+                        : new MessageBoxDialog("Error", ex.Message);
+                    dlg.ShowDialog();
+                });
                 return;
             }
             ExcelHelper excelHelper = new ExcelHelper();
-            excelHelper.WriteDllExcel(excelPath, SelectTestRecordModel);
+            try
+            {
+                excelHelper.WriteDllExcel(excelPath, SelectTestRecordModel);
+            }
+            catch (Exception ex)
+            {
+                ShowSaveResultError(ex);
+                return;
+            }
             try
             {
                 Process proc = new Process();
