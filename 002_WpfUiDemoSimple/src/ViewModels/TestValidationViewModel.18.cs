@@ -336,6 +336,10 @@ public partial class TestValidationViewModel : INotifyPropertyChanged
                         }
                         if (headerArray.Length > 1)
                         {
+                            if (!this.mIncreaseWeightDataMap.ContainsKey(index))
+                            {
+                                this.mIncreaseWeightDataMap[index] = new IncreaseWeightConfigModel();
+                            }
                             string[] itemArray = headerArray[1].Split(';', StringSplitOptions.None);
                             if (itemArray.Length > 0)
                             {
