@@ -296,6 +296,14 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             }
             catch (Exception ex)
             {
+                var em = new ErrorInfo();
+                em.Name = slaveInfo.Name;
+                em.projectName = slaveInfo.projectName;
+                em.info = ex.Message;
+                lock (_lockObj)
+                {
+                    mErrorInfoList.Add(em);
+                }
             }
             mThreadStopFlag[slaveInfo.Com] = true;
         }
@@ -654,7 +662,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
 
                             mCH_Datas[i].Add(aver);
 
-                            channelName += datas[i].ToString("F6");
+                            channelName += aver.ToString("F6");
 
                             if (i < datas.Length - 1)
                             {
