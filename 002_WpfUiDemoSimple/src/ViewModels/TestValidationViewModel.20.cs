@@ -166,7 +166,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                             }
 
                             data[i].Add(item);
-                            samplingNames += data_item[i].ToString("F6");
+                            samplingNames += item.ToString("F6");
 
                             if (i < (data_item.Length - 1))
                             {
@@ -257,8 +257,16 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ErrorInfo errorInfo = new ErrorInfo();
+                errorInfo.Name = slaveInfo.Name;
+                errorInfo.projectName = slaveInfo.projectName;
+                errorInfo.info = ex.Message;
+                lock (_lockObj)
+                {
+                    mErrorInfoList.Add(errorInfo);
+                }
             }
 
             string calcDatas = autoTestDir + "\\" + "Temperature.csv";
@@ -277,9 +285,16 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     writer.Flush();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                ErrorInfo errorInfo = new ErrorInfo();
+                errorInfo.Name = slaveInfo.Name;
+                errorInfo.projectName = slaveInfo.projectName;
+                errorInfo.info = ex.Message;
+                lock (_lockObj)
+                {
+                    mErrorInfoList.Add(errorInfo);
+                }
             }
 
             mThreadStopFlag[slaveInfo.Com] = true;
