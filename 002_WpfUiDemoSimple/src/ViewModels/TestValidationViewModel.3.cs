@@ -708,7 +708,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                                 mSerialPortTimer.Stop();
                                                 CalcTemperaturePP();
                                                 WriteTemperature();
-                                                BtnTemperatureText = "开始测试";
+                                                BtnTemperatureText = mLanguageManager.mLanguage == SYSTEM_LANGUAGE.CHINESE ? startTestChinese : startTestEnglish;
                                                 mTemperatureTestFlag = false;
                                                 IsEnableTextBox = true;
                                             }
@@ -758,7 +758,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                         continue;
                     }
 
-                    byte[] data = new byte[mSerialPort.BytesToRead];
+                    byte[] data = new byte[7];
                     if (data == null)
                     {
                         Thread.Sleep(1);
@@ -771,7 +771,11 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                         continue;
                     }
 
-                    mSerialPort.Read(data, 0, 7);                    
+                    int offset = 0;
+                    while (offset < 7)
+                    {
+                        offset += mSerialPort.Read(data, offset, 7 - offset);
+                    }
                     mDataItemQueue.Enqueue(data);
                 }
                 catch (Exception)
@@ -828,7 +832,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                 SelectTestRecordModel = mShowTestRecordModelList[0];
             }
 
-            string[] tempList = mIniParserHelper.ReadString("Config", "TargetIpList", "").Split("/");
+            string[] tempList = mIniParserHelper.ReadString("Config", "TargetIpList", "").Split("/", StringSplitOptions.RemoveEmptyEntries);
             if (tempList.Length > 0)
             {
                 foreach (string temp in tempList)
