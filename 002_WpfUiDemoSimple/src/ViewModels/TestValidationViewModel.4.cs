@@ -324,6 +324,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                             break;
                                     }
                                     mRDPageViewModel.SetCommunicateConfig(kv.Value);
+                                    goto done;
                                 }
                             }
                         }
@@ -357,12 +358,14 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                         break;
                                 }
                                 mRDPageViewModel.SetCommunicateConfig(kv.Value);
+                                goto done;
                             }
                         }
                     }
                 }
             }
 
+            done:
             Thread.Sleep(10);
         }
     }
