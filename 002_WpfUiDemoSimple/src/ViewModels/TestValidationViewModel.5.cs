@@ -120,6 +120,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                             }
                             else
                             {
+                                bool configSet = false;
                                 foreach (KeyValuePair<string, Dictionary<string, CommunicateConfig>> pair in mConmunicateConfigMap)
                                 {
                                     foreach (KeyValuePair<string, CommunicateConfig> pair2 in pair.Value)
@@ -143,13 +144,17 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                                     break;
                                             }
                                             mRDPageViewModel.SetCommunicateConfig(pair2.Value);
+                                            configSet = true;
+                                            break;
                                         }
                                     }
+                                    if (configSet) break;
                                 }
                             }
                         }
                         else
                         {
+                            bool configSet = false;
                             foreach (KeyValuePair<string, Dictionary<string, CommunicateConfig>> pair in mConmunicateConfigMap)
                             {
                                 foreach (KeyValuePair<string, CommunicateConfig> pair2 in pair.Value)
@@ -173,8 +178,11 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                                 break;
                                         }
                                         mRDPageViewModel.SetCommunicateConfig(pair2.Value);
+                                        configSet = true;
+                                        break;
                                     }
                                 }
+                                if (configSet) break;
                             }
 
                         }
