@@ -342,7 +342,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
 
                 try
                 {
-                    Directory.Delete(rootDir, true);  // 递归删除所有内容
+                    Directory.Delete(rootDir, false);  // 仅删除空目录
                 }
                 catch (Exception)
                 {
@@ -412,7 +412,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                             Application.Current?.Dispatcher.Invoke(() =>
                             {
                                 mRDPageViewModel.StopMultipleTest();
-                                mDiretionTestFlag = false;
+                                mZeroTestFlag = false;
                                 mAutoTestFlag = false;
                                 OnSetMenuLanguage();
                                 mIsStopTask = true;
@@ -512,7 +512,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                         Application.Current?.Dispatcher.Invoke(() =>
                         {
                             StopMultipleTest();
-                            mDiretionTestFlag = false;
+                            mZeroTestFlag = false;
                             mAutoTestFlag = false;
                             OnSetMenuLanguage();
                             mIsStopTask = true;
