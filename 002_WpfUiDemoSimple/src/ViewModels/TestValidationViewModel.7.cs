@@ -165,6 +165,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                             mIsStopTask = true;
                                             mIsCompelteTask = true;
                                         }));
+                                        return;
                                     }
                                 }
                                 else
@@ -184,6 +185,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                         mIsStopTask = true;
                                         mIsCompelteTask = true;
                                     }));
+                                    return;
                                 }
                             }
                             else
@@ -224,8 +226,15 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                     stream.Flush();
                                 }
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
+                                Application.Current?.Dispatcher.Invoke(DispatcherPriority.Render, new Action(() =>
+                                {
+                                    if (mLanguageManager.mLanguage == SYSTEM_LANGUAGE.Chinese)
+                                        new MessageBoxDialog("错误", "写入方向测试结果失败: " + ex.Message).ShowDialog();
+                                    else
+                                        new MessageBoxDialog("Error", "Failed to write direction test results: " + ex.Message).ShowDialog();
+                                }));
                             }
                         }
                     }else//默认串口通信
@@ -368,6 +377,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                         mIsStopTask = true;
                                         mIsCompelteTask = true;
                                     }));
+                                    return;
                                 }
                             }
                             else
@@ -400,8 +410,15 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                     stream.Flush();
                                 }
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
+                                Application.Current?.Dispatcher.Invoke(DispatcherPriority.Render, new Action(() =>
+                                {
+                                    if (mLanguageManager.mLanguage == SYSTEM_LANGUAGE.Chinese)
+                                        new MessageBoxDialog("错误", "写入方向测试结果失败: " + ex.Message).ShowDialog();
+                                    else
+                                        new MessageBoxDialog("Error", "Failed to write direction test results: " + ex.Message).ShowDialog();
+                                }));
                             }
                         }
                     }
