@@ -306,7 +306,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                     }
                                     else
                                     {
-                                        if (mDiretionStopFlag || mAutoStopFlag)
+                                        if (mStartIncreaseWeightStopFlag || mAutoStopFlag)
                                         {
                                             Application.Current?.Dispatcher.Invoke(() =>
                                             {
@@ -648,6 +648,27 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     mKeepLoadingTestFlag = false;
                     OnSetMenuLanguage();
                 mIsCompelteTask = true;
+                });
+            }
+            else
+            {
+                Application.Current?.Dispatcher.Invoke(() =>
+                {
+                    if (mLanguageManager.mLanguage == SYSTEM_LANGUAGE.Chinese)
+                    {
+                        MessageBoxDialog d = new MessageBoxDialog("错误", "持续加载测试参数错误: " + paramStr);
+                        d.ShowDialog();
+                    }
+                    else
+                    {
+                        MessageBoxDialog d = new MessageBoxDialog("Error", "Error in keep loading test parameters: " + paramStr);
+                        d.ShowDialog();
+                    }
+                    mKeepLoadingTestFlag = false;
+                    mAutoTestFlag = false;
+                    OnSetMenuLanguage();
+                    mIsStopTask = true;
+                    mIsCompelteTask = true;
                 });
             }
 
