@@ -287,6 +287,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                             Application.Current?.Dispatcher.Invoke(DispatcherPriority.Normal,
                             new Action(() =>
                             {
+                                mRDPageViewModel.StopMultipleTest();
                                 mNoiseTestFlag = false;
                             mAutoTestFlag = false ;
                                 OnSetMenuLanguage();
@@ -376,6 +377,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                             Application.Current?.Dispatcher.Invoke(DispatcherPriority.Normal,
                             new Action(() =>
                             {
+                                StopMultipleTest();
                                 mNoiseTestFlag = false;
                             mAutoTestFlag = false ;
                                 OnSetMenuLanguage();
