@@ -510,6 +510,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                 mAutoTestFlag = false;
                                 OnSetMenuLanguage();
                             }));
+                            errorList.Add(kvp.Key);
                         }
                         kvp.Value.SendCommand("GETSD", "STOP", out string A_rx, 0);
                     }
