@@ -112,6 +112,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             }
             catch (Exception ex)
             {
+                Console.WriteLine(ex.Message);
             }
             return false;
         }
@@ -179,6 +180,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             }
             catch (Exception ex)
             {
+                Console.WriteLine(ex.Message);
             }
             return false;
         }
@@ -194,6 +196,10 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                 ZCAN_Transmit_Data[] transdata = new ZCAN_Transmit_Data[numberOfChunks];
 
                 IntPtr pSend = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(ZCAN_Transmit_Data)) * numberOfChunks);
+                uint res1 = 0;
+                uint res2 = 0;
+                try
+                {
 
                 // 构造CAN数据发送帧
                 for (int i = 0; i < numberOfChunks; i++)
@@ -216,15 +222,17 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                 }
 
                 // 发送CAN数据报文
-                uint res1 = ZLGCAN.ZCAN_Transmit(chnHandle[0], pSend, (uint)numberOfChunks);
-                uint res2 = 0;
+                res1 = ZLGCAN.ZCAN_Transmit(chnHandle[0], pSend, (uint)numberOfChunks);
 
                 if (res1 <= 0)
                 {
                     res2 = ZLGCAN.ZCAN_Transmit(chnHandle[1], pSend, (uint)numberOfChunks);
                 }
-
-                Marshal.FreeHGlobal(pSend);
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(pSend);
+                }
 
                 if (res1 <= 0 && res2 <= 0)
                 {
@@ -265,6 +273,10 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                 ZCAN_TransmitFD_Data[] transdata = new ZCAN_TransmitFD_Data[numberOfChunks];
 
                 IntPtr pSend = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(ZCAN_TransmitFD_Data)) * numberOfChunks);
+                uint res1 = 0;
+                uint res2 = 0;
+                try
+                {
 
                 // 构造CAN数据发送帧
                 for (int i = 0; i < numberOfChunks; i++)
@@ -286,15 +298,17 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                 }
 
                 // 发送CAN数据报文
-                uint res1 = ZLGCAN.ZCAN_TransmitFD(chnHandle[0], pSend, (uint)numberOfChunks);
-                uint res2 = 0;
+                res1 = ZLGCAN.ZCAN_TransmitFD(chnHandle[0], pSend, (uint)numberOfChunks);
 
                 if (res1 <= 0)
                 {
                     res2 = ZLGCAN.ZCAN_TransmitFD(chnHandle[1], pSend, (uint)numberOfChunks);
                 }
-
-                Marshal.FreeHGlobal(pSend);
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(pSend);
+                }
 
                 if (res1 <= 0 && res2 <= 0)
                 {
