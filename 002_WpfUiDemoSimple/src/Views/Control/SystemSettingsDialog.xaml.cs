@@ -47,7 +47,7 @@ namespace Wpf.Ui.Demo.Simple.Views.Control
         // Ok
         private void OkButton_Click(object sender, RoutedEventArgs e)
         {
-            if (mSystemSettingsViewModel.SaveData() == true)
+            if (mSystemSettingsViewModel != null && mSystemSettingsViewModel.SaveData() == true)
             {
                 this.Close();
             }
