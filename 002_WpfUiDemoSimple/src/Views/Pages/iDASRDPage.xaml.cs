@@ -28,6 +28,8 @@ public partial class iDASRDPage
         mShowTimer.Interval = TimeSpan.FromMilliseconds(30);
         mShowTimer.Tick += DispatcherTimer_Tick;
         mShowTimer.Start();
+        Loaded += (s, e) => mShowTimer.Start();
+        Unloaded += (s, e) => mShowTimer.Stop();
     }
     private void DispatcherTimer_Tick(object sender, EventArgs e)
     {
