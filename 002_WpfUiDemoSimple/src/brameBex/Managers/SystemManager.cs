@@ -127,18 +127,20 @@ public class SystemParameterManager
     // 设置系统参数
     public bool SetSystemParameter(string name, string value, bool isSave = true)
     {
+        bool found = false;
         foreach (var item in mSystemParameterContext)
         {
             if (item.ParamName == name)
             {
                 item.ParamValue = value;
+                found = true;
                 break;
             }
         }
 
         if (isSave)
             SaveSystemConfig();
-        return true;
+        return found;
     }
 
     /// <summary>
