@@ -36,20 +36,22 @@ namespace pelmeNex
             
             if (!OnCreateNetwork())
             {
-                return true;
+                return false;
             }
             if (!OnCreateNetworkProtocol())
             {
-                return true;
+                return false;
             }
             if (!OnCreateWorkManager())
             {
-                return true;
+                return false;
             }
             foreach (NetworkProtocolManager item in mNetworkProtocolManagerList)
             {
                 mNetworkManager.DatagramReceived += new NetworkManager.DatagramReceivedDelegate(item.OnDatagramReceived);
             }
+            mIsStopEvent.Reset();
+            mIsStopedEvent.Reset();
             mThread = new Thread(OnThreadFunction);
             mThread.IsBackground = true;
             mThread.Start();
@@ -60,11 +62,11 @@ namespace pelmeNex
         {
             if (!OnCreateNetworkProtocol(sensorDateUint, protocolName, chNum,isCanFd))
             {
-                return true;
+                return false;
             }
             if (!OnCreateWorkManager())
             {
-                return true;
+                return false;
             }
             mNetworkManager.DatagramReceived = null;
             foreach (NetworkProtocolManager item in mNetworkProtocolManagerList)
@@ -321,7 +323,10 @@ namespace pelmeNex
                         }
                     }
                 }
-                mIsStopedEvent.WaitOne(10);
+                if (mThread != null && mThread != Thread.CurrentThread)
+                {
+                    mThread.Join();
+                }
                 return true;
             }
         }
@@ -340,11 +345,6 @@ namespace pelmeNex
         {
             try
             {
-                mIsStopEvent.Reset();
-                mIsStopedEvent.Reset();
-
-                
-
                 ParamHelper paramHelper = mDASModule.GetModuleConfiger();
                 if (paramHelper == null)
                 {
