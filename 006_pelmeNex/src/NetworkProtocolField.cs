@@ -202,18 +202,18 @@ namespace pelmeNex
                     }
                     else if (FieldType == typeof(System.Single))
                     {
-                        System.Single tempValue;
-                        if (System.Single.TryParse(DefaultValueStr, System.Globalization.NumberStyles.HexNumber, null, out tempValue))
+                        System.Int64 tempValue;
+                        if (System.Int64.TryParse(DefaultValueStr, System.Globalization.NumberStyles.HexNumber, null, out tempValue))
                         {
-                            DefaultValue = tempValue;
+                            DefaultValue = (System.Single)tempValue;
                         }
                     }
                     else if (FieldType == typeof(System.Double))
                     {
-                        System.Double tempValue;
-                        if (System.Double.TryParse(DefaultValueStr, System.Globalization.NumberStyles.HexNumber, null, out tempValue))
+                        System.Int64 tempValue;
+                        if (System.Int64.TryParse(DefaultValueStr, System.Globalization.NumberStyles.HexNumber, null, out tempValue))
                         {
-                            DefaultValue = tempValue;
+                            DefaultValue = (System.Double)tempValue;
                         }
                     }
                     else if (FieldType == typeof(System.Byte))
@@ -892,6 +892,11 @@ namespace pelmeNex
                 else if (objectValue.GetType() == typeof(UInt16))
                 {
                     data = BitConverter.GetBytes((UInt16)(objectValue));
+                    if (FieldType == typeof(BigEndianUInt16))
+                    {
+                        // 高低位调换
+                        Array.Reverse(data);
+                    }
                     return true;
                 }
                 else if (objectValue.GetType() == typeof(System.UInt32))
@@ -962,8 +967,8 @@ namespace pelmeNex
                 }
                 else if (type == typeof(Byte[]))
                 {
-                    Byte[] datax = new Byte[data.Length];
-                    Array.Copy(data, datax, data.Length);
+                    Byte[] datax = new Byte[data.Length - startIndex];
+                    Array.Copy(data, startIndex, datax, 0, data.Length - startIndex);
                     objectValue = datax;
                     return true;
                 }
