@@ -94,6 +94,7 @@ namespace pelmeNex
                     return false;
                 }
                 BufferModelStr = BufferModelStr.ToLower();
+                mNetworkProtocolBufferModelStr = BufferModelStr;
                 if (BufferModelStr == "流协议" || BufferModelStr == "stream")
                 {
                     mIsStreamProtocol = true;
@@ -110,6 +111,7 @@ namespace pelmeNex
                     return false;
                 }
                 PacketTypeStr = PacketTypeStr.ToLower();
+                mNetworkProtocolTypeStr = PacketTypeStr;
 
                 int subCount;
                 if (paramHelper.GetParamSubCount(StrBlock + "/ProtocolParams", out subCount) == false)
