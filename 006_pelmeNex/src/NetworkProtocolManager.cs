@@ -158,6 +158,11 @@ namespace pelmeNex
         }
         public bool Pause()
         {
+            if (mState == MODULESTATE.PAUSE)
+            {
+                return true;
+            }
+
             mStatePrv = mState;
             mState = MODULESTATE.PAUSE;
 
