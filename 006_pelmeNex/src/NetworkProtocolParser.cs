@@ -158,6 +158,8 @@ namespace pelmeNex
         {
             try
             {
+                mIsStopEvent.Reset();
+                mIsStopedEvent.Reset();
                 mThread = new Thread(OnThreadFunction);
                 mThread.IsBackground = true;
                 mThread.Priority = ThreadPriority.Highest;
@@ -197,9 +199,6 @@ namespace pelmeNex
         {
             try
             {
-                mIsStopEvent.Reset();
-                mIsStopedEvent.Reset();
-
                 while (true)
                 {
                     if (mIsStopEvent.WaitOne(0) == true)
@@ -207,10 +206,18 @@ namespace pelmeNex
                         break;
                     }
  
+                    try
+                    {
                         if (OnParse() == false)
                         {
                             Thread.Sleep(1);
                         }
+                    }
+                    catch (Exception parseEx)
+                    {
+                        WriteLogError("OnThreadFunction", parseEx.Message);
+                        Thread.Sleep(1);
+                    }
                     if ((mClientName =="AT")|| (mClientName == "ACK"))
                     { Thread.Sleep(20); }
                 }
@@ -219,6 +226,7 @@ namespace pelmeNex
             }
             catch (Exception ex)
             {
+                WriteLogError("OnThreadFunction", ex.Message);
                 mIsStopedEvent.Set();
             }
         }
