@@ -477,7 +477,27 @@ namespace pelmeNex
             }
 
             if (!GetProtocolCRC(out uint crc32)) return false;
-            mNetworkProtocolFieldList[mNetworkProtocolFieldList.Count - 1].Value = crc32;
+            NetworkProtocolField fieldCRC = mNetworkProtocolFieldList[mNetworkProtocolFieldList.Count - 1];
+            if (fieldCRC.Name == "SUM")
+            {
+                byte sum = 0;
+                for (int i = 3; i < mNetworkProtocolFieldList.Count - 1; i++)
+                {
+                    if (!mNetworkProtocolFieldList[i].GetValueByte(out byte[] data) || data == null) return false;
+                    foreach (byte b in data) sum += b;
+                }
+                fieldCRC.Value = sum;
+            }
+            else if (fieldCRC.Name == "BECRC32")
+            {
+                byte[] bytes = BitConverter.GetBytes(crc32);
+                if (BitConverter.IsLittleEndian) Array.Reverse(bytes);
+                fieldCRC.Value = BitConverter.ToUInt32(bytes, 0);
+            }
+            else
+            {
+                fieldCRC.Value = crc32;
+            }
 
             byte[]? dataByteArray = null;
             loopCount = mNetworkProtocolFieldList.Count;
