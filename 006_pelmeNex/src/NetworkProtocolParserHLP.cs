@@ -472,7 +472,7 @@ namespace pelmeNex
                 // Total frame size claimed by the received LEN: LEN 24 with a 4-byte head and a
                 // 2-byte LEN field gives 30.
                 protocolLen = protocolDataLen + mNetworkProtocolFieldList[0].FieldByteLen + mNetworkProtocolFieldList[1].FieldByteLen;
-                if (data.Length < (headIndex + protocolDataLen))
+                if (data.Length < (headIndex + protocolLen))
                 {
                     return false;
                 }
