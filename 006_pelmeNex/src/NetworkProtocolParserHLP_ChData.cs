@@ -73,10 +73,10 @@ namespace pelmeNex
 
                 using (StreamWriter writer = new StreamWriter(Path.Combine(TestLogDir, $"Log_{count++}.txt")))
                 {
-                    int count = 100;
+                    int count = startIndex + 100;
                     if (hexArrays.Length - (startIndex + 1) < 99)
                     {
-                        count = hexArrays.Length - 1;
+                        count = hexArrays.Length;
                     }
                     
                     for (int i = startIndex; i < count; i++)
@@ -138,7 +138,7 @@ namespace pelmeNex
                 {
                     chkSum += data[i];
                 }
-                if (chkSum != data[headIndex + protocolLen - 1])
+                if (mNetworkProtocolFieldList[mNetworkProtocolFieldList.Count - 1].Name == "SUM" && chkSum != data[headIndex + protocolLen - 1])
                 {
                     ErrorDataReceived?.Invoke(data, 0);
                     return headIndex + Math.Min(10, protocolLen);
@@ -180,7 +180,7 @@ namespace pelmeNex
                     }
                     else if (data.Length >= endIndex + 2)
                     {
-                        if (mNetworkProtocolHead.Length != 0 && data[endIndex] != mNetworkProtocolHead[0] && data[endIndex + 1] != mNetworkProtocolHead[1])
+                        if (mNetworkProtocolHead.Length != 0 && (data[endIndex] != mNetworkProtocolHead[0] || (mNetworkProtocolHead.Length > 1 && data[endIndex + 1] != mNetworkProtocolHead[1])))
                         {
                             ErrorDataReceived?.Invoke(data, 0); // remained data is error
                             return headIndex + 2;
@@ -635,7 +635,35 @@ namespace pelmeNex
 
             UInt32 crc32;
             if (!GetProtocolCRC(out crc32)) return false;
-            mNetworkProtocolFieldList[mNetworkProtocolFieldList.Count - 1].Value = crc32;
+            NetworkProtocolField chkField = mNetworkProtocolFieldList[mNetworkProtocolFieldList.Count - 1];
+            if (chkField.Name == "SUM")
+            {
+                byte nSum = 0;
+                for (int k = 3; k < mNetworkProtocolFieldList.Count - 1; ++k)
+                {
+                    byte[] fieldValue;
+                    if (!mNetworkProtocolFieldList[k].GetValueByte(out fieldValue)) return false;
+                    if (fieldValue == null) return false;
+                    foreach (byte b in fieldValue)
+                    {
+                        nSum += b;
+                    }
+                }
+                chkField.Value = nSum;
+            }
+            else if (chkField.Name == "BECRC32")
+            {
+                byte[] crcBytes = BitConverter.GetBytes(crc32);
+                if (BitConverter.IsLittleEndian)
+                {
+                    Array.Reverse(crcBytes);
+                }
+                chkField.Value = BitConverter.ToUInt32(crcBytes, 0);
+            }
+            else
+            {
+                chkField.Value = crc32;
+            }
             byte[] bytes = null;
             length = mNetworkProtocolFieldList.Count;
             int index = 0;
