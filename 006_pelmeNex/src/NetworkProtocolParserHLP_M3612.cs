@@ -434,7 +434,7 @@ namespace pelmeNex
             try
             {
                 MemoryStream mem = new MemoryStream();
-                for (int fieldIndex = 2; fieldIndex < mNetworkProtocolFieldList.Count - 1; fieldIndex++)
+                for (int fieldIndex = 3; fieldIndex < mNetworkProtocolFieldList.Count - 1; fieldIndex++)
                 {
                     if (!mNetworkProtocolFieldList[fieldIndex].GetValueByte(out byte[] value)) return false;
                     if (value == null) return false;
@@ -490,7 +490,9 @@ namespace pelmeNex
             }
             //CRC 계산해서 대입
             if (!GetProtocolCRC(out uint crc32)) return false;
-            mNetworkProtocolFieldList[mNetworkProtocolFieldList.Count - 1].Value = crc32;
+            byte[] crcBytes = BitConverter.GetBytes(crc32);
+            if (BitConverter.IsLittleEndian) Array.Reverse(crcBytes);
+            mNetworkProtocolFieldList[mNetworkProtocolFieldList.Count - 1].Value = BitConverter.ToUInt32(crcBytes, 0);
 
             //버퍼로 변경
             byte[] fieldBuffer = null;
