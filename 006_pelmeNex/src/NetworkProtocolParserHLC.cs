@@ -113,7 +113,7 @@ namespace pelmeNex
             catch (Exception ex)
             {
                 WriteLogError("OnClientAnalyzeStreamProtocolData", ex.Message);
-                return 0;
+                return 1;
             }
         }
 

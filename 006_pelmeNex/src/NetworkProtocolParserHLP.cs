@@ -195,8 +195,8 @@ namespace pelmeNex
             catch (Exception excp)
             {
                 WriteLogError("OnClientAnalyzeStreamProtocolData", excp.Message);
-                // 0 makes StreamProtocolParser drop nothing and report false.
-                return 0;
+                // One byte is dropped, so the same bytes are not analyzed again.
+                return 1;
             }
         }
 

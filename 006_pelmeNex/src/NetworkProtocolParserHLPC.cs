@@ -119,7 +119,7 @@ namespace pelmeNex
             catch (Exception e)
             {
                 WriteLogError("OnClientAnalyzeStreamProtocolData", e.Message);
-                return 0;
+                return 1;
             }
         }
 

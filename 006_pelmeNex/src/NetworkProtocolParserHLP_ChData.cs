@@ -195,7 +195,7 @@ namespace pelmeNex
             catch (Exception ex)
             {
                 WriteLogError("OnClientAnalyzeStreamProtocolData", ex.Message);
-                return 0;
+                return 1;
             }
         }
 

@@ -87,7 +87,7 @@ namespace pelmeNex
             catch (Exception err)
             {
                 WriteLogError("OnClientAnalyzeStreamProtocolData", err.Message);
-                return 0;
+                return 1;
             }
         }
 

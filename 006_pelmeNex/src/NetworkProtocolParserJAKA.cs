@@ -154,7 +154,7 @@ namespace pelmeNex
             catch (Exception ex)
             {
                 this.WriteLogError("OnClientAnalyzeStreamProtocolData", ex.Message);
-                return 0;
+                return 1;
             }
         }
 
@@ -626,6 +626,39 @@ namespace pelmeNex
             }
         }
 
+        private bool GetProtocolJAKA_CRC8(out byte crc8)
+        {
+            crc8 = 0;
+            try
+            {
+                MemoryStream stream = new MemoryStream();
+
+                byte[] fieldByte;
+                for (int i = 1; i < mNetworkProtocolFieldList.Count - 1; i++)
+                {
+                    if (mNetworkProtocolFieldList[i].GetValueByte(out fieldByte) == false)
+                    {
+                        return false;
+                    }
+                    if (fieldByte == null)
+                    {
+                        return false;
+                    }
+                    stream.Write(fieldByte, 0, fieldByte.Length);
+                }
+
+                byte[] buffer = stream.ToArray();
+                crc8 = CRC.MyCRC_GetCRC8(buffer, (byte)buffer.Length);
+
+                return true;
+            }
+            catch (Exception ex)
+            {
+                WriteLogError("GetProtocolJAKA_CRC8", ex.Message);
+                return false;
+            }
+        }
+
         public bool OnPacket(List<string> names, List<string> titles, List<object> values, out byte[] buffer)
         {
             buffer = null;
@@ -664,12 +697,25 @@ namespace pelmeNex
                 }
             }
 
-            if (GetProtocolCRC(out uint crc) == false)
+            NetworkProtocolField crcField = mNetworkProtocolFieldList[mNetworkProtocolFieldList.Count - 1];
+            if (crcField.Name == "JAKA_CRC8")
             {
-                return false;
-            }
+                if (GetProtocolJAKA_CRC8(out byte crc8) == false)
+                {
+                    return false;
+                }
 
-            mNetworkProtocolFieldList[mNetworkProtocolFieldList.Count - 1].Value = crc;
+                crcField.Value = crc8;
+            }
+            else
+            {
+                if (GetProtocolCRC(out uint crc) == false)
+                {
+                    return false;
+                }
+
+                crcField.Value = crc;
+            }
 
 
             byte[] fieldBuffer = null;

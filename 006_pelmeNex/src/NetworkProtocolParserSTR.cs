@@ -128,7 +128,7 @@ namespace pelmeNex
             catch (Exception ex)
             {
                 this.WriteLogError("OnClientAnalyzeStreamProtocolData ", ex.Message);
-                return 0;
+                return 1;
             }
         }
 

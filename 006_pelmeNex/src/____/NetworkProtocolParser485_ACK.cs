@@ -130,7 +130,7 @@ namespace pelmeNex.通信协议
             catch (Exception ex)
             {
                 WriteLogError("OnClientAnalyzeStreamProtocolData", ex.Message);
-                return 0;
+                return 1;
             }
         }
 
