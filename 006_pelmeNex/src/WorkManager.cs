@@ -166,7 +166,7 @@ namespace pelmeNex
             string triggerParams = ch+";"+unit+";"+"1;"+"(WMA:1";
             if (wMAcount >1)
             {
-                for (int i = 0; i < wMAcount; i++)
+                for (int i = 1; i < wMAcount; i++)
                 {
                     triggerParams += ",1";
                 }
@@ -261,6 +261,7 @@ namespace pelmeNex
                 {
                     return false;
                 }
+                mReturnCommandIsReceived = false;
                 mReturnCommandName = "";
                 mReturnCommandParams = "";
 
@@ -357,7 +358,8 @@ namespace pelmeNex
                         Thread.Sleep(10);
                         continue;
                     }
-                    if (command.Contains(mReturnCommandName))
+                    string receivedName = mReturnCommandName;
+                    if (receivedName != "" && command.Contains(receivedName))
                     {
                         break;
                     }
