@@ -704,9 +704,9 @@ namespace pelmeNex.通信协议
                 }
             }
 
-            //运算crc32并赋值
+            //运算校验值并赋值
             
-            if (GetProtocolCRC(out uint crc)==false)
+            if (GetProtocolCheckValue(out object crc)==false)
             {
                 return false;
             }
@@ -743,6 +743,59 @@ namespace pelmeNex.通信协议
         }
 
         
+        private bool GetProtocolCheckValue(out object value)
+        {
+            value = null;
+            try
+            {
+                NetworkProtocolField fieldLast = mNetworkProtocolFieldList[mNetworkProtocolFieldList.Count - 1];
+                if (fieldLast == null)
+                    return false;
+
+                int start;
+                if (fieldLast.Name == "CRC16")
+                    start = 0;
+                else if (fieldLast.Name == "JAKA_CRC8")
+                    start = 1;
+                else if (fieldLast.Name == "SUM")
+                    start = 3;
+                else
+                {
+                    if (GetProtocolCRC(out uint crc32) == false)
+                        return false;
+                    value = crc32;
+                    return true;
+                }
+
+                MemoryStream buffer = new MemoryStream();
+                for (int i = start; i < (mNetworkProtocolFieldList.Count - 1); i++)
+                {
+                    if (mNetworkProtocolFieldList[i].GetValueByte(out byte[] item) == false || item == null)
+                        return false;
+                    buffer.Write(item, 0, item.Length);
+                }
+                byte[] data = buffer.ToArray();
+
+                if (fieldLast.Name == "CRC16")
+                    value = CRC.GetCRC16_LowFirst(data, 0, (uint)data.Length);
+                else if (fieldLast.Name == "JAKA_CRC8")
+                    value = CRC.MyCRC_GetCRC8(data, (byte)data.Length);
+                else
+                {
+                    byte sum = 0;
+                    foreach (byte b in data)
+                        sum += b;
+                    value = sum;
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                WriteLogError("GetProtocolCheckValue", ex.Message);
+                return false;
+            }
+        }
+
         private NetworkProtocolField GetNetworkProtocolFieldByName(string name)
         {
             foreach (NetworkProtocolField item in mNetworkProtocolFieldList)
