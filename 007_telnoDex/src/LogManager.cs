@@ -43,6 +43,8 @@ namespace telnoDex
         protected string mLogFileName;
         protected int mMaxFileCoun;
         private LanguageManager mLanguageManager = null;
+        private readonly object mWriterLock = new object();
+        private Thread mLogThread = null;
 
         protected String[] mLogTypeStr = new String[] { "紧急", "报警", "严重", "错误", "警告", "通知", "信息", "调试", "详细" };
 
@@ -71,6 +73,7 @@ namespace telnoDex
         {
             mLanguageManager = sriModernUI.Presentation.AppearanceManager.Current.GetLanguageManager();
             mLanguageManager.OnChangeLanguage += new LanguageManager.ChangeLanguageDelegate(this.OnChangeLanguage);
+            this.OnSetMenuLanguage();
         }
         public Boolean OnChangeLanguage(SYSTEM_LANGUAGE language)
         {
@@ -139,17 +142,28 @@ namespace telnoDex
             {
                 Directory.CreateDirectory(path + "\\Error\\");
             }
-            if (mStreamWriter != null)
+            lock (mWriterLock)
             {
-                mStreamWriter.Close();
+                if (mStreamWriter != null)
+                {
+                    mStreamWriter.Close();
+                }
+                if (mStreamErrorWriter != null)
+                {
+                    mStreamErrorWriter.Close();
+                    mStreamErrorWriter = null;
+                }
+                // 新建StreamWriter文件流，防止第一次打开日志为空
+                mStreamWriter = new StreamWriter(mLogPath + mLogFileName, false, Encoding.UTF8);
             }
-            // 新建StreamWriter文件流，防止第一次打开日志为空
-            mStreamWriter = new StreamWriter(mLogPath + mLogFileName, false, Encoding.UTF8);
 
             // 异步线程处理日志
-            Thread thread = new Thread(OnThreadFunction);
-            thread.IsBackground = true;
-            thread.Start();
+            if (mLogThread == null)
+            {
+                mLogThread = new Thread(OnThreadFunction);
+                mLogThread.IsBackground = true;
+                mLogThread.Start();
+            }
 
             return true;
         }
@@ -161,10 +175,13 @@ namespace telnoDex
         {
             while (true)
             {
-                //获取日志信息，并写入文件写入器
-                ReadLog();
-                //获取错误日志信息，并写入指定文件
-                ReadLogError();
+                lock (mWriterLock)
+                {
+                    //获取日志信息，并写入文件写入器
+                    ReadLog();
+                    //获取错误日志信息，并写入指定文件
+                    ReadLogError();
+                }
                 Thread.Sleep(200);
             }
         }
