@@ -45,13 +45,22 @@ namespace gallaRo
 
             //窗口显示时
             this.Loaded += ChangePasswordControl_Loaded;
+            this.Unloaded += ChangePasswordControl_Unloaded;
 
 
         }
 
         private void ChangePasswordControl_Loaded(object sender, RoutedEventArgs e)
         {
+            mLanguageManager.OnChangeLanguage -= OnChangeLanguage;
+            mLanguageManager.OnChangeLanguage += OnChangeLanguage;
+            OnSetLanguage();
             mLoginManager.OnRefreshUI();
+        }
+
+        private void ChangePasswordControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            mLanguageManager.OnChangeLanguage -= OnChangeLanguage;
         }
 
         //LANGUAGE
