@@ -29,6 +29,8 @@ namespace gallaRo
             //LANGUAGE
             mLanguageManager = languageManager; ;
             mLanguageManager.OnChangeLanguage += OnChangeLanguage;
+            Loaded += (s, e) => { mLanguageManager.OnChangeLanguage -= OnChangeLanguage; mLanguageManager.OnChangeLanguage += OnChangeLanguage; OnSetLanguage(); };
+            Unloaded += (s, e) => mLanguageManager.OnChangeLanguage -= OnChangeLanguage;
 
             mLanguageManager.AddLanguage("LoginControl_Account", "账号", "Account");
             mLanguageManager.AddLanguage("LoginControl_Password", "密码", "Password");
