@@ -649,7 +649,7 @@ namespace zenmeNo
 
             for (int I = 0; I < (L + 2) / 2; I++)
             {
-                Y[I] = Math.Abs(A[I]);
+                Y[I] = Math.Sqrt(A[2 * I] * A[2 * I] + A[2 * I + 1] * A[2 * I + 1]);
             }
             return true;
         }
@@ -664,7 +664,7 @@ namespace zenmeNo
 
             Array.Copy(X, Reverse, X.Length);
 
-            System.Linq.Enumerable.Reverse(Reverse);
+            Array.Reverse(Reverse);
 
             double[] A = new double[L + 2];
 
