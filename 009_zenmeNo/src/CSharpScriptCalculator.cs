@@ -380,6 +380,10 @@ namespace zenmeNo
                 }
                 value = Math.Truncate(itemSuffix.SubItemsValue[0]);
             }
+            else
+            {
+                return false;
+            }
             return true;
         }
     }
