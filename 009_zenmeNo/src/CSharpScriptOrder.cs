@@ -25,6 +25,7 @@ namespace zenmeNo
             item.ItemLevel = level;
             item.ItemSubIndex = subIndex;
             item.ItemIndex = index;
+            item.ItemPath.Clear();
             item.ItemPath.Add(subIndex);
             item.ItemPath.Add(index);
 
