@@ -54,6 +54,7 @@ namespace zenmeNo
                 // 反转
                 Array.Reverse(outputFirst);
                 // 反向滤波
+                iirFilter.Reset();
                 output = iirFilter.ProcessSamples(outputFirst);
                 // 再次反转
                 Array.Reverse(output);

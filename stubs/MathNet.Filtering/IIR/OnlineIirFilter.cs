@@ -39,6 +39,12 @@ namespace MathNet.Filtering.IIR
             return y;
         }
 
+        public void Reset()
+        {
+            Array.Clear(mX);
+            Array.Clear(mY);
+        }
+
         public double[] ProcessSamples(double[] samples)
         {
             double[] output = new double[samples.Length];
