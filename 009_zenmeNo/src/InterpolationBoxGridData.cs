@@ -38,6 +38,9 @@ namespace zenmeNo
                     {
                         int newBoxCol = boxCol;
 
+                        // Skip the box whose sample data is not available.
+                        if (!boxSampleDataIsAvailableArray[boxRow, newBoxCol]) return;
+
                         // Whether the box do not have neighbor
                         // Use "isExtrapolationEnable" to extend the value,
                         // but ensure that the value are the same as the boundary box.
