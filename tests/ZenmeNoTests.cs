@@ -91,6 +91,8 @@ public class ZenmeNoTests
         Assert.Equal(2, k, 1e-9);
         Assert.Equal(1, b, 1e-9);
         Assert.False(LineFiter.FitLine(x, new double[] { 1, 2 }, out _, out _));
+        Assert.True(LineFiter.FitTopLine(x, x.Select(v => 2 * v + 1).ToArray(), out k, out b));   // an exact fit keeps every point
+        Assert.Equal(2, k, 1e-9);
     }
 
     [Fact]

@@ -96,14 +96,14 @@ namespace zenmeNo
                         diffArray[j] = diff;
                     }
 
-                    var t = ArrayStatistics.Variance(diffArray);
+                    var t = ArrayStatistics.StandardDeviation(diffArray);
 
                     var xdataNew = new List<double>();
                     var ydataNew = new List<double>();
 
                     for (int j = 0; j < xdata.Length; j++)
                     {
-                        if (diffArray[j] < t)
+                        if (diffArray[j] <= t)
                         {
                             xdataNew.Add(xdata[j]);
                             ydataNew.Add(ydata[j]);
@@ -139,7 +139,7 @@ namespace zenmeNo
                 if (Y == null) return false;
                 if (X.Length != Y.Length) return false;
 
-                var Ymax = Y.MaximumAbsolute();
+                var Ymax = Y.Maximum();
 
                 var xdataTopList = new List<double>();
                 var ydataTopList = new List<double>();
