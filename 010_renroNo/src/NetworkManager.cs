@@ -332,7 +332,10 @@ public class NetworkManager
     /// <returns></returns>
     public bool Pause()
     {
-        mStatePrv = mState;
+        if (mState != MODULESTATE.PAUSE)
+        {
+            mStatePrv = mState;
+        }
         mState = MODULESTATE.PAUSE;
 
         return true;
@@ -956,13 +959,16 @@ public class NetworkManager
             //
             if (mTcpClientList != null)
             {
-                if (!mTcpClientList.ContainsKey(ip))
+                lock (mTcpClientList)
                 {
-                    mTcpClientList.Add(ip, e.TcpClient);
-                }
-                else
-                {
-                    mTcpClientList[ip] = e.TcpClient;
+                    if (!mTcpClientList.ContainsKey(ip))
+                    {
+                        mTcpClientList.Add(ip, e.TcpClient);
+                    }
+                    else
+                    {
+                        mTcpClientList[ip] = e.TcpClient;
+                    }
                 }
             }
             SaveInfor("TCP服务有接入：" + ip);
@@ -1031,9 +1037,12 @@ public class NetworkManager
             //
             if (mTcpClientList != null)
             {
-                if (mTcpClientList.ContainsKey(ip))
+                lock (mTcpClientList)
                 {
-                    mTcpClientList.Remove(ip);
+                    if (mTcpClientList.ContainsKey(ip))
+                    {
+                        mTcpClientList.Remove(ip);
+                    }
                 }
             }
             SaveInfor("TCP服务接入断开：" + ip);
@@ -1172,7 +1181,12 @@ public class NetworkManager
             {
                 return false;
             }
-            foreach (TcpClient client in mTcpClientList.Values)
+            List<TcpClient> clients;
+            lock (mTcpClientList)
+            {
+                clients = new List<TcpClient>(mTcpClientList.Values);
+            }
+            foreach (TcpClient client in clients)
             {
                 mAsyncTcpServer.Send(client, datagram);
             }
