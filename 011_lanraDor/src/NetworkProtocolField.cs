@@ -291,15 +291,15 @@ namespace lanraDor
                     }
                     else if (FieldType == typeof(float))
                     {
-                        float value2;
-                        if (float.TryParse(sTmp, System.Globalization.NumberStyles.HexNumber, null, out value2))
-                            DefaultValue = value2;
+                        Int64 value2;
+                        if (Int64.TryParse(sTmp, System.Globalization.NumberStyles.HexNumber, null, out value2))
+                            DefaultValue = (float)value2;
                     }
                     else if (FieldType == typeof(double))
                     {
-                        double value2;
-                        if (double.TryParse(sTmp, System.Globalization.NumberStyles.HexNumber, null, out value2))
-                            DefaultValue = value2;
+                        Int64 value2;
+                        if (Int64.TryParse(sTmp, System.Globalization.NumberStyles.HexNumber, null, out value2))
+                            DefaultValue = (double)value2;
                     }
                     else if (FieldType == typeof(byte))
                     {
@@ -770,11 +770,15 @@ namespace lanraDor
                 if (objectValue.GetType() == typeof (short))
                 {
                     data = BitConverter.GetBytes((short)objectValue);
+                    if (FieldType == typeof(BigEndianInt16))
+                        Array.Reverse(data);
                     return true;
                 }
                 if (objectValue.GetType() == typeof (int))
                 {
                     data = BitConverter.GetBytes((int)objectValue);
+                    if (FieldType == typeof(BigEndianInt32))
+                        Array.Reverse(data);
                     return true;
                 }
                 if (objectValue.GetType() == typeof (long))
@@ -801,11 +805,15 @@ namespace lanraDor
                 if (objectValue.GetType() == typeof(UInt16))
                 {
                     data = BitConverter.GetBytes((UInt16)objectValue);
+                    if (FieldType == typeof(BigEndianUInt16))
+                        Array.Reverse(data);
                     return true;
                 }
                 if (objectValue.GetType() == typeof(UInt32))
                 {
                     data = BitConverter.GetBytes((UInt32)objectValue);
+                    if (FieldType == typeof(BigEndianUInt32))
+                        Array.Reverse(data);
                     return true;
                 }
                 if (objectValue.GetType() == typeof(UInt64))
