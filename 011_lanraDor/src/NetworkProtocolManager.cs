@@ -134,7 +134,10 @@ namespace lanraDor
         }
         public bool Pause()
         {
-            mStatePrv = mState;
+            if(mState != lanraDor.NetworkProtocolManager.MODULESTATE.PAUSE)
+            {
+                mStatePrv = mState;
+            }
             mState = lanraDor.NetworkProtocolManager.MODULESTATE.PAUSE;
             return true;
         }
