@@ -169,6 +169,8 @@ namespace lanraDor
                 mThread = new Thread(OnThreadFunction);
                 mThread.IsBackground = true;
                 mThread.Priority = ThreadPriority.Highest;
+                mIsStopEvent.Reset();
+                mIsStopedEvent.Reset();
                 mThread.Start();
 
 
@@ -201,8 +203,6 @@ namespace lanraDor
         {
             try
             {
-                mIsStopEvent.Reset();
-                mIsStopedEvent.Reset();
                 while (true)
                 {
                     if (mIsStopEvent.WaitOne(0))
@@ -214,11 +214,12 @@ namespace lanraDor
                         Thread.Sleep(1); 
                     }
                 }
-                mIsStopedEvent.Reset();
+                mIsStopedEvent.Set();
             }
-            catch
+            catch (Exception er)
             {
-                mIsStopedEvent.Reset();
+                WriteLogError("OnThreadFunction", er.Message);
+                mIsStopedEvent.Set();
             }
         }
 
