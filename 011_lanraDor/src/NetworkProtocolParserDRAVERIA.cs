@@ -171,7 +171,7 @@ namespace lanraDor
             catch (System.Exception ex)
             {
                 WriteLogError("OnClientAnalyzeStreamProtocolData", ex.Message);
-                return 0;
+                return 1;
             }
         }
 

@@ -156,7 +156,7 @@ namespace lanraDor
             catch (Exception e)
             {
                 WriteLogError("OnClientAnalyzeStreamProtocolData", e.Message);
-                return 0;
+                return 1;
             }
         }
 

@@ -147,7 +147,7 @@ namespace lanraDor
             catch (Exception ex)
             {
                 WriteLogError("OnClientAnalyzeStreamProtocolData", ex.Message);
-                return 0;
+                return 1;
             }
         }
 

@@ -138,7 +138,7 @@ public class NetworkProtocolParserHVLPC : NetworkProtocolParser
         }catch(Exception ex)
         {
             WriteLogError("OnClientAnalyzeStreamProtocolData", ex.Message);
-            return 0;
+            return data.Length;
         }
     }
 
@@ -359,7 +359,7 @@ public class NetworkProtocolParserHVLPC : NetworkProtocolParser
             // protocolLen = protocolDataLen + HeadSize + ProtocolLenSize
             protocolLen = protocolDataLen + mNetworkProtocolFieldList[0].FieldByteLen + mNetworkProtocolFieldList[1].FieldByteLen;
 
-            if(data.Length < headIndex + protocolDataLen)
+            if(data.Length < headIndex + protocolLen)
                 return false;
 
             return true;

@@ -110,7 +110,7 @@ namespace lanraDor
             catch (Exception ex)
             {
                 WriteLogError("OnClientAnalyzeStreamProtocolData ", ex.Message);
-                return 0;
+                return 1;
             }
         }
 
