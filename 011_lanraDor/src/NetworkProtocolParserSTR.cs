@@ -278,7 +278,11 @@ namespace lanraDor
         private bool GetNetworkProtocolTailByte()
         {
             if (mNetworkProtocolFieldList == null) return false;
-            if (mNetworkProtocolFieldList.Count < 2) return true;
+            if (mNetworkProtocolFieldList.Count < 2)
+            {
+                mNetworkProtocolTail = new byte[0];
+                return true;
+            }
 
             if (mNetworkProtocolFieldList.Count == 2)
             {
