@@ -154,6 +154,10 @@ namespace welvoRia
 		public bool RelesePacketTransfer()
 		{
 			mPacketTransferIsRunning = false;
+			if (mNetworkManager != null)
+			{
+				mNetworkManager.DatagramReceived = (NetworkManager.DatagramReceivedDelegate)Delegate.Remove(mNetworkManager.DatagramReceived, new NetworkManager.DatagramReceivedDelegate(OnNetworkManagerDatagramReceived));
+			}
 			mPacketTransferDatagramReceivedIsHadHeadAA = false;
 			mPacketTransferDatagramReceivedIsHadHead55 = false;
 			mPacketTransferDatagramReceivedIsHadLenH = false;
@@ -356,6 +360,7 @@ namespace welvoRia
 			Array.Copy(packet, mPacketTransferSendingATPacketBuffer, packetLen);
 			mPacketTransferSendingATPacketBufferLen = (ushort)packetLen;
 			mPacketTransferSendingATPacketNo = (ushort)(mPacketTransferSendingATPacketBuffer[4] * 256 + mPacketTransferSendingATPacketBuffer[5]);
+			mPacketTransferSendingATPacketIsHadAck = false;
 			if (PacketTransferThreadFunctionTxPacket(mPacketTransferSendingATPacketBuffer, mPacketTransferSendingATPacketBufferLen))
 			{
 				if (!mPacketTransferIsNeedAckRx)
@@ -365,7 +370,6 @@ namespace welvoRia
 					mPacketTransferSendingATPacketState = 0;
 					return true;
 				}
-				mPacketTransferSendingATPacketIsHadAck = false;
 				mPacketTransferSendingATPacketTime = DateTime.Now;
 				mPacketTransferSendingATPacketState = 1;
 				return true;
@@ -402,6 +406,7 @@ namespace welvoRia
 				mPacketTransferSendingATPacketState = 0;
 				return false;
 			}
+			mPacketTransferSendingATPacketIsHadAck = false;
 			if (PacketTransferThreadFunctionTxPacket(mPacketTransferSendingATPacketBuffer, mPacketTransferSendingATPacketBufferLen))
 			{
 				if (!mPacketTransferIsNeedAckRx)
@@ -411,7 +416,6 @@ namespace welvoRia
 					mPacketTransferSendingATPacketState = 0;
 					return true;
 				}
-				mPacketTransferSendingATPacketIsHadAck = false;
 				mPacketTransferSendingATPacketTime = DateTime.Now;
 				mPacketTransferSendingATPacketState = 1;
 				return true;
@@ -461,9 +465,14 @@ namespace welvoRia
 				return false;
 			}
 			mPacketTransferMutex.PacketTransferReceiveMutexLock();
-			bool result = PacketTransferReceivedMutex(id, protocol, data, dataLen);
-			mPacketTransferMutex.PacketTransferReceiveMutexUnLock();
-			return result;
+			try
+			{
+				return PacketTransferReceivedMutex(id, protocol, data, dataLen);
+			}
+			finally
+			{
+				mPacketTransferMutex.PacketTransferReceiveMutexUnLock();
+			}
 		}
 
 		private bool PacketTransferReceivedMutex(byte id, byte protocol, byte[] data, int dataLen)
@@ -678,6 +687,10 @@ namespace welvoRia
 						mPacketTransferDatagramReceivedIsHadHead55 = true;
 						mPacketTransferDatagramReceivedBuffer[1] = 85;
 					}
+					else if (b != 170)
+					{
+						mPacketTransferDatagramReceivedIsHadHeadAA = false;
+					}
 				}
 				else if (b == 170)
 				{
@@ -746,7 +759,7 @@ namespace welvoRia
 		private bool PacketTransferGetDatagramReceivedPacketSendACKToBuffer(ushort packetNo, byte id)
 		{
 			mPacketTransferSendingPacketNoACK = packetNo;
-			return PacketTransferSendToBuffer(id, byte.MaxValue, null, 0);
+			return PacketTransferSendToBuffer(id, byte.MaxValue, new byte[0], 0);
 		}
 
 		private bool PacketTransferNetworkSend(byte[] packet, int packetLen)
