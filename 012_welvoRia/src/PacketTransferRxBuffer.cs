@@ -204,7 +204,7 @@ namespace welvoRia
 
         public bool PacketTransferRxBufferWriteTry(byte[] packet, int packetLen)
         {
-            PacketTransferRxBufferMutexLock();
+            if (!PacketTransferRxBufferMutexLock()) { return false; }
             bool result = PacketTransferRxBufferWriteTryMutex(packet, packetLen);
             PacketTransferRxBufferMutexUnLock();
 
@@ -257,7 +257,9 @@ namespace welvoRia
             {
                 // Some data is in buffer
                 if (mRxBuffer == null) { return false; }
-                UInt16 lastRxPacketNo = (UInt16)(mRxBuffer[rIndex][4] * 256 + mRxBuffer[rIndex][5]);
+                UInt16 lastRxPacketNo = (mRxBufferLen != null && mRxBufferLen[rIndex] == 0 && mRxBufferDonePacketNo != -1)
+                    ? (UInt16)(mRxBufferDonePacketNo + 1)
+                    : (UInt16)(mRxBuffer[rIndex][4] * 256 + mRxBuffer[rIndex][5]);
 
                 UInt16 packetRxPacketNo = (UInt16)(packet[4] * 256 + packet[5]);
                 int diffPacketNoFrom = 0;
