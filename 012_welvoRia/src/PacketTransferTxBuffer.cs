@@ -134,9 +134,16 @@ namespace welvoRia
 
         public bool PacketTransferTxBufferWriteTry(byte[] packet, int packetLen)
         {
-            PacketTransferTxBufferMutexLock();
-            bool result = PacketTransferTxBufferWriteTryMutex(packet, packetLen);
-            PacketTransferTxBufferMutexUnLock();
+            if (!PacketTransferTxBufferMutexLock()) { return false; }
+            bool result;
+            try
+            {
+                result = PacketTransferTxBufferWriteTryMutex(packet, packetLen);
+            }
+            finally
+            {
+                PacketTransferTxBufferMutexUnLock();
+            }
 
             return result;
         }
@@ -168,7 +175,13 @@ namespace welvoRia
 
         public bool PacketTransferTxBufferPickSendPacket(out byte[] packet, out int packetLen, out int indexRinBuffer)
         {
-            PacketTransferTxBufferMutexLock();
+            if (!PacketTransferTxBufferMutexLock())
+            {
+                packet = null;
+                packetLen = 0;
+                indexRinBuffer = 0;
+                return false;
+            }
             bool result = PacketTransferTxBufferPickSendPacketMutex(out packet, out packetLen, out indexRinBuffer);
             PacketTransferTxBufferMutexUnLock();
             return result;
