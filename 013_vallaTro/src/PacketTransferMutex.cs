@@ -37,6 +37,18 @@ namespace vallaTro
 
         public bool PacketTransferMutexRelese()
         {
+            mPacketTransferSendMutex?.Close();
+            mPacketTransferSendMutex = null;
+            mPacketTransferReceiveMutex?.Close();
+            mPacketTransferReceiveMutex = null;
+            mTxMutex?.Close();
+            mTxMutex = null;
+            mRxMutex?.Close();
+            mRxMutex = null;
+            mNetworkSendMutex?.Close();
+            mNetworkSendMutex = null;
+            mNetworkReceiveMutex?.Close();
+            mNetworkReceiveMutex = null;
             return true;
         }
 
