@@ -425,7 +425,10 @@ namespace cyvaTro
 
                 // The label shows the last appended value, with a space before the bracket, for
                 // example T1 [2.50].
-                series.SeriesName = lineName + " [" + Y[dataLen2 - 1].ToString("f2") + "]";
+                if (dataLen2 > 0)
+                {
+                    series.SeriesName = lineName + " [" + Y[dataLen2 - 1].ToString("f2") + "]";
+                }
             }
 
             return true;
@@ -468,7 +471,10 @@ namespace cyvaTro
                     series.Append(X[i], Y[i]);
                 }
 
-                series.SeriesName = lineName + " [" + Y[dataLen2 - 1].ToString("f2") + "]";
+                if (dataLen2 > 0)
+                {
+                    series.SeriesName = lineName + " [" + Y[dataLen2 - 1].ToString("f2") + "]";
+                }
             }
 
             return true;
@@ -497,7 +503,7 @@ namespace cyvaTro
                 return false;
             }
 
-            XyDataSeries<DateTime, double> series = (XyDataSeries<DateTime, double>)lineSeries.DataSeries;
+            XyDataSeries<double, double> series = (XyDataSeries<double, double>)lineSeries.DataSeries;
 
             if (series != null)
             {
@@ -506,7 +512,7 @@ namespace cyvaTro
                 int dataLen2 = Math.Min(dataLen, dateTime.Length);
                 for (int i = 0; i < dataLen2; i++)
                 {
-                    series.Append(dateTime[i], data[i]);
+                    series.Append(dateTime[i].ToOADate(), data[i]);
                 }
 
                 series.SeriesName = lineName + " [" + data[dataLen2 - 1].ToString("f2") + "]";
@@ -627,13 +633,13 @@ namespace cyvaTro
                         // The names come from AddLine. This list's keys are the same data-type
                         // strings used in mLineSeriesDataTypeYAxisList, which the indexer at the
                         // end of the loop relies on.
-                        var lineSeries = GetLine(lineName, dataTypeNamePair.Key);
+                        var lineSeries = mLineSeriesList.ContainsKey(lineName) ? mLineSeriesList[lineName] : null;
                         if (lineSeries != null && lineSeries.IsVisible)
                         {
                             // Series of another point type fail the as-cast and are left out of
                             // the range.
                             var series = lineSeries.DataSeries as XyDataSeries<double, double>;
-                            if (series != null)
+                            if (series != null && series.Count > 0)
                             {
                                 // 添加当前曲线的最大值和最小值到对应的列表中
                                 maxs.Add(series.YValues.Max());
@@ -767,11 +773,11 @@ namespace cyvaTro
                                 Id = adataType,
                                 AutoRange = AutoRange.Never,
                             };
-                    // Looks up a preset range under the axis Name, which is the generated DT_
-                    // identifier. When none is stored, the axis keeps its default range until
+                    // Looks up a preset range under the caller's data-type text. When none is
+                    // stored, the axis keeps its default range until
                     // UpdateRange or the user changes it.
                     DoubleRange YVisibleRange;
-                    if (GetYAxisVisibleRange(y2Axis.Name, out YVisibleRange) && YVisibleRange!=null)
+                    if (GetYAxisVisibleRange(dataType, out YVisibleRange) && YVisibleRange!=null)
                     {
                         y2Axis.AutoRange= AutoRange.Never;
                         y2Axis.VisibleRange = YVisibleRange;
@@ -945,7 +951,7 @@ namespace cyvaTro
                                     AutoRange = AutoRange.Never,
                                 };
                     DoubleRange YVisibleRange;
-                    if (GetYAxisVisibleRange(y2Axis.Name, out YVisibleRange) && YVisibleRange != null)
+                    if (GetYAxisVisibleRange(dataType, out YVisibleRange) && YVisibleRange != null)
                     {
                         y2Axis.AutoRange=AutoRange.Never;
                         y2Axis.VisibleRange = YVisibleRange;
@@ -1712,6 +1718,7 @@ namespace cyvaTro
             }
             mMouseWheelZoomXItem.Click += OnClickMenuMouseWheelZoomSwitchX;
             mMouseWheelZoomXItem.IsCheckable = true;
+            mMouseWheelZoomXItem.IsChecked = mMouseWheelZoomModifier != null && mMouseWheelZoomModifier.XyDirection == XyDirection.XDirection;
             menuItemMouseWheel.Items.Add(mMouseWheelZoomXItem);
             //Zoom Y
             mMouseWheelZoomYItem = new MenuItem()
@@ -1725,6 +1732,7 @@ namespace cyvaTro
             }
             mMouseWheelZoomYItem.Click += OnClickMenuMouseWheelZoomSwitchY;
             mMouseWheelZoomYItem.IsCheckable = true;
+            mMouseWheelZoomYItem.IsChecked = mMouseWheelZoomModifier != null && mMouseWheelZoomModifier.XyDirection == XyDirection.YDirection;
             menuItemMouseWheel.Items.Add(mMouseWheelZoomYItem);
             //Zoom XY
             mMouseWheelZoomXYItem = new MenuItem()
@@ -1738,9 +1746,9 @@ namespace cyvaTro
             }
             mMouseWheelZoomXYItem.Click += OnClickMenuMouseWheelZoomSwitchXY;
             mMouseWheelZoomXYItem.IsCheckable = true;
-            // The starting checks match the modifiers' starting states: wheel zoom in both
-            // directions, axis dragging in Pan mode, static X axis, and X and Y auto-range on.
-            mMouseWheelZoomXYItem.IsChecked = true;
+            // The checks follow the current modifier and axis states, which start as wheel zoom in
+            // both directions, axis dragging in Pan mode, static X axis, and X and Y auto-range on.
+            mMouseWheelZoomXYItem.IsChecked = mMouseWheelZoomModifier == null || mMouseWheelZoomModifier.XyDirection == XyDirection.XYDirection;
             menuItemMouseWheel.Items.Add(mMouseWheelZoomXYItem);
             mScope.ContextMenu.Items.Add(menuItemMouseWheel);
 
@@ -1772,7 +1780,7 @@ namespace cyvaTro
             }
             mDragZoomAxisPanItem.Click += OnClickMenuDragZoomAxisPan;
             mDragZoomAxisPanItem.IsCheckable = true;
-            mDragZoomAxisPanItem.IsChecked = true;
+            mDragZoomAxisPanItem.IsChecked = mXAxisDragModifier == null || mXAxisDragModifier.DragMode == AxisDragModes.Pan;
             menuItemDragZoom.Items.Add(mDragZoomAxisPanItem);
             //Zoom Scale
             mDragZoomAxisScaleItem = new MenuItem()
@@ -1786,7 +1794,7 @@ namespace cyvaTro
             }
             mDragZoomAxisScaleItem.Click += OnClickMenuDragZoomAxisScale;
             mDragZoomAxisScaleItem.IsCheckable = true;
-            mDragZoomAxisScaleItem.IsChecked = false;
+            mDragZoomAxisScaleItem.IsChecked = !mDragZoomAxisPanItem.IsChecked;
             menuItemDragZoom.Items.Add(mDragZoomAxisScaleItem);
             mScope.ContextMenu.Items.Add(menuItemDragZoom);
 
@@ -1818,7 +1826,7 @@ namespace cyvaTro
             }
             mZoomAxisStaticItem.Click += OnClickMenuZoomAxisStatic;
             mZoomAxisStaticItem.IsCheckable = true;
-            mZoomAxisStaticItem.IsChecked = true;
+            mZoomAxisStaticItem.IsChecked = mAxisH == null || mAxisH.IsStaticAxis;
             menuItemAxisLine.Items.Add(mZoomAxisStaticItem);
             //轴线Scroll
             mZoomAxisScrollItem = new MenuItem()
@@ -1832,7 +1840,7 @@ namespace cyvaTro
             }
             mZoomAxisScrollItem.Click += OnClickMenuZoomAxisScroll;
             mZoomAxisScrollItem.IsCheckable = true;
-            mZoomAxisScrollItem.IsChecked = false;
+            mZoomAxisScrollItem.IsChecked = !mZoomAxisStaticItem.IsChecked;
             menuItemAxisLine.Items.Add(mZoomAxisScrollItem);
 
             //轴线X自动范围ON
@@ -1847,7 +1855,7 @@ namespace cyvaTro
             }
             mZoomXAxisAutoRangeONItem.Click += OnClickMenuZoomXAxisAutoRangeON;
             mZoomXAxisAutoRangeONItem.IsCheckable = true;
-            mZoomXAxisAutoRangeONItem.IsChecked = true;
+            mZoomXAxisAutoRangeONItem.IsChecked = mAxisH == null || mAxisH.AutoRange != AutoRange.Never;
             menuItemAxisLine.Items.Add(mZoomXAxisAutoRangeONItem);
             //轴线X自动范围OFF
             mZoomXAxisAutoRangeOFFItem = new MenuItem()
@@ -1861,7 +1869,7 @@ namespace cyvaTro
             }
             mZoomXAxisAutoRangeOFFItem.Click += OnClickMenuZoomXAxisAutoRangeOFF;
             mZoomXAxisAutoRangeOFFItem.IsCheckable = true;
-            mZoomXAxisAutoRangeOFFItem.IsChecked = false;
+            mZoomXAxisAutoRangeOFFItem.IsChecked = !mZoomXAxisAutoRangeONItem.IsChecked;
             menuItemAxisLine.Items.Add(mZoomXAxisAutoRangeOFFItem);
 
             //轴线Y自动范围ON
@@ -1876,7 +1884,7 @@ namespace cyvaTro
             }
             mZoomYAxisAutoRangeONItem.Click += OnClickMenuZoomYAxisAutoRangeON;
             mZoomYAxisAutoRangeONItem.IsCheckable = true;
-            mZoomYAxisAutoRangeONItem.IsChecked = true;
+            mZoomYAxisAutoRangeONItem.IsChecked = mIsYAutoFlag;
             menuItemAxisLine.Items.Add(mZoomYAxisAutoRangeONItem);
             //轴线Y自动范围OFF
             mZoomYAxisAutoRangeOFFItem = new MenuItem()
@@ -1890,7 +1898,7 @@ namespace cyvaTro
             }
             mZoomYAxisAutoRangeOFFItem.Click += OnClickMenuZoomYAxisAutoRangeOFF;
             mZoomYAxisAutoRangeOFFItem.IsCheckable = true;
-            mZoomYAxisAutoRangeOFFItem.IsChecked = false;
+            mZoomYAxisAutoRangeOFFItem.IsChecked = !mIsYAutoFlag;
             menuItemAxisLine.Items.Add(mZoomYAxisAutoRangeOFFItem);
             //轴线Y平移
             mZoomYAxisMoveIsPan = new MenuItem()
@@ -1903,11 +1911,11 @@ namespace cyvaTro
                 mZoomYAxisMoveIsPan.Header = "Y-Axis Pan";
             }
             mZoomYAxisMoveIsPan.Click += OnClickMenuZoomYAxisMoveIsPan;
-            // The Y pan and Y zoom choices start disabled because Y auto-ranging starts on. The Y
+            // The Y pan and Y zoom choices are disabled while Y auto-ranging is on. The Y
             // auto-range handlers and SetAutoRange enable them only while Y auto-ranging is off.
-            mZoomYAxisMoveIsPan.IsEnabled = false;
+            mZoomYAxisMoveIsPan.IsEnabled = !mIsYAutoFlag;
             mZoomYAxisMoveIsPan.IsCheckable = true;
-            mZoomYAxisMoveIsPan.IsChecked = true;
+            mZoomYAxisMoveIsPan.IsChecked = mLineSeriesDataTypeYAxisDragModifierList.Values.All(m => m.DragMode == AxisDragModes.Pan);
             menuItemAxisLine.Items.Add(mZoomYAxisMoveIsPan);
             //轴线Y缩放
             mZoomYAxisMoveIsZoom = new MenuItem()
@@ -1920,9 +1928,9 @@ namespace cyvaTro
                 mZoomYAxisMoveIsZoom.Header = "Y-Axis Zoom";
             }
             mZoomYAxisMoveIsZoom.Click += OnClickMenuZoomYAxisMoveIsZoom;
-            mZoomYAxisMoveIsZoom.IsEnabled = false;
+            mZoomYAxisMoveIsZoom.IsEnabled = !mIsYAutoFlag;
             mZoomYAxisMoveIsZoom.IsCheckable = true;
-            mZoomYAxisMoveIsZoom.IsChecked = false;
+            mZoomYAxisMoveIsZoom.IsChecked = !mZoomYAxisMoveIsPan.IsChecked;
             menuItemAxisLine.Items.Add(mZoomYAxisMoveIsZoom);
 
             mScope.ContextMenu.Items.Add(menuItemAxisLine);
@@ -2437,12 +2445,8 @@ namespace cyvaTro
         /// <param name="e"></param>
         private void OnClickMenuZoomYAxisAutoRangeON(object sender, EventArgs e)
         {
-            // The flag is set only when X is not in Always mode. With X in Always mode, the flag
-            // keeps its current value.
-            if (mAxisH.AutoRange!=AutoRange.Always)
-            {
-                this.mIsYAutoFlag = true;
-            }
+            // Turns the flag on so that UpdateRange follows the data again.
+            this.mIsYAutoFlag = true;
 
             // Y axes stay at Never because, while the flag is on, UpdateRange sets their ranges
             // itself.
@@ -2476,19 +2480,16 @@ namespace cyvaTro
         /// <param name="e"></param>
         private void OnClickMenuZoomYAxisAutoRangeOFF(object sender, EventArgs e)
         {
-            // Mirrors the ON handler: the flag is cleared unless X is in Always mode.
-            if (mAxisH.AutoRange != AutoRange.Always)
-            {
-                this.mIsYAutoFlag = false;
-            }
+            // Mirrors the ON handler: the flag is cleared.
+            this.mIsYAutoFlag = false;
 
-            foreach (var y2axis in mLineSeriesDataTypeYAxisList.Values)
+            foreach (var (dataType, y2axis) in mLineSeriesDataTypeYAxisList)
             {
                 y2axis.AutoRange = AutoRange.Never;
-                // Each axis gets the preset range stored under its Name, if there is one;
+                // Each axis gets the preset range stored under its data type, if there is one;
                 // otherwise it keeps its current range.
                 DoubleRange YVisibleRange;
-                if (GetYAxisVisibleRange(y2axis.Name, out YVisibleRange) && YVisibleRange != null)
+                if (GetYAxisVisibleRange(dataType, out YVisibleRange) && YVisibleRange != null)
                 {
                     y2axis.VisibleRange = YVisibleRange;
                 }
