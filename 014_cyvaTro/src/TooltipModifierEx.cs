@@ -57,6 +57,7 @@ namespace cyvaTro
             textBlockFactory.SetValue(TextBlock.BackgroundProperty, new SolidColorBrush(Colors.LightGray));
             textBlockFactory.SetValue(TextBlock.FontFamilyProperty, new FontFamily("Consolas"));
             template.VisualTree = textBlockFactory;
+            TooltipLabelTemplate = template;
         }
 
         private int mPlotCellRowCount;

@@ -352,6 +352,8 @@ namespace SciChart.Charting.ChartModifiers
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
+        public ControlTemplate TooltipLabelTemplate { get; set; }
+
         protected virtual void HandleMasterMouseEvent(Point mousePoint)
         {
         }
