@@ -633,14 +633,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             }
             catch (Exception e)
             {
-                ErrorInfo errorInfo = new ErrorInfo();
-                errorInfo.Name = mSlaveInfo.Name;
-                errorInfo.projectName = mSlaveInfo.projectName;
-                errorInfo.info = e.Message;
-                lock (_lockObj)
-                {
-                    mErrorInfoList.Add(errorInfo);
-                }
+                AddSlaveErrorInfo(mSlaveInfo, e.Message);
             }
             mThreadStopFlag[mSlaveInfo.Id] = true;
         }

@@ -516,12 +516,12 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             return Math.Sqrt(sumSquaredDiffs / (data.Count - 1));
         }
 
-        private void AddSlaveErrorInfo(SlaveInfo slaveInfo, string chineseInfo, string englishInfo)
+        private void AddSlaveErrorInfo(SlaveInfo slaveInfo, string info)
         {
             ErrorInfo mErrorInfo = new ErrorInfo();
             mErrorInfo.Name = slaveInfo.Name;
             mErrorInfo.projectName = slaveInfo.projectName;
-            mErrorInfo.info = mLanguageManager.mLanguage == SYSTEM_LANGUAGE.CHINESE ? chineseInfo : englishInfo;
+            mErrorInfo.info = info;
             lock (_lockObj)
             {
                 mErrorInfoList.Add(mErrorInfo);
@@ -794,7 +794,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             }
             catch (Exception)
             {
-                AddSlaveErrorInfo(mSlaveInfo, "结果计算失败", "Result calculation failed");
+                AddSlaveErrorInfo(mSlaveInfo, mLanguageManager.mLanguage == SYSTEM_LANGUAGE.CHINESE ? "结果计算失败" : "Result calculation failed");
             }
 
             string fileName = resultDir + "\\zero.csv";
@@ -815,7 +815,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             }
             catch (Exception)
             {
-                AddSlaveErrorInfo(mSlaveInfo, "结果保存失败", "Failed to save results");
+                AddSlaveErrorInfo(mSlaveInfo, mLanguageManager.mLanguage == SYSTEM_LANGUAGE.CHINESE ? "结果保存失败" : "Failed to save results");
             }
 
             mThreadStopFlag[mSlaveInfo.Id] = true;

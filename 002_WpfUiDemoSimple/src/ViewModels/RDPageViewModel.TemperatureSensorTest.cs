@@ -284,14 +284,7 @@ public partial class RDPageViewModel : INotifyPropertyChanged
             }
             catch (Exception ex)
             {
-                ErrorInfo errorInfo = new ErrorInfo();
-                errorInfo.Name = localInfo.Name;
-                errorInfo.projectName = localInfo.projectName;
-                errorInfo.info = ex.Message;
-                lock (_lockObj)
-                {
-                    mErrorInfoList.Add(errorInfo);
-                }
+                AddSlaveErrorInfo(localInfo, ex.Message);
             }
             string csvFileName = subDir + @"\" + "Temperature.csv";
             try
@@ -313,14 +306,7 @@ public partial class RDPageViewModel : INotifyPropertyChanged
             }
             catch (Exception ex)
             {
-                ErrorInfo errorInfo = new ErrorInfo();
-                errorInfo.Name = localInfo.Name;
-                errorInfo.projectName = localInfo.projectName;
-                errorInfo.info = ex.Message;
-                lock (_lockObj)
-                {
-                    mErrorInfoList.Add(errorInfo);
-                }
+                AddSlaveErrorInfo(localInfo, ex.Message);
             }
             mThreadStopFlag[localInfo.Id] = true;
         }

@@ -259,14 +259,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             }
             catch (Exception ex)
             {
-                ErrorInfo errorInfo = new ErrorInfo();
-                errorInfo.Name = slaveInfo.Name;
-                errorInfo.projectName = slaveInfo.projectName;
-                errorInfo.info = ex.Message;
-                lock (_lockObj)
-                {
-                    mErrorInfoList.Add(errorInfo);
-                }
+                AddSlaveErrorInfo(slaveInfo, ex.Message);
             }
 
             string calcDatas = autoTestDir + "\\" + "Temperature.csv";
@@ -287,14 +280,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             }
             catch (Exception ex)
             {
-                ErrorInfo errorInfo = new ErrorInfo();
-                errorInfo.Name = slaveInfo.Name;
-                errorInfo.projectName = slaveInfo.projectName;
-                errorInfo.info = ex.Message;
-                lock (_lockObj)
-                {
-                    mErrorInfoList.Add(errorInfo);
-                }
+                AddSlaveErrorInfo(slaveInfo, ex.Message);
             }
 
             mThreadStopFlag[slaveInfo.Com] = true;

@@ -14,6 +14,18 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
 {
     public partial class TestValidationViewModel : INotifyPropertyChanged
     {
+        private void AddSlaveErrorInfo(SlaveInfo slaveInfo, string info)
+        {
+            ErrorInfo errorInfo = new ErrorInfo();
+            errorInfo.Name = slaveInfo.Name;
+            errorInfo.projectName = slaveInfo.projectName;
+            errorInfo.info = info;
+            lock (_lockObj)
+            {
+                mErrorInfoList.Add(errorInfo);
+            }
+        }
+
         private void DealSlaveZeroThreadFunction(object info)
         {
             SlaveInfo slaveInfo = info as SlaveInfo;
@@ -296,14 +308,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             }
             catch (Exception ex)
             {
-                var em = new ErrorInfo();
-                em.Name = slaveInfo.Name;
-                em.projectName = slaveInfo.projectName;
-                em.info = ex.Message;
-                lock (_lockObj)
-                {
-                    mErrorInfoList.Add(em);
-                }
+                AddSlaveErrorInfo(slaveInfo, ex.Message);
             }
             mThreadStopFlag[slaveInfo.Com] = true;
         }
