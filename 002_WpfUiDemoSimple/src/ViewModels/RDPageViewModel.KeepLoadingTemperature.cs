@@ -302,22 +302,27 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             }
             catch (Exception e)
             {
-                Application.Current?.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
-                {
-                    if (mLanguageManager.mLanguage == SYSTEM_LANGUAGE.CH)
-                    {
-                        var dlg = new MessageBoxDialog("错误", "保存失败:" + filePath + "\n" + e.Message);
-                        dlg.ShowDialog();
-                    }
-                    else
-                    {
-                        var dlg = new MessageBoxDialog("Error", "Save failed: " + filePath + "\n" + e.Message);
-                        dlg.ShowDialog();
-                    }
-                }));
+                ShowSaveFailed(filePath, e);
             }
 
             mThreadStopFlag[sInfo.Id] = true;
+        }
+
+        private void ShowSaveFailed(string filePath, Exception e)
+        {
+            Application.Current?.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+            {
+                if (mLanguageManager.mLanguage == SYSTEM_LANGUAGE.CH)
+                {
+                    var dlg = new MessageBoxDialog("错误", "保存失败:" + filePath + "\n" + e.Message);
+                    dlg.ShowDialog();
+                }
+                else
+                {
+                    var dlg = new MessageBoxDialog("Error", "Save failed: " + filePath + "\n" + e.Message);
+                    dlg.ShowDialog();
+                }
+            }));
         }
 
 		/// <summary>
@@ -597,19 +602,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
             }
             catch (Exception e)
             {
-                Application.Current?.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
-                {
-                    if (mLanguageManager.mLanguage == SYSTEM_LANGUAGE.CH)
-                    {
-                        var dlg = new MessageBoxDialog("错误", "保存失败:" + filePath + "\n" + e.Message);
-                        dlg.ShowDialog();
-                    }
-                    else
-                    {
-                        var dlg = new MessageBoxDialog("Error", "Save failed: " + filePath + "\n" + e.Message);
-                        dlg.ShowDialog();
-                    }
-                }));
+                ShowSaveFailed(filePath, e);
             }
 
             mThreadStopFlag[sInfo.Id] = true;

@@ -228,13 +228,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                             }
                             catch (Exception ex)
                             {
-                                Application.Current?.Dispatcher.Invoke(DispatcherPriority.Render, new Action(() =>
-                                {
-                                    if (mLanguageManager.mLanguage == SYSTEM_LANGUAGE.Chinese)
-                                        new MessageBoxDialog("错误", "写入方向测试结果失败: " + ex.Message).ShowDialog();
-                                    else
-                                        new MessageBoxDialog("Error", "Failed to write direction test results: " + ex.Message).ShowDialog();
-                                }));
+                                ShowSaveResultError(ex);
                             }
                         }
                     }else//默认串口通信
@@ -412,13 +406,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                             }
                             catch (Exception ex)
                             {
-                                Application.Current?.Dispatcher.Invoke(DispatcherPriority.Render, new Action(() =>
-                                {
-                                    if (mLanguageManager.mLanguage == SYSTEM_LANGUAGE.Chinese)
-                                        new MessageBoxDialog("错误", "写入方向测试结果失败: " + ex.Message).ShowDialog();
-                                    else
-                                        new MessageBoxDialog("Error", "Failed to write direction test results: " + ex.Message).ShowDialog();
-                                }));
+                                ShowSaveResultError(ex);
                             }
                         }
                     }

@@ -647,21 +647,9 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                Application.Current?.Dispatcher.Invoke(() =>
-                {
-                    if (mLanguageManager.mLanguage == SYSTEM_LANGUAGE.CHINESE)
-                    {
-                        MessageBoxDialog messageBox = new MessageBoxDialog("错误", "保存失败");
-                        messageBox.ShowDialog();
-                    }
-                    else
-                    {
-                        MessageBoxDialog messageBox = new MessageBoxDialog("Error", "Save failed");
-                        messageBox.ShowDialog();
-                    }
-                }, System.Windows.Threading.DispatcherPriority.ContextIdle);
+                ShowSaveResultError(ex);
             }
         }
         #endregion
