@@ -131,6 +131,10 @@ public class ZenmeNoTests
         SetParam(suffix, "x", 5);
         Assert.True(new CSharpScriptCalculator().SuffixCal(suffix, out var value));
         Assert.Equal(7, value, 1e-12);                          // 10 + 5 - 2 + 2 - 8
+        Assert.True(analyzer.OnAnalyse("@Max(@Min(#5,#4),#3)", out infix));   // commas inside a nested call
+        Assert.True(new CSharpScriptTranslator().InfixToSuffix(infix, out suffix));
+        Assert.True(new CSharpScriptCalculator().SuffixCal(suffix, out value));
+        Assert.Equal(4, value, 1e-12);
     }
 
     [Fact]

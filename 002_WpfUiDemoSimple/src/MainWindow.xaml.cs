@@ -297,11 +297,12 @@ namespace Wpf.Ui.Demo.Simple
             }
             catch (Exception e)
             {
-                // On any setup failure the loading dialog is torn down, and the window stays in
-                // whatever state it had reached, minimized at first.
+                // On any setup failure the loading dialog is torn down and the error is passed on,
+                // so the start fails with it instead of leaving a minimized, half-built window.
                 mLoadDialog.Stop();
                 mLoadDialog.Hide();
                 mLoadDialog.Close();
+                throw;
             }
         }
 

@@ -394,7 +394,7 @@ namespace pelmeNex
             {
                 mCloseConnectThread = new Thread(OnCloseConnectThreadFunction);
                 mCloseConnectThread.IsBackground = true;
-                mCloseConnectThread.Start();
+                mCloseConnectThread.Start(mDASManager);
                 return true;
             }
             catch (Exception ex)
@@ -404,11 +404,12 @@ namespace pelmeNex
             }
         }
 
-        private void OnCloseConnectThreadFunction()
+        private void OnCloseConnectThreadFunction(object manager)
         {
-            if (mDASManager != null)
+            // The manager is the one running when Stop_N was called, not whatever Run_N put there since.
+            if (manager is DASManager dasManager)
             {
-                mDASManager.Stop();
+                dasManager.Stop();
             }
         }
 

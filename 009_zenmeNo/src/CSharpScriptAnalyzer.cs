@@ -263,7 +263,18 @@ namespace zenmeNo
             string itemsStr = scriptStr.Substring(headLoc + 1, endLoc - headLoc - 1);//获取其中的全部数据部分
             if (itemsStr != "")
             {
-                string[] items = itemsStr.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);//分离出全部子项
+                List<string> items = new List<string>();//分离出全部子项，嵌套括号里的逗号不分
+                int level = 0, start = 0;
+                for (int i = 0; i <= itemsStr.Length; i++)
+                {
+                    if (i == itemsStr.Length || (itemsStr[i] == ',' && level == 0))
+                    {
+                        if (i > start) items.Add(itemsStr.Substring(start, i - start));
+                        start = i + 1;
+                    }
+                    else if (itemsStr[i] == '(') level++;
+                    else if (itemsStr[i] == ')') level--;
+                }
                 if (scriptItem.SubItems != null) scriptItem.SubItems.Clear();//清空数据
 
                 foreach (string itemStr in items)

@@ -344,8 +344,8 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
         /// <summary>
         /// Writes a header, then one row per index: the index followed by each result series at
         /// that position with six decimals. For example, index 0 with values 1.5 and -0.25 gives
-        /// 0,1.500000,-0.250000 for those columns. Any exception during writing is swallowed, so no
-        /// message appears.
+        /// 0,1.500000,-0.250000 for those columns. An exception during writing is shown in an error
+        /// dialog.
         /// </summary>
         public void OnExportValueThreadFunction(object obj)
         {
@@ -378,9 +378,24 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ShowExportFailed(ex.Message);
             }
+        }
+        /// <summary>
+        /// Tells the user on the UI thread that the CSV export failed, with the error's message.
+        /// </summary>
+        private void ShowExportFailed(string message)
+        {
+            Application.Current?.Dispatcher?.Invoke(DispatcherPriority.Normal, new Action(() =>
+            {
+                switch (mLanguageManager.mLanguage)
+                {
+                    case SYSTEM_LANGUAGE.CHINESE: new MessageBoxDialog("错误", "导出失败:" + message).ShowDialog(); break;
+                    default: new MessageBoxDialog("Error", "Export failed:" + message).ShowDialog(); break;
+                }
+            }));
         }
         /// <summary>
         /// 加载数据线程函数

@@ -1283,9 +1283,8 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                             new MessageBoxDialog("错误", "请先连接设备").ShowDialog();
                         else
                             new MessageBoxDialog("Error", "Please connect the device first").ShowDialog();
-                        return false;
                     }
-
+                    return false;
                 }
 
             }

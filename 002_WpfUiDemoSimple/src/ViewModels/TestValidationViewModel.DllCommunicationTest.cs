@@ -83,8 +83,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                 int _G_Board_Time = Convert.ToInt32(values[1]);
                 int _G_BoardCount = Convert.ToInt32(values[2]);
                 // PeakToPeakThreshold is the value handed to DetectSpikesByStdDev. In the window
-                // checks below it is replaced by _PeakToPeakThreshold whenever the board index is
-                // above 2.
+                // checks below boards whose index is above 2 are given _PeakToPeakThreshold instead.
                 double PeakToPeakThreshold = Convert.ToDouble(values[3]);
                 double _PeakToPeakThreshold = Convert.ToDouble(values[4]);
                 // _meanWindowSize is the length of the sliding window each channel keeps for jump
@@ -244,12 +243,15 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                                         // The protocol is started with "ENG", the configured
                                                         // protocol name and the number of selected channels.
                                                         // On a false result the board is skipped with no
-                                                        // error entry. exchangeBitIndex still advances by
-                                                        // two, so the next board gets its own pair of bits.
+                                                        // error entry: its bits are switched off and
+                                                        // exchangeBitIndex advances by two, so the next
+                                                        // board gets its own pair of bits.
                                                         bool result = dASModule.OnRunNewworkProtocol("ENG", d.Value.serialPortEthernetProtocol, mChannalIndexList.Count);
                                                     
                                                         if (result == false)
                                                         {
+                                                            tcpClientControl.SetState(exchangeBitIndex, 0);
+                                                            tcpClientControl.SetState(exchangeBitIndex + 1, 0);
                                                             exchangeBitIndex+=2;
                                                             continue;
                                                         }
@@ -450,7 +452,6 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                                                             // from field 3 with a 0.5 gate.
                                                                             if (j > 2)//如果是姿态通道
                                                                             {
-                                                                                PeakToPeakThreshold = _PeakToPeakThreshold;
                                                                                 // DetectSpikesByStdDev is called only when the
                                                                                 // window's range exceeds 0.1. A window of 1.00,
                                                                                 // 1.02, 1.05, 1.01, 1.03 has range 0.05 and is
@@ -458,7 +459,7 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                                                                 if (temp10CalcDataDict[i].Max() - temp10CalcDataDict[i].Min() > 0.1)
                                                                                 {
                                                                                     //窗口检测跳变
-                                                                                    var errList = DetectSpikesByStdDev(temp10CalcDataDict[i], PeakToPeakThreshold);
+                                                                                    var errList = DetectSpikesByStdDev(temp10CalcDataDict[i], _PeakToPeakThreshold);
                                                                                     // Any non-empty result marks the channel. The flag
                                                                                     // is never cleared during this board, so one failing
                                                                                     // window gives exactly one error entry for that
@@ -1266,11 +1267,14 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                                                     // number of values per package, which is channel
                                                                     // count times points per package, for example 3 × 10
                                                                     // = 30. On false the board is skipped with no error
-                                                                    // entry.
+                                                                    // entry, its bits switched off.
                                                                     bool result = mCanDASModule.OnRunNewworkProtocol("ENG", "Default", mChannalIndexList.Count * mPointPerPackage);
 
                                                                     if (result == false)
                                                                     {
+                                                                        tcpClientControl.SetState(tcpClientIndex, 0);
+                                                                        tcpClientControl.SetState(tcpClientIndex + 1, 0);
+                                                                        tcpClientIndex += 2;
                                                                         continue;
                                                                     }
                                                                     // Capture window as in the serial case.
@@ -1413,11 +1417,10 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                                                                         // rule the serial case applies by j.
                                                                                         if (number > 2)//如果是姿态通道
                                                                                         {
-                                                                                            PeakToPeakThreshold = _PeakToPeakThreshold;
                                                                                             if (temp10CalcDataDict[i].Max() - temp10CalcDataDict[i].Min() > 0.1)
                                                                                             {
                                                                                                 //窗口检测跳变
-                                                                                                var errList = DetectSpikesByStdDev(temp10CalcDataDict[i], PeakToPeakThreshold);
+                                                                                                var errList = DetectSpikesByStdDev(temp10CalcDataDict[i], _PeakToPeakThreshold);
                                                                                                 if (errList.Count > 0)
                                                                                                 {
                                                                                                     check10Item[i] = true;
@@ -1950,11 +1953,10 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                                                                 // and the 0.1 gate; the others use the 0.5 gate.
                                                                                 if (number > 2)//如果是姿态通道
                                                                                 {
-                                                                                    PeakToPeakThreshold = _PeakToPeakThreshold;
                                                                                     if (temp10CalcDataDict[i].Max() - temp10CalcDataDict[i].Min() > 0.1)
                                                                                     {
                                                                                         //窗口检测跳变
-                                                                                        var errList = DetectSpikesByStdDev(temp10CalcDataDict[i], PeakToPeakThreshold);
+                                                                                        var errList = DetectSpikesByStdDev(temp10CalcDataDict[i], _PeakToPeakThreshold);
                                                                                         if (errList.Count > 0)
                                                                                         {
                                                                                             check10Item[i] = true;
@@ -2635,11 +2637,14 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                                                      // Same values-per-package count as the CAN path, for
                                                                      // example 2 × 20 = 40, with an extra true argument
                                                                      // for the FD variant. On false the board is skipped
-                                                                     // with no error entry.
+                                                                     // with no error entry, its bits switched off.
                                                                      bool result =mCanDASModule.OnRunNewworkProtocol("ENG", "Default", mChannalIndexList.Count * mPointPerPackage, true);
 
                                                                      if (result == false)
                                                                      {
+                                                                         tcpClientControl.SetState(tcpClientIndex, 0);
+                                                                         tcpClientControl.SetState(tcpClientIndex + 1, 0);
+                                                                         tcpClientIndex += 2;
                                                                          continue;
                                                                      }
                                                                      // mIsTestRealTime is raised only for the capture
@@ -2774,11 +2779,10 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                                                                          // the 0.1 gate.
                                                                                          if (number > 2)//如果是姿态通道
                                                                                          {
-                                                                                             PeakToPeakThreshold = _PeakToPeakThreshold;
                                                                                              if (temp10CalcDataDict[i].Max() - temp10CalcDataDict[i].Min() > 0.1)
                                                                                              {
                                                                                                  //窗口检测跳变
-                                                                                                 var errList = DetectSpikesByStdDev(temp10CalcDataDict[i], PeakToPeakThreshold);
+                                                                                                 var errList = DetectSpikesByStdDev(temp10CalcDataDict[i], _PeakToPeakThreshold);
                                                                                                  if (errList.Count > 0)
                                                                                                  {
                                                                                                      check10Item[i] = true;
@@ -3269,11 +3273,10 @@ namespace Wpf.Ui.Demo.Simple.ViewModels
                                                                                 // _PeakToPeakThreshold.
                                                                                 if (number > 2)//如果是姿态通道
                                                                                 {
-                                                                                    PeakToPeakThreshold = _PeakToPeakThreshold;
                                                                                     if (temp10CalcDataDict[i].Max() - temp10CalcDataDict[i].Min() > 0.1)
                                                                                     {
                                                                                         //窗口检测跳变
-                                                                                        var errList = DetectSpikesByStdDev(temp10CalcDataDict[i], PeakToPeakThreshold);
+                                                                                        var errList = DetectSpikesByStdDev(temp10CalcDataDict[i], _PeakToPeakThreshold);
                                                                                         if (errList.Count > 0)
                                                                                         {
                                                                                             check10Item[i] = true;

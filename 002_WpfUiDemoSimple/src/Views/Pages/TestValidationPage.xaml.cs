@@ -40,13 +40,12 @@ namespace Wpf.Ui.Demo.Simple.Views.Pages {
                 mTestValidationViewModel = Manager.GetTestValidationViewModel();
                 DataContext = mTestValidationViewModel;
                 mTestValidationViewModel.Init();
+                mCurrentTestCombox.ItemsSource = mTestValidationViewModel.mShowTestRecordModelList;
+                // ResetDataSourceEvent lets the view model put back the unfiltered list after a search
+                // has replaced ItemsSource with a filtered copy.
+                mTestValidationViewModel.ResetDataSourceEvent += ResetItemsSource;
+                mTestValidationViewModel.UpdateDataEvent += UpdateItems;
             }
-            // These lines sit outside the manager null check and use the view model directly.
-            mCurrentTestCombox.ItemsSource = mTestValidationViewModel.mShowTestRecordModelList;
-            // ResetDataSourceEvent lets the view model put back the unfiltered list after a search
-            // has replaced ItemsSource with a filtered copy.
-            mTestValidationViewModel.ResetDataSourceEvent += ResetItemsSource;
-            mTestValidationViewModel.UpdateDataEvent += UpdateItems;
         }
         /// <summary>
         /// 下拉框模糊搜索
